@@ -1,0 +1,285 @@
+// The host's commands, one a line: scene, add, press, set, key, wait, yes, print, show (see README.md).
+using System;
+using System.Collections;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Object = UnityEngine.Object;
+
+namespace Host
+{
+    public class Commands
+    {
+        static readonly Assembly Game = Assembly.Load("Game");
+        readonly TextWriter output;
+
+        public Commands(TextWriter output) { this.output = output; }
+
+        public void Run(string line)
+        {
+            var parts = line.Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+            if (parts.Length == 0 || parts[0].StartsWith("#")) return;
+            var rest = parts.Length > 1 ? parts[1].Trim() : "";
+            try
+            {
+                switch (parts[0])
+                {
+                    case "scene": LoadScene(rest); break;
+                    case "add": Add(rest); break;
+                    case "press": Press(rest); break;
+                    case "set": Set(rest); break;
+                    case "key": Key(rest); break;
+                    case "wait": Engine.Run(Number(rest)); break;
+                    case "yes": Yes(); break;
+                    case "print": Print(rest.Replace(' ', '.')); break;
+                    case "show": Show(); break;
+                    default: output.WriteLine("unknown command: " + parts[0]); break;
+                }
+            }
+            catch (Exception e)
+            {
+                output.WriteLine("error: " + (e is TargetInvocationException t ? t.InnerException : e).Message);
+            }
+        }
+
+        static float Number(string s) => float.Parse(s, CultureInfo.InvariantCulture);
+
+        static void LoadScene(string name)
+        {
+            if (int.TryParse(name, out var index)) SceneManager.LoadScene(index);
+            else SceneManager.LoadScene(name);
+            Engine.Step();
+        }
+
+        public static Type GameType(string name) =>
+            Game.GetType(name) ?? typeof(Engine).Assembly.GetTypes().FirstOrDefault(t => t.Name == name)
+            ?? throw new ArgumentException("no class " + name);
+
+        static Component Find(Type type) =>
+            (Component)Object.FindObjectsOfType<Component>(false).FirstOrDefault(c => type.IsInstanceOfType(c) && (!(c is Behaviour b) || b.enabled))
+            ?? (Component)Object.FindObjectsOfType<Component>(true).FirstOrDefault(type.IsInstanceOfType)
+            ?? throw new ArgumentException("no " + type.Name + " in the scene");
+
+        /// <summary>Puts an object with that component in the scene, as a scene file would hold it.</summary>
+        public static Component Add(string spec)
+        {
+            var words = spec.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            var type = GameType(words[0]);
+            Component component = null;
+            Engine.Build(() =>
+            {
+                var go = new GameObject(type.Name);
+                component = go.AddComponent(type);
+                foreach (var pair in words.Skip(1))
+                {
+                    var eq = pair.IndexOf('=');
+                    var field = Serialized.Field(type, pair.Substring(0, eq)) ?? throw new ArgumentException("no field " + pair.Substring(0, eq));
+                    field.SetValue(component, Convert(pair.Substring(eq + 1), field.FieldType, go.transform));
+                }
+                FillPlaceholders(component);
+            });
+            Engine.Step();
+            return component;
+        }
+
+        static bool IsSerialized(FieldInfo f) =>
+            !f.IsStatic && !f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute)) && (f.IsPublic || f.IsDefined(typeof(SerializeField)));
+
+        /// <summary>Unity never leaves a serialized array null, and a reference the scene left unset here gets a blank object.</summary>
+        public static void FillPlaceholders(Component component)
+        {
+            for (var t = component.GetType(); t != null && t.Assembly != typeof(Engine).Assembly; t = t.BaseType)
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).Where(IsSerialized))
+                {
+                    if (f.GetValue(component) != null && !(f.GetValue(component) is Object o && o == null)) continue;
+                    if (f.FieldType.IsArray) f.SetValue(component, Array.CreateInstance(f.FieldType.GetElementType(), 0));
+                    else if (typeof(Object).IsAssignableFrom(f.FieldType)) f.SetValue(component, Placeholder(f.FieldType, f.Name, component.transform));
+                }
+        }
+
+        static Object Placeholder(Type type, string name, Transform parent)
+        {
+            if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
+            {
+                if (type.IsAbstract) return null;
+                var go = new GameObject(name);
+                go.transform.SetParent(parent, false);
+                if (type == typeof(GameObject)) return go;
+                return type == typeof(Transform) ? go.transform : go.AddComponent(type);
+            }
+            if (type.IsAbstract || type.GetConstructor(Type.EmptyTypes) == null) return null;
+            var asset = (Object)Activator.CreateInstance(type);
+            asset.name = name;
+            return asset;
+        }
+
+        static object Convert(string text, Type type, Transform parent)
+        {
+            if (type == typeof(string)) return text;
+            if (type == typeof(bool)) return bool.Parse(text);
+            if (type.IsEnum) return Enum.Parse(type, text, true);
+            if (type == typeof(Vector3))
+            {
+                var v = text.Split(',').Select(Number).ToArray();
+                return new Vector3(v[0], v[1], v[2]);
+            }
+            if (type == typeof(Vector2))
+            {
+                var v = text.Split(',').Select(Number).ToArray();
+                return new Vector2(v[0], v[1]);
+            }
+            if (type.IsArray)
+            {
+                var element = type.GetElementType();
+                var items = typeof(Object).IsAssignableFrom(element)
+                    ? Enumerable.Range(0, int.Parse(text)).Select(i => (object)Placeholder(element, element.Name + i, parent)).ToArray()
+                    : text.Split(';').Select(s => Convert(s, element, parent)).ToArray();
+                var array = Array.CreateInstance(element, items.Length);
+                for (int i = 0; i < items.Length; i++) array.SetValue(items[i], i);
+                return array;
+            }
+            if (typeof(Object).IsAssignableFrom(type))
+            {
+                var named = GameObject.Find(text);
+                if (named == null) return Placeholder(type, text, parent);
+                return type == typeof(GameObject) ? named : named.GetComponent(type);
+            }
+            return System.Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
+        }
+
+        static (object target, MemberInfo member, Type type) Resolve(string path)
+        {
+            var names = path.Split('.');
+            var type = GameType(names[0]);
+            object target = type.IsAbstract && type.IsSealed ? null : Find(type);
+            for (int i = 1; i < names.Length - 1; i++)
+            {
+                var (m, mt) = Member(target?.GetType() ?? type, names[i]);
+                target = m is FieldInfo f ? f.GetValue(target) : ((PropertyInfo)m).GetValue(target);
+                type = target?.GetType() ?? mt;
+            }
+            var (last, lastType) = Member(target?.GetType() ?? type, names[^1]);
+            return (target, last, lastType);
+        }
+
+        static (MemberInfo, Type) Member(Type type, string name)
+        {
+            const BindingFlags all = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy;
+            var f = Serialized.Field(type, name);
+            if (f != null) return (f, f.FieldType);
+            var p = type.GetProperty(name, all) ?? throw new ArgumentException("no member " + name + " on " + type.Name);
+            return (p, p.PropertyType);
+        }
+
+        static object Get(object target, MemberInfo m) => m is FieldInfo f ? f.GetValue(target) : ((PropertyInfo)m).GetValue(target);
+
+        /// <summary>A button's click: the public method on the first active component of the class.</summary>
+        static void Press(string spec)
+        {
+            var words = spec.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+            var dot = words[0].LastIndexOf('.');
+            var type = GameType(words[0].Substring(0, dot));
+            var name = words[0].Substring(dot + 1);
+            var args = words.Length > 1 ? words[1].Split(' ', StringSplitOptions.RemoveEmptyEntries) : new string[0];
+            var method = type.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static)
+                .FirstOrDefault(m => m.Name == name && m.GetParameters().Length == args.Length)
+                ?? throw new ArgumentException("no public method " + name + " with " + args.Length + " arguments");
+            var target = method.IsStatic ? null : Find(type);
+            var values = method.GetParameters().Select((p, i) => Convert(args[i], p.ParameterType, null)).ToArray();
+            var result = method.Invoke(target, values);
+            if (result is IEnumerator routine && target is MonoBehaviour mb) mb.StartCoroutine(routine);
+            Engine.Step();
+        }
+
+        /// <summary>Fills an input field's text, a toggle, a slider, a dropdown, or a plain field.</summary>
+        static void Set(string spec)
+        {
+            var words = spec.Split(' ', 2);
+            var text = words.Length > 1 ? words[1] : "";
+            var (target, member, type) = Resolve(words[0]);
+            var widget = Get(target, member);
+            if (widget is Object o && o != null)
+            {
+                var p = new[] { "isOn", "value", "text" }.Select(n => widget.GetType().GetProperty(n)).FirstOrDefault(x => x != null && x.CanWrite);
+                if (p == null) throw new ArgumentException(type.Name + " holds no text, value or isOn");
+                p.SetValue(widget, Convert(text, p.PropertyType, null));
+            }
+            else if (member is FieldInfo f) f.SetValue(target, Convert(text, f.FieldType, null));
+            else ((PropertyInfo)member).SetValue(target, Convert(text, type, null));
+            Engine.Step();
+        }
+
+        /// <summary>Holds a key, an axis (name=value) or an InputManager flag for a number of frames.</summary>
+        static void Key(string spec)
+        {
+            var words = spec.Split(' ');
+            int frames = words.Length > 1 ? int.Parse(words[^1]) : 1;
+            var name = words.Length > 1 ? string.Join(" ", words.Take(words.Length - 1)) : words[0];
+            var eq = name.IndexOf('=');
+            var key = KeyFor(name);
+            for (int i = 0; i < frames; i++)
+            {
+                if (eq > 0) Input.SetAxis(name.Substring(0, eq), Number(name.Substring(eq + 1)));
+                else Input.SetKey(key, true);
+                Engine.Step();
+            }
+            if (eq > 0) Input.SetAxis(name.Substring(0, eq), 0);
+            else Input.SetKey(key, false);
+            Engine.Step();
+        }
+
+        /// <summary>The keyboard key behind an InputManager flag name, else the name itself.</summary>
+        static string KeyFor(string name)
+        {
+            var manager = Game.GetType("InputManager");
+            var keys = manager?.GetField("keys", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)?.GetValue(null) as System.Collections.IDictionary;
+            return keys != null && keys.Contains(name) ? keys[name].ToString() : name;
+        }
+
+        static Type UIStuff => Game.GetType("UIStuff");
+
+        static object Static(string name) => UIStuff?.GetField(name)?.GetValue(null);
+
+        static void Yes()
+        {
+            var panel = Static("yesNoPanel") as GameObject;
+            if (panel == null || !panel.activeInHierarchy) { throw new InvalidOperationException("no yes/no panel is open"); }
+            var setter = Game.GetType("UIStuffSetter");
+            setter.GetMethod("YesAction").Invoke(Find(setter), null);
+            Engine.Step();
+        }
+
+        void Print(string path)
+        {
+            var (target, member, _) = Resolve(path);
+            output.WriteLine(path + " = " + Format(Get(target, member)));
+        }
+
+        static string Format(object value) => value switch
+        {
+            null => "null",
+            Object o when o == null => "null",
+            string s => s,
+            IEnumerable e => "[" + string.Join(", ", e.Cast<object>().Select(Format)) + "]",
+            IFormattable f => f.ToString(null, CultureInfo.InvariantCulture),
+            _ => value.ToString(),
+        };
+
+        static string Text(string field) => Static(field)?.GetType().GetProperty("text")?.GetValue(Static(field)) as string;
+
+        static bool Open(string field) => Static(field) is GameObject g && g != null && g.activeInHierarchy;
+
+        /// <summary>Prints the screen: the scene, the loading text, the notification, the error and yes/no panels.</summary>
+        public void Show()
+        {
+            output.WriteLine("scene: " + SceneManager.GetActiveScene().name);
+            if (Open("loadingPanel")) output.WriteLine("loading: " + Text("loadingState"));
+            if (Static("notification") is Component n && n != null && n.gameObject.activeInHierarchy) output.WriteLine("notification: " + Text("notificationText"));
+            if (Open("errorPanel")) output.WriteLine("error: " + Text("errorTitle") + " | " + Text("errorText"));
+            if (Open("yesNoPanel")) output.WriteLine("prompt: " + Text("yesNoTitle") + " | " + Text("yesNoText"));
+        }
+    }
+}

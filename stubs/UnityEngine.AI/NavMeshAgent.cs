@@ -1,0 +1,81 @@
+// Stand-in for UnityEngine.AI NavMeshAgent: walks straight toward its destination at `speed` units a second each frame (no obstacles), stopping at stoppingDistance; remainingDistance, velocity, isStopped, Warp and ResetPath.
+namespace UnityEngine.AI
+{
+    public class NavMeshAgent : Behaviour
+    {
+        Vector3 target;
+        bool hasTarget, stopped;
+
+        public float speed = 3.5f;
+        public float angularSpeed = 120f;
+        public float acceleration = 8f;
+        public float stoppingDistance;
+        public bool updatePosition = true;
+        public bool updateRotation = true;
+        public Vector3 velocity { get; set; }
+
+        public bool hasPath => hasTarget;
+        public bool pathPending => false;
+        public bool isOnNavMesh => isActiveAndEnabled;
+
+        public Vector3 destination
+        {
+            get => hasTarget ? target : transform.position;
+            set => SetDestination(value);
+        }
+
+        public bool isStopped
+        {
+            get => stopped;
+            set
+            {
+                stopped = value;
+                if (value) velocity = Vector3.zero;
+            }
+        }
+
+        public float remainingDistance => hasTarget ? Vector3.Distance(transform.position, target) : 0f;
+
+        public bool SetDestination(Vector3 target)
+        {
+            if (!isActiveAndEnabled) return false;
+            this.target = target;
+            hasTarget = true;
+            return true;
+        }
+
+        public void ResetPath()
+        {
+            hasTarget = false;
+            velocity = Vector3.zero;
+        }
+
+        public bool Warp(Vector3 newPosition)
+        {
+            transform.position = newPosition;
+            ResetPath();
+            return true;
+        }
+
+        void OnDisable() => ResetPath();
+
+        void Update()
+        {
+            if (!hasTarget || stopped) return;
+            var pos = transform.position;
+            var to = target - pos;
+            float dist = to.magnitude;
+            float step = speed * Time.deltaTime;
+            if (dist <= stoppingDistance || dist < 1e-4f)
+            {
+                velocity = Vector3.zero;
+                return;
+            }
+            var move = to / dist * Mathf.Min(step, dist - stoppingDistance);
+            velocity = Time.deltaTime > 0f ? move / Time.deltaTime : Vector3.zero;
+            if (updatePosition) transform.position = pos + move;
+            var flat = new Vector3(to.x, 0f, to.z);
+            if (updateRotation && flat.sqrMagnitude > 1e-6f) transform.rotation = Quaternion.LookRotation(flat);
+        }
+    }
+}

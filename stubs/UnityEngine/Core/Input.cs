@@ -1,0 +1,92 @@
+// Stand-in for UnityEngine.Input: keys, buttons, axes and the mouse are set by the host (or a test)
+// by name; a key pressed since the last frame counts as down for that one frame.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public enum KeyCode
+    {
+        None, Backspace, Tab, Return, Escape, Space, LeftShift, RightShift, LeftControl, RightControl, LeftAlt,
+        UpArrow, DownArrow, LeftArrow, RightArrow, Alpha0, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7,
+        Alpha8, Alpha9, A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z, F1, F2, F3,
+        F4, F5, F11, F12, Mouse0, Mouse1, Mouse2
+    }
+
+    public static class Input
+    {
+        static readonly HashSet<string> held = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+        static readonly HashSet<string> lastFrame = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+        static readonly HashSet<string> down = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+        static readonly HashSet<string> up = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+        static readonly Dictionary<string, float> axes = new Dictionary<string, float>(StringComparer.OrdinalIgnoreCase);
+        static readonly Dictionary<string, string> buttons = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
+        {
+            ["Jump"] = "Space", ["Cancel"] = "Escape", ["Submit"] = "Return", ["Fire1"] = "Mouse0", ["Fire2"] = "Mouse1"
+        };
+
+        public static Vector3 mousePosition { get; set; }
+        public static Vector2 mouseScrollDelta => new Vector2(0, GetAxis("Mouse ScrollWheel"));
+        public static int touchCount => 0;
+        public static bool anyKey => held.Count > 0;
+        public static bool anyKeyDown => down.Count > 0;
+        public static string inputString { get; set; } = "";
+
+        public static void SetKey(string name, bool pressed)
+        {
+            if (pressed) held.Add(name);
+            else held.Remove(name);
+        }
+        public static void SetAxis(string name, float value) => axes[name] = value;
+
+        internal static void ResetAll()
+        {
+            held.Clear();
+            lastFrame.Clear();
+            down.Clear();
+            up.Clear();
+            axes.Clear();
+            mousePosition = Vector3.zero;
+        }
+
+        internal static void BeginFrame()
+        {
+            down.Clear();
+            up.Clear();
+            down.UnionWith(held.Where(k => !lastFrame.Contains(k)));
+            up.UnionWith(lastFrame.Where(k => !held.Contains(k)));
+        }
+
+        internal static void EndFrame()
+        {
+            lastFrame.Clear();
+            lastFrame.UnionWith(held);
+        }
+
+        static bool In(HashSet<string> set, string name) =>
+            set.Contains(name) || (buttons.TryGetValue(name, out var key) && set.Contains(key));
+
+        public static bool GetKey(KeyCode key) => held.Contains(key.ToString());
+        public static bool GetKeyDown(KeyCode key) => down.Contains(key.ToString());
+        public static bool GetKeyUp(KeyCode key) => up.Contains(key.ToString());
+        public static bool GetKey(string name) => held.Contains(name);
+        public static bool GetKeyDown(string name) => down.Contains(name);
+        public static bool GetKeyUp(string name) => up.Contains(name);
+        public static bool GetButton(string name) => In(held, name);
+        public static bool GetButtonDown(string name) => In(down, name);
+        public static bool GetButtonUp(string name) => In(up, name);
+        public static bool GetMouseButton(int button) => held.Contains("Mouse" + button);
+        public static bool GetMouseButtonDown(int button) => down.Contains("Mouse" + button);
+        public static bool GetMouseButtonUp(int button) => up.Contains("Mouse" + button);
+
+        public static float GetAxis(string name)
+        {
+            if (axes.TryGetValue(name, out var v)) return v;
+            if (name == "Horizontal") return (held.Contains("D") ? 1 : 0) - (held.Contains("A") ? 1 : 0);
+            if (name == "Vertical") return (held.Contains("W") ? 1 : 0) - (held.Contains("S") ? 1 : 0);
+            return 0f;
+        }
+        public static float GetAxisRaw(string name) => Mathf.Round(GetAxis(name));
+    }
+}

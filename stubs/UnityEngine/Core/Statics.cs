@@ -1,0 +1,228 @@
+// Stand-in for Unity's static services: Time (virtual, frame-stepped), Application (Quit and OpenURL
+// are recorded), Debug (printed, and raised through Application.logMessageReceived), Cursor, Screen,
+// SystemInfo and PlayerPrefs (kept in a file whose path is the PLAYERPREFS_PATH setting).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public static class Time
+    {
+        static double elapsed, realtime;
+        public static float deltaTime { get; private set; }
+        public static float unscaledDeltaTime { get; private set; }
+        public static float fixedDeltaTime { get => deltaTime; set { } }
+        public static float timeScale { get; set; } = 1f;
+        public static float time => (float)elapsed;
+        public static double timeAsDouble => elapsed;
+        public static float unscaledTime => (float)realtime;
+        public static float realtimeSinceStartup => (float)realtime;
+        public static int frameCount { get; private set; }
+
+        internal static void Reset(float frame)
+        {
+            elapsed = realtime = 0;
+            frameCount = 0;
+            timeScale = 1f;
+            deltaTime = frame;
+            unscaledDeltaTime = frame;
+        }
+
+        internal static void Advance(float frame)
+        {
+            unscaledDeltaTime = frame;
+            deltaTime = frame * timeScale;
+            elapsed += deltaTime;
+            realtime += frame;
+            frameCount++;
+        }
+    }
+
+    public enum RuntimePlatform
+    {
+        OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11,
+        LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17, PS4 = 25, XboxOne = 27, tvOS = 31, Switch = 32,
+        Stadia = 34, PS5 = 44
+    }
+
+    public enum LogType { Error, Assert, Warning, Log, Exception }
+
+    public static class Application
+    {
+        public static readonly List<string> openedUrls = new List<string>();
+        public static int quitCount;
+        public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
+        public static bool isPlaying => true;
+        public static bool isEditor => false;
+        public static bool isFocused => true;
+        public static bool isMobilePlatform => false;
+        public static bool runInBackground { get; set; }
+        public static int targetFrameRate { get; set; } = -1;
+        public static string version => "1.0";
+        public static string persistentDataPath =>
+            Environment.GetEnvironmentVariable("PERSISTENT_DATA_PATH") ?? Path.Combine(Path.GetTempPath(), "game-data");
+        public static string dataPath => AppContext.BaseDirectory;
+        public delegate void LogCallback(string condition, string stackTrace, LogType type);
+        public static event LogCallback logMessageReceived;
+        public static event Action quitting;
+
+        public static void Quit()
+        {
+            quitCount++;
+            quitting?.Invoke();
+        }
+        public static void Quit(int exitCode) => Quit();
+        public static void OpenURL(string url) => openedUrls.Add(url);
+
+        internal static void Log(string message, string stack, LogType type) => logMessageReceived?.Invoke(message, stack, type);
+    }
+
+    public static class Debug
+    {
+        public static bool isDebugBuild => false;
+        public static bool Quiet { get; set; } = Environment.GetEnvironmentVariable("UNITY_LOG") == "off";
+
+        static void Write(LogType type, object message, string stack = "")
+        {
+            var text = message?.ToString() ?? "Null";
+            if (!Quiet) Console.Error.WriteLine("[" + type + "] " + text);
+            Application.Log(text, stack, type);
+        }
+
+        public static void Log(object message) => Write(LogType.Log, message);
+        public static void Log(object message, Object context) => Write(LogType.Log, message);
+        public static void LogWarning(object message) => Write(LogType.Warning, message);
+        public static void LogWarning(object message, Object context) => Write(LogType.Warning, message);
+        public static void LogError(object message) => Write(LogType.Error, message);
+        public static void LogError(object message, Object context) => Write(LogType.Error, message);
+        public static void LogException(Exception e) => Write(LogType.Exception, e.GetType().Name + ": " + e.Message, e.StackTrace);
+        public static void LogException(Exception e, Object context) => LogException(e);
+        public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
+        public static void LogErrorFormat(string format, params object[] args) => LogError(string.Format(format, args));
+        public static void LogWarningFormat(string format, params object[] args) => LogWarning(string.Format(format, args));
+        public static void DrawLine(Vector3 start, Vector3 end, Color color = default, float duration = 0) { }
+        public static void DrawRay(Vector3 start, Vector3 dir, Color color = default, float duration = 0) { }
+    }
+
+    public enum CursorLockMode { None, Locked, Confined }
+
+    public static class Cursor
+    {
+        public static CursorLockMode lockState { get; set; }
+        public static bool visible { get; set; } = true;
+    }
+
+    public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
+
+    public struct Resolution
+    {
+        public int width, height;
+        public RefreshRate refreshRateRatio;
+        public int refreshRate => (int)refreshRateRatio.value;
+        public override string ToString() => width + " x " + height + " @ " + refreshRate + "Hz";
+    }
+
+    public struct RefreshRate
+    {
+        public uint numerator, denominator;
+        public double value => denominator == 0 ? 0 : (double)numerator / denominator;
+    }
+
+    public static class Screen
+    {
+        public static int width { get; private set; } = 1920;
+        public static int height { get; private set; } = 1080;
+        public static float dpi => 96f;
+        public static bool fullScreen { get; set; } = true;
+        public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.FullScreenWindow;
+        public static int sleepTimeout { get; set; }
+        public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRateRatio = new RefreshRate { numerator = 60, denominator = 1 } };
+        public static Resolution[] resolutions => new[] { new Resolution { width = 1280, height = 720 }, new Resolution { width = 1920, height = 1080 } };
+
+        public static void SetResolution(int w, int h, bool fullscreen)
+        {
+            width = w;
+            height = h;
+            fullScreen = fullscreen;
+        }
+        public static void SetResolution(int w, int h, FullScreenMode mode)
+        {
+            SetResolution(w, h, mode != FullScreenMode.Windowed);
+            fullScreenMode = mode;
+        }
+        public static void SetResolution(int w, int h, FullScreenMode mode, RefreshRate rate) => SetResolution(w, h, mode);
+    }
+
+    public static class SystemInfo
+    {
+        public static string deviceUniqueIdentifier =>
+            Environment.GetEnvironmentVariable("DEVICE_ID") ?? Environment.MachineName.ToLowerInvariant();
+        public static string deviceModel => "Linux PC";
+        public static string deviceName => Environment.MachineName;
+        public static string operatingSystem => Environment.OSVersion.ToString();
+        public static int systemMemorySize => 8192;
+        public static int graphicsMemorySize => 2048;
+    }
+
+    public static class PlayerPrefs
+    {
+        static Dictionary<string, string> values;
+
+        static string FilePath =>
+            Environment.GetEnvironmentVariable("PLAYERPREFS_PATH") ?? Path.Combine(Application.persistentDataPath, "playerprefs.txt");
+
+        static Dictionary<string, string> Values
+        {
+            get
+            {
+                if (values != null) return values;
+                values = new Dictionary<string, string>();
+                if (File.Exists(FilePath))
+                    foreach (var line in File.ReadAllLines(FilePath))
+                    {
+                        var tab = line.IndexOf('\t');
+                        if (tab > 0) values[Unescape(line.Substring(0, tab))] = Unescape(line.Substring(tab + 1));
+                    }
+                return values;
+            }
+        }
+
+        static string Escape(string s) => s.Replace("\\", "\\\\").Replace("\t", "\\t").Replace("\n", "\\n");
+        static string Unescape(string s) => s.Replace("\\n", "\n").Replace("\\t", "\t").Replace("\\\\", "\\");
+
+        public static void Reload() => values = null;
+
+        public static void Save()
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(FilePath)));
+            File.WriteAllLines(FilePath, Values.Select(p => Escape(p.Key) + "\t" + Escape(p.Value)));
+        }
+
+        static void Set(string key, string value)
+        {
+            Values[key] = value;
+            Save();
+        }
+
+        public static bool HasKey(string key) => Values.ContainsKey(key);
+        public static void DeleteKey(string key)
+        {
+            if (Values.Remove(key)) Save();
+        }
+        public static void DeleteAll()
+        {
+            Values.Clear();
+            Save();
+        }
+        public static void SetInt(string key, int value) => Set(key, value.ToString(System.Globalization.CultureInfo.InvariantCulture));
+        public static void SetFloat(string key, float value) => Set(key, value.ToString("R", System.Globalization.CultureInfo.InvariantCulture));
+        public static void SetString(string key, string value) => Set(key, value ?? "");
+        public static int GetInt(string key, int defaultValue = 0) =>
+            Values.TryGetValue(key, out var v) && int.TryParse(v, System.Globalization.NumberStyles.Integer, System.Globalization.CultureInfo.InvariantCulture, out var i) ? i : defaultValue;
+        public static float GetFloat(string key, float defaultValue = 0f) =>
+            Values.TryGetValue(key, out var v) && float.TryParse(v, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var f) ? f : defaultValue;
+        public static string GetString(string key, string defaultValue = "") => Values.TryGetValue(key, out var v) ? v : defaultValue;
+    }
+}
