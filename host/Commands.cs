@@ -231,13 +231,14 @@ namespace Host
             Engine.Step();
         }
 
-        /// <summary>The keyboard key behind an InputManager flag name, else the name itself.</summary>
-        static string KeyFor(string name)
+        /// <summary>The keyboard key behind each InputManager flag (InputManager reads these keys).</summary>
+        static readonly System.Collections.Generic.Dictionary<string, string> Flags = new System.Collections.Generic.Dictionary<string, string>
         {
-            var manager = Game.GetType("InputManager");
-            var keys = manager?.GetField("keys", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)?.GetValue(null) as System.Collections.IDictionary;
-            return keys != null && keys.Contains(name) ? keys[name].ToString() : name;
-        }
+            ["forward"] = "W", ["backward"] = "S", ["left"] = "A", ["right"] = "D", ["run"] = "LeftShift", ["jump"] = "Space",
+            ["horn"] = "H", ["use"] = "E", ["pause"] = "P", ["inventory"] = "Tab", ["switchWeapons"] = "Q"
+        };
+
+        static string KeyFor(string name) => Flags.TryGetValue(name, out var key) ? key : name;
 
         static Type UIStuff => Game.GetType("UIStuff");
 

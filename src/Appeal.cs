@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using TMPro;
 using UnityEngine.Networking;
-using CryptSharp.Crypter;
+using static CryptSharp.Crypter;
 using System.Linq;
 
 /// <summary>

@@ -479,6 +479,7 @@ public class CharacterCustomizationHandler : MonoBehaviour
         {
             case "black":
                 return Color.black;
+            case "gray":
             case "grey":
                 return Color.grey;
             case "white":

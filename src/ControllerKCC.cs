@@ -21,7 +21,7 @@ public class ControllerKCC : NetworkBehaviour
     /// percent.
     /// </summary>
     [Networked]
-    private float energy { get; set; }
+    public float energy { get; set; }
     public float energyConsumptionSpeed;
     public float energyRegenSpeed;
     Animation energyBarAnimation;

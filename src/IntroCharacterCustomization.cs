@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Rendering.Universal;
 using UnityEngine.Networking;
-using CryptSharp.Crypter;
+using static CryptSharp.Crypter;
 
 /// <summary>
 /// Drives the intro customization. Every choice is applied to four copies of the character:

@@ -79,15 +79,15 @@ public class Moderation : MonoBehaviour
         string hashedUsername;
         if (Debug.isDebugBuild == true && Application.platform != RuntimePlatform.WindowsEditor)
         {
-            hashedUsername = CryptSharp.Crypter.Blowfish.Crypt(AccountInfo.username.ToUpper() + "DEBUG_PEPPER_PLACEHOLDER", "DEBUG_BCRYPT_SALT_PLACEHOLDER");
+            hashedUsername = CryptSharp.Crypter.Blowfish.Crypt(AccountInfo.username.ToUpper() + "DEBUG_PEPPER_PLACEHOLDER", "$2a$10$DEBUGSALTPLACEHOLDER00");
         }
         else if (Application.platform != RuntimePlatform.Android)
         {
-            hashedUsername = CryptSharp.Crypter.Blowfish.Crypt(SystemInfo.deviceUniqueIdentifier + "DEVICE_PEPPER_PLACEHOLDER", "DEVICE_BCRYPT_SALT_PLACEHOLDER");
+            hashedUsername = CryptSharp.Crypter.Blowfish.Crypt(SystemInfo.deviceUniqueIdentifier + "DEVICE_PEPPER_PLACEHOLDER", "$2a$07$DEVICESALTPLACEHOLDER0");
         }
         else
         {
-            hashedUsername = CryptSharp.Crypter.Blowfish.Crypt(SystemInfo.deviceUniqueIdentifier + "DEVICE_PEPPER_PLACEHOLDER", "DEVICE_BCRYPT_SALT_PLACEHOLDER");
+            hashedUsername = CryptSharp.Crypter.Blowfish.Crypt(SystemInfo.deviceUniqueIdentifier + "DEVICE_PEPPER_PLACEHOLDER", "$2a$07$DEVICESALTPLACEHOLDER0");
         }
         currentForm = new WWWForm();
         currentForm.AddField("device_id", hashedUsername);
@@ -175,15 +175,15 @@ public class Moderation : MonoBehaviour
         string hashedUsername;
         if (Debug.isDebugBuild == true && Application.platform != RuntimePlatform.WindowsEditor)
         {
-            hashedUsername = CryptSharp.Crypter.Blowfish.Crypt(AccountInfo.username.ToUpper() + "DEBUG_PEPPER_PLACEHOLDER", "DEBUG_BCRYPT_SALT_PLACEHOLDER");
+            hashedUsername = CryptSharp.Crypter.Blowfish.Crypt(AccountInfo.username.ToUpper() + "DEBUG_PEPPER_PLACEHOLDER", "$2a$10$DEBUGSALTPLACEHOLDER00");
         }
         else if (Application.platform != RuntimePlatform.Android)
         {
-            hashedUsername = CryptSharp.Crypter.Blowfish.Crypt(SystemInfo.deviceUniqueIdentifier + "DEVICE_PEPPER_PLACEHOLDER", "DEVICE_BCRYPT_SALT_PLACEHOLDER");
+            hashedUsername = CryptSharp.Crypter.Blowfish.Crypt(SystemInfo.deviceUniqueIdentifier + "DEVICE_PEPPER_PLACEHOLDER", "$2a$07$DEVICESALTPLACEHOLDER0");
         }
         else
         {
-            hashedUsername = CryptSharp.Crypter.Blowfish.Crypt(SystemInfo.deviceUniqueIdentifier + "DEVICE_PEPPER_PLACEHOLDER", "DEVICE_BCRYPT_SALT_PLACEHOLDER");
+            hashedUsername = CryptSharp.Crypter.Blowfish.Crypt(SystemInfo.deviceUniqueIdentifier + "DEVICE_PEPPER_PLACEHOLDER", "$2a$07$DEVICESALTPLACEHOLDER0");
         }
         currentForm = new WWWForm();
         currentForm.AddField("device_id", hashedUsername);

@@ -382,7 +382,7 @@ public class NetManager : MonoBehaviour
         return false;
     }
 
-    public async Task LoadLevel(int sceneName, StartGameArgs game = default, bool lobby = false, bool menu = false)
+    public async Task LoadLevel(int sceneName, StartGameArgs game = default, bool lobby = false, bool menu = false, bool init = true)
     {
         if (menu)
         {
@@ -399,12 +399,12 @@ public class NetManager : MonoBehaviour
             return;
         }
 
-        SpawnTheNetRunner();
+        if (init) SpawnTheNetRunner();
 
         CommonVars.netRunner.ProvideInput = true;
 
         // Shutdown the current Network Runner because we are connecting to somewhere new.
-        if (CommonVars.netRunner.IsConnectedToServer)
+        if (init && CommonVars.netRunner.IsConnectedToServer)
         {
             // Runs on the newly spawned runner, so after SpawnTheNetRunner it is normally not
             // connected.

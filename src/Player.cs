@@ -12,15 +12,15 @@ using UnityEngine.Localization.Settings;
 public class Player : NetworkBehaviour, IPlayerLeft, IDespawned
 {
     public PlayerRef myRef;
-    [Networked] private int score { get; set; }
+    [Networked] public int score { get; set; }
     public static Player Local { get; set; }
-    [Networked, Capacity(20)] private string username { get; set; }
+    [Networked, Capacity(20)] public string username { get; set; }
     [Networked, Capacity(10)] private string rank { get; set; }
-    [Networked] private float hp { get; set; }
+    [Networked] public float hp { get; set; }
     [SerializeField] private GameObject playerScoreboardName;
     [SerializeField] private GameObject gemEffect;
     [SerializeField] private Text usernameText;
-    [Networked] private bool gameStarted { get; set; }
+    [Networked] public bool gameStarted { get; set; }
     [SerializeField] private Text rankText;
     [Networked, Capacity(100)] private string avatar { get; set; }
     [Networked] private int pfp { get; set; }
@@ -56,7 +56,7 @@ public class Player : NetworkBehaviour, IPlayerLeft, IDespawned
     public Transform myCamera;
     [Networked, Capacity(64)] public string inAVehicle { get; set; }
     [Networked, Capacity(64)] private string whoseVehicle { get; set; }
-    [Networked] private int myPassengerNum { get; set; }
+    [Networked] public int myPassengerNum { get; set; }
     private float temp;
     private Rigidbody myBody;
     private Vector3 teleportPos;
@@ -281,7 +281,7 @@ public class Player : NetworkBehaviour, IPlayerLeft, IDespawned
         }
         else
         {
-            scoreboardName.transform.Find("Profile Picture").GetComponent<Text>().text = "<color=red>E</color>";
+            scoreboardName.transform.Find("Rank").GetComponent<Text>().text = "<color=red>E</color>";
         }
         UIStuff.SetCorrectFontFor(UIStuff.playersListText, true);
         gameReadyCountdown = gameReadyCountdownNum;

@@ -42,7 +42,7 @@ namespace UnityEngine
         static int nextSceneHandle = 1, inFlight;
         static bool inFrame;
 
-        public const int DontDestroyScene = -1;
+        public const int DontDestroyScene = -1, PrefabScene = -2;
         internal static int ActiveSceneHandle;
         internal static int Building;
 
@@ -54,6 +54,11 @@ namespace UnityEngine
 
         public static void Reset()
         {
+            foreach (var go in objects)
+            {
+                go.destroyed = true;
+                foreach (var c in go.components) c.destroyed = true;
+            }
             objects.Clear();
             coroutines.Clear();
             invokes.Clear();
@@ -67,6 +72,7 @@ namespace UnityEngine
             Time.Reset(FrameTime);
             Input.ResetAll();
             scenes[DontDestroyScene] = new SceneInfo { handle = DontDestroyScene, name = "DontDestroyOnLoad", buildIndex = -1, isLoaded = true };
+            scenes[PrefabScene] = new SceneInfo { handle = PrefabScene, name = "Prefabs", buildIndex = -1 };
             ActiveSceneHandle = nextSceneHandle++;
             scenes[ActiveSceneHandle] = new SceneInfo { handle = ActiveSceneHandle, name = "", path = "", buildIndex = -1, isLoaded = true };
         }
@@ -85,7 +91,14 @@ namespace UnityEngine
             Building++;
             try { builder(); }
             finally { Building--; }
-            foreach (var go in objects.Where(g => g.transform.parent == null).ToList()) Activate(go);
+            foreach (var go in LiveObjects().Where(g => g.transform.parent == null)) Activate(go);
+        }
+
+        /// <summary>Keeps a root object as a prefab asset: outside every scene, never awoken, cloned by Instantiate.</summary>
+        public static GameObject Prefab(GameObject go)
+        {
+            go.sceneHandle = PrefabScene;
+            return go;
         }
 
         internal static void Register(GameObject go) => objects.Add(go);
@@ -457,9 +470,9 @@ namespace UnityEngine
 
         static void LoadNow(SceneInfo template, AsyncOperation op)
         {
-            foreach (var go in objects.Where(g => g.transform.parent == null && g.scene.handle != DontDestroyScene).ToList())
+            foreach (var go in objects.Where(g => g.transform.parent == null && g.scene.handle > 0).ToList())
                 DestroyNow(go);
-            foreach (var old in scenes.Values.Where(s => s.handle != DontDestroyScene).ToList()) scenes.Remove(old.handle);
+            foreach (var old in scenes.Values.Where(s => s.handle > 0).ToList()) scenes.Remove(old.handle);
             var scene = new SceneInfo { handle = nextSceneHandle++, name = template.name, path = template.path, buildIndex = template.buildIndex, builder = template.builder, isLoaded = true };
             scenes[scene.handle] = scene;
             ActiveSceneHandle = scene.handle;

@@ -74,7 +74,7 @@ namespace UnityEngine
         {
             if (typeof(Transform).IsAssignableFrom(type))
             {
-                if (type == typeof(RectTransform) && !(t is RectTransform)) { var rt = new RectTransform(); rt.CopyFrom(t); ReplaceTransform(rt); }
+                if (type == typeof(RectTransform) && !(t is RectTransform)) { var rt = new RectTransform(); rt.TakeOver(t); ReplaceTransform(rt); }
                 return t;
             }
             var c = (Component)Activator.CreateInstance(type, true);

@@ -226,3 +226,13 @@ namespace UnityEngine
         public static string GetString(string key, string defaultValue = "") => Values.TryGetValue(key, out var v) ? v : defaultValue;
     }
 }
+
+namespace UnityEngine
+{
+    public enum SystemLanguage { English, Persian, Russian, Thai, Unknown }
+
+    public static class GUIUtility
+    {
+        public static string systemCopyBuffer { get; set; } = "";
+    }
+}

@@ -17,6 +17,17 @@ namespace UnityEngine
         public Vector3 localScale { get; set; } = Vector3.one;
         public bool hasChanged { get; set; }
 
+        /// <summary>Takes the place of another transform in the hierarchy (a RectTransform replacing a Transform).</summary>
+        internal void TakeOver(Transform old)
+        {
+            CopyFrom(old);
+            parentTransform = old.parentTransform;
+            if (parentTransform != null) parentTransform.children[parentTransform.children.IndexOf(old)] = this;
+            children.AddRange(old.children);
+            foreach (var c in children) c.parentTransform = this;
+            old.children.Clear();
+        }
+
         internal void CopyFrom(Transform other)
         {
             localPosition = other.localPosition;

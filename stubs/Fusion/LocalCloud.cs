@@ -1,0 +1,60 @@
+// Stand-in for Photon Fusion's cloud (LocalCloud): the in-process list of sessions that runners create and join; tests and the host can fill it and set failures.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Fusion.Photon.Realtime;
+using Fusion.Sockets;
+
+namespace Fusion
+{
+    public static class LocalCloud
+    {
+        public static readonly List<SessionInfo> Sessions = new List<SessionInfo>();
+
+        // Photon's region codes; another FixedRegion gives ShutdownReason.InvalidRegion. An empty one means the best region.
+        public static readonly List<string> Regions = new List<string>
+            { "asia", "au", "cae", "cn", "eu", "hk", "in", "jp", "kr", "sa", "tr", "uae", "us", "usw", "ussc", "za" };
+        public static string BestRegion = "eu";
+
+        // Seconds GetPlayerRtt reports.
+        public static double RoundTripTime = 0.05;
+
+        // The next StartGame/JoinSessionLobby fails with this reason (used once).
+        public static ShutdownReason? FailNextStart;
+
+        // The next client connection fails: OnConnectFailed is raised and StartGame fails with ConnectionRefused (used once).
+        public static NetConnectFailedReason? FailNextConnect;
+
+        // Custom authentication: null accepts everyone; otherwise a false answer fails the start with CustomAuthenticationFailed.
+        public static Func<AuthenticationValues, bool> Authenticate;
+
+        // Sessions created with no custom lobby go to the default lobby of their game mode.
+        public static string DefaultLobby(GameMode mode) => mode == GameMode.Shared ? "Shared" : "ClientServer";
+
+        // A session other peers hold (playerCount remote players, the first of them master).
+        public static SessionInfo AddSession(string name, int playerCount, int maxPlayers, string lobby, string region = "eu")
+        {
+            var s = new SessionInfo { Name = name, PlayerCount = playerCount, MaxPlayers = maxPlayers, Lobby = lobby, Region = region };
+            s.nextPlayerId = playerCount + 1;
+            s.masterClient = playerCount > 0 ? PlayerRef.FromIndex(1) : PlayerRef.None;
+            Sessions.Add(s);
+            return s;
+        }
+
+        public static SessionInfo Find(string name, string region) =>
+            Sessions.FirstOrDefault(s => s.Name == name && s.Region == region);
+
+        public static List<SessionInfo> List(string lobby, string region) =>
+            Sessions.Where(s => s.IsVisible && s.Lobby == lobby && s.Region == region).Select(s => s.Snapshot()).ToList();
+
+        public static void Reset()
+        {
+            Sessions.Clear();
+            FailNextStart = null;
+            FailNextConnect = null;
+            Authenticate = null;
+            RoundTripTime = 0.05;
+            BestRegion = "eu";
+        }
+    }
+}
