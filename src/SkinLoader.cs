@@ -95,11 +95,8 @@ public class SkinLoader : MonoBehaviour
         if (settingNewAvatar)
         {
             settingNewAvatar = false;
-            if (avatarShowcaseAvatar)
-            {
-                UIStuff.ShowNotification("Avatar loaded.");
-            }
-            else
+            // A showcase preview is only shown; the player's own new avatar is saved.
+            if (!avatarShowcaseAvatar)
             {
                 GetComponent<MenuSkin>().AvatarValid();
             }

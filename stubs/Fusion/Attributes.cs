@@ -14,10 +14,10 @@ namespace Fusion
     }
 
     [Flags]
-    public enum RpcSources { StateAuthority = 1, InputAuthority = 2, Proxies = 4, All = 7 }
+    public enum RpcSources { All = 7 }
 
     [Flags]
-    public enum RpcTargets { StateAuthority = 1, InputAuthority = 2, Proxies = 4, All = 7 }
+    public enum RpcTargets { All = 7 }
 
     [AttributeUsage(AttributeTargets.Method)]
     public class RpcAttribute : Attribute
@@ -33,8 +33,6 @@ namespace Fusion
         PlayerRef source;
         bool hasSource;
 
-        public static RpcInfo FromSource(PlayerRef source) => new RpcInfo { Source = source };
-
         // A default RpcInfo (the caller's `info = default`) comes from the local player, as the call runs locally.
         public PlayerRef Source
         {
@@ -42,7 +40,6 @@ namespace Fusion
             set { source = value; hasSource = true; }
         }
 
-        public bool IsInvokeLocal => !hasSource || source == NetworkRunner.CurrentLocalPlayer;
         public override string ToString() => $"[RpcInfo: Source={Source}]";
     }
 }

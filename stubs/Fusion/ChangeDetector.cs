@@ -7,7 +7,7 @@ namespace Fusion
 {
     public sealed class ChangeDetector
     {
-        public enum Source { SimulationState, SnapshotFrom, SnapshotTo }
+        public enum Source { SimulationState }
 
         static readonly Dictionary<Type, PropertyInfo[]> cache = new Dictionary<Type, PropertyInfo[]>();
 

@@ -3,7 +3,7 @@ namespace Fusion
 {
     public enum GameMode { Single = 1, Shared, Server, Host, Client, AutoHostOrClient }
 
-    public enum SessionLobby { Invalid = -1, ClientServer = 0, Shared, Custom }
+    public enum SessionLobby { ClientServer = 0, Shared, Custom }
 
     public enum ShutdownReason
     {

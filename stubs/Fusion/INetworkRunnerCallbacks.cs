@@ -32,7 +32,6 @@ namespace Fusion
     {
         public class ConnectRequest
         {
-            public NetAddress RemoteAddress { get; internal set; }
         }
     }
 

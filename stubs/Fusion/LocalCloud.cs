@@ -31,16 +31,6 @@ namespace Fusion
         // Sessions created with no custom lobby go to the default lobby of their game mode.
         public static string DefaultLobby(GameMode mode) => mode == GameMode.Shared ? "Shared" : "ClientServer";
 
-        // A session other peers hold (playerCount remote players, the first of them master).
-        public static SessionInfo AddSession(string name, int playerCount, int maxPlayers, string lobby, string region = "eu")
-        {
-            var s = new SessionInfo { Name = name, PlayerCount = playerCount, MaxPlayers = maxPlayers, Lobby = lobby, Region = region };
-            s.nextPlayerId = playerCount + 1;
-            s.masterClient = playerCount > 0 ? PlayerRef.FromIndex(1) : PlayerRef.None;
-            Sessions.Add(s);
-            return s;
-        }
-
         public static SessionInfo Find(string name, string region) =>
             Sessions.FirstOrDefault(s => s.Name == name && s.Region == region);
 

@@ -20,11 +20,7 @@ namespace Fusion
 
     public abstract class NetworkBehaviour : SimulationBehaviour, ISpawned, IDespawned
     {
-        public NetworkId Id => Object != null ? Object.Id : default;
-        public bool HasStateAuthority => Object != null && Object.HasStateAuthority;
         public bool HasInputAuthority => Object != null && Object.HasInputAuthority;
-        public PlayerRef StateAuthority => Object != null ? Object.StateAuthority : PlayerRef.None;
-        public PlayerRef InputAuthority => Object != null ? Object.InputAuthority : PlayerRef.None;
 
         public virtual void Spawned() { }
         public virtual void Despawned(NetworkRunner runner, bool hasState) { }

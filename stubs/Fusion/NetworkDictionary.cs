@@ -19,10 +19,7 @@ namespace Fusion
 
         Dictionary<K, V> Map => map ?? throw new InvalidOperationException("NetworkDictionary was not created with a capacity");
 
-        public int Capacity => capacity;
         public int Count => map?.Count ?? 0;
-
-        public V this[K key] { get => Get(key); set => Set(key, value); }
 
         public V Get(K key) => Map.TryGetValue(key, out var v) ? v : throw new KeyNotFoundException($"Key {key} not in NetworkDictionary");
 
@@ -45,18 +42,6 @@ namespace Fusion
             map.Add(key, value);
             return true;
         }
-
-        public bool Remove(K key) => map != null && map.Remove(key);
-
-        public bool Remove(K key, out V value)
-        {
-            if (map == null) { value = default; return false; }
-            return map.Remove(key, out value);
-        }
-
-        public bool ContainsKey(K key) => map != null && map.ContainsKey(key);
-        public bool ContainsValue(V value) => map != null && map.ContainsValue(value);
-        public void Clear() => map?.Clear();
 
         public IEnumerator<KeyValuePair<K, V>> GetEnumerator() =>
             (map ?? new Dictionary<K, V>()).GetEnumerator();

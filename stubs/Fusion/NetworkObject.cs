@@ -17,7 +17,6 @@ namespace Fusion
 
         public bool HasInputAuthority => IsLocal(InputAuthority);
         public bool HasStateAuthority => IsLocal(StateAuthority);
-        public bool IsProxy => !HasStateAuthority && !HasInputAuthority;
 
         bool IsLocal(PlayerRef player) => Runner != null && Runner.IsRunning && player.IsRealPlayer && player == Runner.LocalPlayer;
 

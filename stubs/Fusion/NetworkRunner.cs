@@ -58,11 +58,6 @@ namespace Fusion
                 if (c != null && !added.Contains(c)) added.Add(c);
         }
 
-        public void RemoveCallbacks(params INetworkRunnerCallbacks[] callbacks)
-        {
-            foreach (var c in callbacks) added.Remove(c);
-        }
-
         // Callbacks registered with AddCallbacks plus the ones on the runner's own GameObject.
         List<INetworkRunnerCallbacks> Callbacks()
         {
@@ -375,19 +370,8 @@ namespace Fusion
         public NetworkObject Spawn(NetworkObject prefab, Vector3? position = null, Quaternion? rotation = null, PlayerRef? inputAuthority = null) =>
             SpawnCore(prefab, position, rotation, inputAuthority ?? PlayerRef.None, LocalPlayer);
 
-        public NetworkObject Spawn(GameObject prefab, Vector3? position = null, Quaternion? rotation = null, PlayerRef? inputAuthority = null)
-        {
-            if (prefab == null) throw new ArgumentNullException(nameof(prefab));
-            var spawned = SpawnCore(prefab.transform, position, rotation, inputAuthority ?? PlayerRef.None, LocalPlayer);
-            return spawned != null ? spawned.GetComponent<NetworkObject>() : null;
-        }
-
         public T Spawn<T>(T prefab, Vector3? position = null, Quaternion? rotation = null, PlayerRef? inputAuthority = null) where T : SimulationBehaviour =>
             SpawnCore(prefab, position, rotation, inputAuthority ?? PlayerRef.None, LocalPlayer);
-
-        // What another peer spawned: the given player holds input and state authority (tests use it for remote players).
-        public T SpawnRemote<T>(T prefab, PlayerRef owner, Vector3? position = null, Quaternion? rotation = null) where T : Component =>
-            SpawnCore(prefab, position, rotation, owner, owner);
 
         T SpawnCore<T>(T prefab, Vector3? position, Quaternion? rotation, PlayerRef input, PlayerRef state) where T : Component
         {
@@ -470,36 +454,6 @@ namespace Fusion
 
         public void SetPlayerObject(PlayerRef player, NetworkObject networkObject) => playerObjects[player] = networkObject;
 
-        public NetworkObject GetPlayerObject(PlayerRef player) => playerObjects.TryGetValue(player, out var no) ? no : null;
-
         // ---- other peers (tests and the host stand in for them) ----
-
-        // Another peer joins this runner's session: OnPlayerJoined is raised and its PlayerRef returned.
-        public PlayerRef JoinRemotePlayer()
-        {
-            if (!IsRunning) throw new InvalidOperationException("The runner is not running");
-            var player = PlayerRef.FromIndex(session.nextPlayerId++);
-            session.PlayerCount++;
-            players.Add(player);
-            Invoke(c => c.OnPlayerJoined(this, player));
-            return player;
-        }
-
-        // A peer leaves: objects it had state authority over lose it, IPlayerLeft runs on spawned behaviours, then OnPlayerLeft.
-        public void LeaveRemotePlayer(PlayerRef player)
-        {
-            if (!IsRunning || player == LocalPlayer || !players.Remove(player)) return;
-            session.PlayerCount--;
-            if (session.masterClient == player) session.masterClient = players.FirstOrDefault();
-            foreach (var no in objects.ToArray())
-            {
-                if (no == null || !no.IsValid) continue;
-                foreach (var b in no.behaviours.ToArray())
-                    if (b is IPlayerLeft left && no.IsValid) Try(() => left.PlayerLeft(player));
-            }
-            foreach (var no in objects.ToArray())
-                if (no != null && no.StateAuthority == player) no.StateAuthority = GameMode == GameMode.Shared ? PlayerRef.None : LocalPlayer;
-            Invoke(c => c.OnPlayerLeft(this, player));
-        }
     }
 }

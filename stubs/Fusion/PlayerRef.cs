@@ -11,11 +11,7 @@ namespace Fusion
 
         public static PlayerRef None => default;
         public static PlayerRef FromIndex(int playerId) => new PlayerRef(playerId);
-        public static PlayerRef FromEncoded(int encoded) => new PlayerRef(encoded);
 
-        public int RawEncoded => raw;
-        public int PlayerId => raw;
-        public bool IsNone => raw == 0;
         public bool IsRealPlayer => raw > 0;
 
         public bool Equals(PlayerRef other) => raw == other.raw;
@@ -32,12 +28,9 @@ namespace Fusion
 
         public NetworkId(uint raw) { Raw = raw; }
 
-        public bool IsValid => Raw != 0;
         public bool Equals(NetworkId other) => Raw == other.Raw;
         public override bool Equals(object obj) => obj is NetworkId n && n.Raw == Raw;
         public override int GetHashCode() => (int)Raw;
-        public static bool operator ==(NetworkId a, NetworkId b) => a.Raw == b.Raw;
-        public static bool operator !=(NetworkId a, NetworkId b) => a.Raw != b.Raw;
         public override string ToString() => $"[Id:{Raw}]";
     }
 }

@@ -20,8 +20,6 @@ namespace Fusion
         public bool Equals(SceneRef other) => indexPlusOne == other.indexPlusOne && path == other.path;
         public override bool Equals(object obj) => obj is SceneRef s && Equals(s);
         public override int GetHashCode() => indexPlusOne ^ (path?.GetHashCode() ?? 0);
-        public static bool operator ==(SceneRef a, SceneRef b) => a.Equals(b);
-        public static bool operator !=(SceneRef a, SceneRef b) => !a.Equals(b);
         public override string ToString() => IsIndex ? $"[Scene:{AsIndex}]" : IsValid ? $"[Scene:{path}]" : "[Scene:None]";
     }
 }

@@ -14,7 +14,6 @@ namespace TMPro
         {
             public string text;
             public OptionData() { }
-            public OptionData(string text) { this.text = text; }
         }
 
         [Serializable] public class DropdownEvent : UnityEvent<int> { }
@@ -30,8 +29,6 @@ namespace TMPro
             set { SetValue(value, true); }
         }
 
-        public void SetValueWithoutNotify(int input) { SetValue(input, false); }
-
         // As in Unity: with no options, or the same index, nothing changes.
         void SetValue(int input, bool sendCallback)
         {
@@ -39,25 +36,6 @@ namespace TMPro
             m_Value = Mathf.Clamp(input, 0, options.Count - 1);
             RefreshShownValue();
             if (sendCallback) onValueChanged.Invoke(m_Value);
-        }
-
-        public void AddOptions(List<string> texts)
-        {
-            foreach (var t in texts) options.Add(new OptionData(t));
-            RefreshShownValue();
-        }
-
-        public void AddOptions(List<OptionData> list)
-        {
-            options.AddRange(list);
-            RefreshShownValue();
-        }
-
-        public void ClearOptions()
-        {
-            options.Clear();
-            m_Value = 0;
-            RefreshShownValue();
         }
 
         public void RefreshShownValue()

@@ -1,4 +1,4 @@
-// Stand-in for TMPro.TMP_InputField: holds its text (cut to characterLimit), raises onValueChanged/onEndEdit/onSubmit.
+// Stand-in for TMPro.TMP_InputField: holds its text (cut to characterLimit), raises onValueChanged and onSubmit.
 using System;
 using UnityEngine;
 using UnityEngine.Events;
@@ -14,7 +14,6 @@ namespace TMPro
         string m_Text = "";
         public int characterLimit;
         public OnChangeEvent onValueChanged = new OnChangeEvent();
-        public SubmitEvent onEndEdit = new SubmitEvent();
         public SubmitEvent onSubmit = new SubmitEvent();
 
         public string text
@@ -22,8 +21,6 @@ namespace TMPro
             get { return m_Text; }
             set { SetText(value, true); }
         }
-
-        public void SetTextWithoutNotify(string input) { SetText(input, false); }
 
         void SetText(string value, bool sendCallback)
         {

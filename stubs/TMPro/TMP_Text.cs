@@ -30,12 +30,6 @@ namespace TMPro
             set { if (m_fontAsset == value) return; m_fontAsset = value; SetAllDirty(); }
         }
 
-        public float fontSize
-        {
-            get { return m_fontSize; }
-            set { if (m_fontSize == value) return; m_fontSize = value; SetVerticesDirty(); }
-        }
-
         public bool enableWordWrapping = true;
 
         public float preferredWidth { get { return TextMetrics.PreferredWidth(m_text, m_fontSize); } }

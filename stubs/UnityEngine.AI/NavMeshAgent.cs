@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.AI NavMeshAgent: walks straight toward its destination at `speed` units a second each frame (no obstacles), stopping at stoppingDistance; remainingDistance, velocity, isStopped, Warp and ResetPath.
+// Stand-in for UnityEngine.AI NavMeshAgent: walks straight toward its destination at `speed` units a second each frame (no obstacles), stopping at stoppingDistance; remainingDistance, velocity, isStopped and ResetPath.
 namespace UnityEngine.AI
 {
     public class NavMeshAgent : Behaviour
@@ -7,22 +7,10 @@ namespace UnityEngine.AI
         bool hasTarget, stopped;
 
         public float speed = 3.5f;
-        public float angularSpeed = 120f;
-        public float acceleration = 8f;
         public float stoppingDistance;
         public bool updatePosition = true;
         public bool updateRotation = true;
         public Vector3 velocity { get; set; }
-
-        public bool hasPath => hasTarget;
-        public bool pathPending => false;
-        public bool isOnNavMesh => isActiveAndEnabled;
-
-        public Vector3 destination
-        {
-            get => hasTarget ? target : transform.position;
-            set => SetDestination(value);
-        }
 
         public bool isStopped
         {
@@ -48,13 +36,6 @@ namespace UnityEngine.AI
         {
             hasTarget = false;
             velocity = Vector3.zero;
-        }
-
-        public bool Warp(Vector3 newPosition)
-        {
-            transform.position = newPosition;
-            ResetPath();
-            return true;
         }
 
         void OnDisable() => ResetPath();

@@ -65,10 +65,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
 
         public bool IsValid() => op != null && !op.released;
         public bool IsDone => !IsValid() || op.IsDone;
-        public AsyncOperationStatus Status => op.Check().status;
-        public TObject Result => (TObject)op.Check().result;
-
-        public static implicit operator AsyncOperationHandle(AsyncOperationHandle<TObject> handle) => new AsyncOperationHandle(handle.op);
 
         object IEnumerator.Current => null;
         bool IEnumerator.MoveNext() => !IsDone;

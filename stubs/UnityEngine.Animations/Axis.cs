@@ -4,5 +4,5 @@ using System;
 namespace UnityEngine.Animations
 {
     [Flags]
-    public enum Axis { None = 0, X = 1, Y = 2, Z = 4 }
+    public enum Axis { None = 0 }
 }

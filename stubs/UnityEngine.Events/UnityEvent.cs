@@ -13,8 +13,6 @@ namespace UnityEngine.Events
         protected readonly List<Delegate> listeners = new List<Delegate>();
 
         protected void Add(Delegate call) { if (call != null) listeners.Add(call); }
-        protected void Remove(Delegate call) { listeners.Remove(call); }
-        public void RemoveAllListeners() { listeners.Clear(); }
 
         // A copy, so a listener may add or remove listeners while the event runs.
         protected Delegate[] Snapshot() { return listeners.ToArray(); }
@@ -23,8 +21,6 @@ namespace UnityEngine.Events
     [Serializable]
     public class UnityEvent : UnityEventBase
     {
-        public void AddListener(UnityAction call) { Add(call); }
-        public void RemoveListener(UnityAction call) { Remove(call); }
         public void Invoke() { foreach (var d in Snapshot()) ((UnityAction)d)(); }
     }
 
@@ -32,7 +28,6 @@ namespace UnityEngine.Events
     public class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) { Add(call); }
-        public void RemoveListener(UnityAction<T0> call) { Remove(call); }
         public void Invoke(T0 arg0) { foreach (var d in Snapshot()) ((UnityAction<T0>)d)(arg0); }
     }
 }

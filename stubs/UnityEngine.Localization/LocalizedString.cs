@@ -18,7 +18,6 @@ namespace UnityEngine.Localization.Tables
     public struct TableEntryReference
     {
         public string Key { get; set; }
-        public static implicit operator TableEntryReference(string key) => new TableEntryReference { Key = key };
         public override string ToString() => Key;
     }
 }
@@ -33,7 +32,6 @@ namespace UnityEngine.Localization
         public bool IsEmpty => string.IsNullOrEmpty(TableEntryReference.Key);
 
         public LocalizedString() { }
-        public LocalizedString(TableReference tableReference, TableEntryReference entryReference) { TableReference = tableReference; TableEntryReference = entryReference; }
 
         public string GetLocalizedString()
         {

@@ -7,7 +7,6 @@ namespace UnityEngine.Localization.Tables
     {
         public string Key { get; }
         public string Value { get; set; }
-        public string LocalizedValue => Value;
         public StringTableEntry(string key, string value) { Key = key; Value = value; }
         public string GetLocalizedString() => Value;
     }

@@ -48,8 +48,6 @@ namespace UnityEngine.Networking
         public static UnityWebRequest Post(string uri, WWWForm formData) =>
             new UnityWebRequest(uri, "POST") { downloadHandler = new DownloadHandlerBuffer(), form = formData };
 
-        public void SetRequestHeader(string name, string value) => headers[name] = value;
-
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
             if (operation != null)
@@ -169,7 +167,6 @@ namespace UnityEngine.Networking
         public UnityWebRequest webRequest { get; }
         internal UnityWebRequestAsyncOperation(UnityWebRequest request) { webRequest = request; }
         public override bool isDone => webRequest.isDone;
-        public override float progress => webRequest.downloadProgress;
         internal void Complete() => InvokeCompleted();
     }
 }

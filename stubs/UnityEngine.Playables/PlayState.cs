@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Playables: only the namespace is named by the game (a using in Item.cs); PlayState is its play-state enum.
 namespace UnityEngine.Playables
 {
-    public enum PlayState { Paused = 0, Playing = 1 }
+    public enum PlayState { Paused = 0 }
 }

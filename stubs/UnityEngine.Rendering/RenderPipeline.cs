@@ -3,8 +3,8 @@ using System;
 
 namespace UnityEngine.Rendering
 {
-    public enum TextureDimension { Unknown = -1, None = 0, Any = 1, Tex2D = 2, Tex3D = 3, Cube = 4, Tex2DArray = 5, CubeArray = 6 }
-    public enum ReflectionProbeMode { Baked = 0, Realtime = 1, Custom = 2 }
+    public enum TextureDimension { None = 0, Tex2D = 2 }
+    public enum ReflectionProbeMode { Baked = 0, Realtime = 1 }
 
     public struct ScriptableRenderContext { }
 

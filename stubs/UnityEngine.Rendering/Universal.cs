@@ -3,8 +3,8 @@ using System;
 
 namespace UnityEngine.Rendering.Universal
 {
-    public enum CameraRenderType { Base, Overlay }
-    public enum AntialiasingMode { None, FastApproximateAntialiasing, SubpixelMorphologicalAntiAliasing, TemporalAntiAliasing }
+    public enum CameraRenderType { Base }
+    public enum AntialiasingMode { None }
 
     public class ScriptableRenderer
     {
@@ -29,9 +29,6 @@ namespace UnityEngine.Rendering.Universal
             if (rendererData != null && rendererData.Length > 0) asset.m_RendererDataList = rendererData;
             return asset;
         }
-
-        public int defaultRendererIndex { get => m_DefaultRendererIndex; set => m_DefaultRendererIndex = value; }
-        public ScriptableRenderer scriptableRenderer => GetRenderer(m_DefaultRendererIndex);
 
         public ScriptableRenderer GetRenderer(int index)
         {
@@ -73,9 +70,6 @@ namespace UnityEngine.Rendering.Universal
         public class SingleCameraRequest
         {
             public RenderTexture destination;
-            public int mipLevel;
-            public CubemapFace face = CubemapFace.Unknown;
-            public int slice;
         }
 
         public static void RenderSingleCamera(ScriptableRenderContext context, Camera camera) => camera.Render();

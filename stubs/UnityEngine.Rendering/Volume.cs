@@ -8,9 +8,6 @@ namespace UnityEngine.Rendering
     {
         VolumeProfile instance;
 
-        public bool isGlobal = true;
-        public float weight = 1f;
-        public float priority;
         public VolumeProfile sharedProfile;
 
         public VolumeProfile profile
@@ -29,20 +26,10 @@ namespace UnityEngine.Rendering
             component = components.OfType<T>().FirstOrDefault();
             return component != null;
         }
-
-        public bool Has<T>() where T : VolumeComponent => components.OfType<T>().Any();
-
-        public T Add<T>(bool overrides = false) where T : VolumeComponent, new()
-        {
-            var c = new T();
-            components.Add(c);
-            return c;
-        }
     }
 
     public class VolumeComponent : ScriptableObject
     {
-        public bool active = true;
     }
 
     public class VolumeParameter<T>

@@ -1,14 +1,10 @@
-// Stand-in for UnityEngine.UI.Image and RawImage: hold the sprite/texture, image type and fill amount they show.
+// Stand-in for UnityEngine.UI.Image and RawImage: hold the sprite/texture and fill amount they show.
 namespace UnityEngine.UI
 {
     public class Image : MaskableGraphic
     {
-        public enum Type { Simple, Sliced, Tiled, Filled }
-
         Sprite m_Sprite;
         float m_FillAmount = 1f;
-
-        public Type type = Type.Simple;
 
         public Sprite sprite
         {

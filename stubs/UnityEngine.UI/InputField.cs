@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.UI.InputField (legacy): holds its text (cut to characterLimit), raises onValueChanged/onEndEdit/onSubmit.
+// Stand-in for UnityEngine.UI.InputField (legacy): holds its text (cut to characterLimit) and raises onValueChanged.
 using System;
 using UnityEngine.Events;
 
@@ -7,22 +7,16 @@ namespace UnityEngine.UI
     public class InputField : Selectable
     {
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
-        [Serializable] public class SubmitEvent : UnityEvent<string> { }
-        [Serializable] public class EndEditEvent : UnityEvent<string> { }
 
         string m_Text = "";
         public int characterLimit;
         public OnChangeEvent onValueChanged = new OnChangeEvent();
-        public EndEditEvent onEndEdit = new EndEditEvent();
-        public SubmitEvent onSubmit = new SubmitEvent();
 
         public string text
         {
             get { return m_Text; }
             set { SetText(value, true); }
         }
-
-        public void SetTextWithoutNotify(string input) { SetText(input, false); }
 
         void SetText(string value, bool sendCallback)
         {

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.UI.Slider and Scrollbar: hold a clamped value; a changed value raises onValueChanged (SetValueWithoutNotify does not).
+// Stand-in for UnityEngine.UI.Slider and Scrollbar: hold a clamped value; a changed value raises onValueChanged.
 using System;
 using UnityEngine.Events;
 
@@ -14,15 +14,12 @@ namespace UnityEngine.UI
 
         public float minValue { get { return m_MinValue; } set { m_MinValue = value; Set(m_Value, true); } }
         public float maxValue { get { return m_MaxValue; } set { m_MaxValue = value; Set(m_Value, true); } }
-        public bool wholeNumbers { get { return m_WholeNumbers; } set { m_WholeNumbers = value; Set(m_Value, true); } }
 
         public float value
         {
             get { return m_WholeNumbers ? Mathf.Round(m_Value) : m_Value; }
             set { Set(value, true); }
         }
-
-        public void SetValueWithoutNotify(float input) { Set(input, false); }
 
         void Set(float input, bool sendCallback)
         {
@@ -46,8 +43,6 @@ namespace UnityEngine.UI
             get { return m_Value; }
             set { Set(value, true); }
         }
-
-        public void SetValueWithoutNotify(float input) { Set(input, false); }
 
         void Set(float input, bool sendCallback)
         {

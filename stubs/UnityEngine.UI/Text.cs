@@ -4,7 +4,6 @@ namespace UnityEngine.UI
     public class Text : MaskableGraphic
     {
         string m_Text = "";
-        int m_FontSize = 14;
 
         public virtual string text
         {
@@ -17,14 +16,5 @@ namespace UnityEngine.UI
                 SetVerticesDirty();
             }
         }
-
-        public int fontSize
-        {
-            get { return m_FontSize; }
-            set { if (m_FontSize == value) return; m_FontSize = value; SetVerticesDirty(); }
-        }
-
-        public virtual float preferredWidth { get { return TextMetrics.PreferredWidth(m_Text, m_FontSize); } }
-        public virtual float preferredHeight { get { return TextMetrics.PreferredHeight(m_Text, m_FontSize, TextMetrics.WrapWidth(rectTransform)); } }
     }
 }

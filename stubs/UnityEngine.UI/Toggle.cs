@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.UI.Toggle: holds isOn; setting it to a new value raises onValueChanged (SetIsOnWithoutNotify does not).
+// Stand-in for UnityEngine.UI.Toggle: holds isOn; setting it to a new value raises onValueChanged.
 using System;
 using UnityEngine.Events;
 
@@ -16,8 +16,6 @@ namespace UnityEngine.UI
             get { return m_IsOn; }
             set { Set(value, true); }
         }
-
-        public void SetIsOnWithoutNotify(bool value) { Set(value, false); }
 
         void Set(bool value, bool sendCallback)
         {

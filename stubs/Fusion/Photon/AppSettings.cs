@@ -3,17 +3,13 @@ namespace Fusion.Photon.Realtime
 {
     public class AppSettings
     {
-        public string AppIdFusion;
-        public string AppVersion;
         public string FixedRegion;
         public bool UseNameServer = true;
-
-        public AppSettings GetCopy() => (AppSettings)MemberwiseClone();
     }
 
     public class FusionAppSettings : AppSettings
     {
-        public new FusionAppSettings GetCopy() => (FusionAppSettings)MemberwiseClone();
+        public FusionAppSettings GetCopy() => (FusionAppSettings)MemberwiseClone();
     }
 
     public class PhotonAppSettings

@@ -7,7 +7,6 @@ namespace Fusion.Photon.Realtime
         public string AuthGetParameters { get; set; }
 
         public AuthenticationValues() { }
-        public AuthenticationValues(string userId) { UserId = userId; }
 
         public virtual void AddAuthParameter(string key, string value)
         {

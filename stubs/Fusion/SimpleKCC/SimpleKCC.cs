@@ -16,7 +16,6 @@ namespace Fusion.Addons.SimpleKCC
         bool lookInitialized;
 
         public EKCCShape Shape { get; private set; } = EKCCShape.Capsule;
-        public Vector3 Position => transform.position;
         public Vector3 RealVelocity { get; private set; }
         public bool IsGrounded => Mathf.Abs(transform.position.y - FloorHeight) <= 0.001f && verticalSpeed <= 0f;
         public Vector2 LookRotation { get { InitLook(); return new Vector2(pitch, yaw); } }
@@ -54,8 +53,6 @@ namespace Fusion.Addons.SimpleKCC
             transform.rotation = Quaternion.Euler(0f, this.yaw, 0f);
         }
 
-        public void SetLookRotation(Vector2 lookRotation) => SetLookRotation(lookRotation.x, lookRotation.y);
-
         public void SetLookRotation(Quaternion rotation)
         {
             var euler = rotation.eulerAngles;
@@ -67,8 +64,6 @@ namespace Fusion.Addons.SimpleKCC
             InitLook();
             SetLookRotation(pitch + pitchDelta, yaw + yawDelta);
         }
-
-        public void AddLookRotation(Vector2 delta) => AddLookRotation(delta.x, delta.y);
 
         public Vector2 GetLookRotation(bool pitch = true, bool yaw = true)
         {

@@ -12,5 +12,5 @@ namespace Fusion.Sockets
 
     public enum NetConnectFailedReason { Timeout = 1, ServerFull = 2, ServerRefused = 3 }
 
-    public enum NetDisconnectReason { Unknown, Requested, Timeout, ByRemote, SequenceOutOfBounds, SendWindowFull }
+    public enum NetDisconnectReason { Unknown }
 }

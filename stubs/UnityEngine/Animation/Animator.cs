@@ -5,17 +5,11 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public class RuntimeAnimatorController : Object
-    {
-        public AnimationClip[] animationClips = new AnimationClip[0];
-    }
-
     public struct AnimatorStateInfo
     {
         internal string stateName;
         public int fullPathHash { get; internal set; }
         public int shortNameHash { get; internal set; }
-        public int nameHash => fullPathHash;
         public float normalizedTime { get; internal set; }
         public float length { get; internal set; }
         public float speed { get; internal set; }
@@ -55,7 +49,6 @@ namespace UnityEngine
 
         public float speed = 1f;
         public bool applyRootMotion;
-        public RuntimeAnimatorController runtimeAnimatorController;
 
         public static int StringToHash(string name)
         {
@@ -85,7 +78,6 @@ namespace UnityEngine
         public int GetInteger(string name) => (int)Get(name);
         public void SetTrigger(string name) => Set(name, Kind.Trigger, 1f);
         public void ResetTrigger(string name) => Set(name, Kind.Trigger, 0f);
-        public bool IsParameterSet(string name) => parameters.ContainsKey(name);
 
         // ---- the state machine the host/tests describe (the controller asset is not loaded here) ----
 
@@ -116,9 +108,6 @@ namespace UnityEngine
             Engine.FindMethod(behaviour.GetType(), "Awake", 0)?.Invoke(behaviour, null);
         }
 
-        public T GetBehaviour<T>() where T : StateMachineBehaviour =>
-            states.Values.SelectMany(s => s.behaviours).OfType<T>().FirstOrDefault();
-
         // from null = any state. parameter with equals null = a trigger (consumed when taken); a bool/int
         // must equal `equals`, a float must exceed it. exitTime >= 0 also waits for that normalizedTime.
         public void AddTransition(string from, string to, string parameter = null, object equals = null, float exitTime = -1f, int layer = 0)
@@ -137,8 +126,6 @@ namespace UnityEngine
             l.pending = stateName;
             l.pendingTime = float.IsNegativeInfinity(normalizedTime) ? 0f : normalizedTime;
         }
-
-        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer = -1) => Play(stateName, layer);
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {

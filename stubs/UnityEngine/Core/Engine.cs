@@ -393,8 +393,6 @@ namespace UnityEngine
             invokes.Add(new Invocation { owner = owner, method = method, at = Time.timeAsDouble + time - 1e-6, repeat = repeat });
         internal static void CancelInvoke(MonoBehaviour owner, string method) =>
             invokes.RemoveAll(i => i.owner == owner && (method == null || i.method == method));
-        internal static bool IsInvoking(MonoBehaviour owner, string method) =>
-            invokes.Any(i => i.owner == owner && (method == null || i.method == method));
 
         static void RunInvokes()
         {
@@ -581,7 +579,7 @@ namespace UnityEngine
                     }
             }
             var type = value.GetType();
-            if (type.IsClass && type.IsSerializable && (type.Namespace == null || !type.Namespace.StartsWith("System")))
+            if (type.IsClass && type.IsDefined(typeof(SerializableAttribute), false) && (type.Namespace == null || !type.Namespace.StartsWith("System")))
             {
                 var copy = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(value, null);
                 Remap(copy, map, seen);

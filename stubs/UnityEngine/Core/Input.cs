@@ -8,10 +8,8 @@ namespace UnityEngine
 {
     public enum KeyCode
     {
-        None, Backspace, Tab, Return, Escape, Space, LeftShift, RightShift, LeftControl, RightControl, LeftAlt,
-        UpArrow, DownArrow, LeftArrow, RightArrow, Alpha0, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7,
-        Alpha8, Alpha9, A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z, F1, F2, F3,
-        F4, F5, F11, F12, Mouse0, Mouse1, Mouse2
+        None, Tab, Space, LeftShift,
+        A, D, E, H, P, Q, S, W
     }
 
     public static class Input
@@ -27,11 +25,7 @@ namespace UnityEngine
         };
 
         public static Vector3 mousePosition { get; set; }
-        public static Vector2 mouseScrollDelta => new Vector2(0, GetAxis("Mouse ScrollWheel"));
-        public static int touchCount => 0;
-        public static bool anyKey => held.Count > 0;
         public static bool anyKeyDown => down.Count > 0;
-        public static string inputString { get; set; } = "";
 
         public static void SetKey(string name, bool pressed)
         {
@@ -69,16 +63,8 @@ namespace UnityEngine
 
         public static bool GetKey(KeyCode key) => held.Contains(key.ToString());
         public static bool GetKeyDown(KeyCode key) => down.Contains(key.ToString());
-        public static bool GetKeyUp(KeyCode key) => up.Contains(key.ToString());
-        public static bool GetKey(string name) => held.Contains(name);
-        public static bool GetKeyDown(string name) => down.Contains(name);
-        public static bool GetKeyUp(string name) => up.Contains(name);
-        public static bool GetButton(string name) => In(held, name);
         public static bool GetButtonDown(string name) => In(down, name);
-        public static bool GetButtonUp(string name) => In(up, name);
         public static bool GetMouseButton(int button) => held.Contains("Mouse" + button);
-        public static bool GetMouseButtonDown(int button) => down.Contains("Mouse" + button);
-        public static bool GetMouseButtonUp(int button) => up.Contains("Mouse" + button);
 
         public static float GetAxis(string name)
         {
@@ -87,6 +73,5 @@ namespace UnityEngine
             if (name == "Vertical") return (held.Contains("W") ? 1 : 0) - (held.Contains("S") ? 1 : 0);
             return 0f;
         }
-        public static float GetAxisRaw(string name) => Mathf.Round(GetAxis(name));
     }
 }

@@ -5,7 +5,7 @@ using System.Linq;
 
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode { Single, Additive }
+    public enum LoadSceneMode { Single }
 
     public struct Scene
     {
@@ -13,17 +13,6 @@ namespace UnityEngine.SceneManagement
         internal Scene(int handle) { this.handle = handle; }
         Engine.SceneInfo Info => Engine.scenes.TryGetValue(handle, out var s) ? s : null;
         public string name => Info?.name;
-        public string path => Info?.path;
-        public int buildIndex => Info?.buildIndex ?? -1;
-        public bool isLoaded => Info?.isLoaded ?? false;
-        public bool IsValid() => Info != null;
-        public GameObject[] GetRootGameObjects()
-        {
-            int h = handle;
-            return UnityEngine.Object.FindObjectsOfType<Transform>(true).Where(t => t.parent == null && t.gameObject.scene.handle == h).Select(t => t.gameObject).ToArray();
-        }
-        public static bool operator ==(Scene a, Scene b) => a.handle == b.handle;
-        public static bool operator !=(Scene a, Scene b) => a.handle != b.handle;
         public override bool Equals(object o) => o is Scene s && s.handle == handle;
         public override int GetHashCode() => handle;
     }
@@ -31,12 +20,8 @@ namespace UnityEngine.SceneManagement
     public static class SceneManager
     {
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
-        public static int sceneCountInBuildSettings => Engine.buildList.Count;
-        public static int sceneCount => 1;
 
         public static Scene GetActiveScene() => new Scene(Engine.ActiveSceneHandle);
-        public static Scene GetSceneByBuildIndex(int index) =>
-            new Scene(Engine.scenes.Values.FirstOrDefault(s => s.buildIndex == index && s.handle != Engine.DontDestroyScene)?.handle ?? 0);
 
         internal static bool Matches(Engine.SceneInfo s, string nameOrPath) =>
             s.name == nameOrPath || s.path == nameOrPath || s.path == "Assets/" + nameOrPath + ".unity" || s.path.EndsWith("/" + nameOrPath + ".unity");
@@ -44,8 +29,6 @@ namespace UnityEngine.SceneManagement
 
         public static void LoadScene(int index) => Engine.RequestLoad(index >= 0 && index < Engine.buildList.Count ? Engine.buildList[index] : null, null);
         public static void LoadScene(string name) => Engine.RequestLoad(Find(name), null);
-        public static void LoadScene(int index, LoadSceneMode mode) => LoadScene(index);
-        public static void LoadScene(string name, LoadSceneMode mode) => LoadScene(name);
 
         public static AsyncOperation LoadSceneAsync(int index, LoadSceneMode mode = LoadSceneMode.Single)
         {
@@ -65,7 +48,6 @@ namespace UnityEngine.SceneManagement
 
     public static class SceneUtility
     {
-        public static string GetScenePathByBuildIndex(int index) => index >= 0 && index < Engine.buildList.Count ? Engine.buildList[index].path : "";
         public static int GetBuildIndexByScenePath(string path) =>
             Engine.buildList.FindIndex(s => s.path == path || s.path == "Assets/" + path + ".unity" || s.path == "Assets/" + path || s.path == path + ".unity");
     }

@@ -13,11 +13,9 @@ namespace UnityEngine
         static double elapsed, realtime;
         public static float deltaTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
-        public static float fixedDeltaTime { get => deltaTime; set { } }
         public static float timeScale { get; set; } = 1f;
         public static float time => (float)elapsed;
         public static double timeAsDouble => elapsed;
-        public static float unscaledTime => (float)realtime;
         public static float realtimeSinceStartup => (float)realtime;
         public static int frameCount { get; private set; }
 
@@ -43,11 +41,11 @@ namespace UnityEngine
     public enum RuntimePlatform
     {
         OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11,
-        LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17, PS4 = 25, XboxOne = 27, tvOS = 31, Switch = 32,
+        LinuxPlayer = 13, WebGLPlayer = 17, PS4 = 25, XboxOne = 27, tvOS = 31, Switch = 32,
         Stadia = 34, PS5 = 44
     }
 
-    public enum LogType { Error, Assert, Warning, Log, Exception }
+    public enum LogType { Error, Warning, Log, Exception }
 
     public static class Application
     {
@@ -55,15 +53,11 @@ namespace UnityEngine
         public static int quitCount;
         public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
         public static bool isPlaying => true;
-        public static bool isEditor => false;
         public static bool isFocused => true;
-        public static bool isMobilePlatform => false;
         public static bool runInBackground { get; set; }
         public static int targetFrameRate { get; set; } = -1;
-        public static string version => "1.0";
         public static string persistentDataPath =>
             Environment.GetEnvironmentVariable("PERSISTENT_DATA_PATH") ?? Path.Combine(Path.GetTempPath(), "game-data");
-        public static string dataPath => AppContext.BaseDirectory;
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
         public static event LogCallback logMessageReceived;
         public static event Action quitting;
@@ -73,7 +67,6 @@ namespace UnityEngine
             quitCount++;
             quitting?.Invoke();
         }
-        public static void Quit(int exitCode) => Quit();
         public static void OpenURL(string url) => openedUrls.Add(url);
 
         internal static void Log(string message, string stack, LogType type) => logMessageReceived?.Invoke(message, stack, type);
@@ -92,29 +85,18 @@ namespace UnityEngine
         }
 
         public static void Log(object message) => Write(LogType.Log, message);
-        public static void Log(object message, Object context) => Write(LogType.Log, message);
         public static void LogWarning(object message) => Write(LogType.Warning, message);
-        public static void LogWarning(object message, Object context) => Write(LogType.Warning, message);
         public static void LogError(object message) => Write(LogType.Error, message);
-        public static void LogError(object message, Object context) => Write(LogType.Error, message);
         public static void LogException(Exception e) => Write(LogType.Exception, e.GetType().Name + ": " + e.Message, e.StackTrace);
-        public static void LogException(Exception e, Object context) => LogException(e);
-        public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
-        public static void LogErrorFormat(string format, params object[] args) => LogError(string.Format(format, args));
-        public static void LogWarningFormat(string format, params object[] args) => LogWarning(string.Format(format, args));
-        public static void DrawLine(Vector3 start, Vector3 end, Color color = default, float duration = 0) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color = default, float duration = 0) { }
     }
 
-    public enum CursorLockMode { None, Locked, Confined }
+    public enum CursorLockMode { None, Locked }
 
     public static class Cursor
     {
         public static CursorLockMode lockState { get; set; }
         public static bool visible { get; set; } = true;
     }
-
-    public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
 
     public struct Resolution
     {
@@ -134,12 +116,8 @@ namespace UnityEngine
     {
         public static int width { get; private set; } = 1920;
         public static int height { get; private set; } = 1080;
-        public static float dpi => 96f;
         public static bool fullScreen { get; set; } = true;
-        public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.FullScreenWindow;
-        public static int sleepTimeout { get; set; }
         public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRateRatio = new RefreshRate { numerator = 60, denominator = 1 } };
-        public static Resolution[] resolutions => new[] { new Resolution { width = 1280, height = 720 }, new Resolution { width = 1920, height = 1080 } };
 
         public static void SetResolution(int w, int h, bool fullscreen)
         {
@@ -147,23 +125,12 @@ namespace UnityEngine
             height = h;
             fullScreen = fullscreen;
         }
-        public static void SetResolution(int w, int h, FullScreenMode mode)
-        {
-            SetResolution(w, h, mode != FullScreenMode.Windowed);
-            fullScreenMode = mode;
-        }
-        public static void SetResolution(int w, int h, FullScreenMode mode, RefreshRate rate) => SetResolution(w, h, mode);
     }
 
     public static class SystemInfo
     {
         public static string deviceUniqueIdentifier =>
             Environment.GetEnvironmentVariable("DEVICE_ID") ?? Environment.MachineName.ToLowerInvariant();
-        public static string deviceModel => "Linux PC";
-        public static string deviceName => Environment.MachineName;
-        public static string operatingSystem => Environment.OSVersion.ToString();
-        public static int systemMemorySize => 8192;
-        public static int graphicsMemorySize => 2048;
     }
 
     public static class PlayerPrefs
@@ -192,8 +159,6 @@ namespace UnityEngine
         static string Escape(string s) => s.Replace("\\", "\\\\").Replace("\t", "\\t").Replace("\n", "\\n");
         static string Unescape(string s) => s.Replace("\\n", "\n").Replace("\\t", "\t").Replace("\\\\", "\\");
 
-        public static void Reload() => values = null;
-
         public static void Save()
         {
             Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(FilePath)));
@@ -207,10 +172,6 @@ namespace UnityEngine
         }
 
         public static bool HasKey(string key) => Values.ContainsKey(key);
-        public static void DeleteKey(string key)
-        {
-            if (Values.Remove(key)) Save();
-        }
         public static void DeleteAll()
         {
             Values.Clear();
@@ -229,7 +190,7 @@ namespace UnityEngine
 
 namespace UnityEngine
 {
-    public enum SystemLanguage { English, Persian, Russian, Thai, Unknown }
+    public enum SystemLanguage { English }
 
     public static class GUIUtility
     {

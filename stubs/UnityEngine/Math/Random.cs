@@ -5,8 +5,6 @@ namespace UnityEngine
     {
         private static System.Random generator = new System.Random();
 
-        public static void InitState(int seed) { generator = new System.Random(seed); }
-
         public static float value => generator.Next(0, 16777217) / 16777216f;
 
         public static float Range(float minInclusive, float maxInclusive) =>

@@ -20,13 +20,6 @@ namespace UnityEngine
         public override Bounds bounds => WorldBounds.Of(transform, center, size);
     }
 
-    public class SphereCollider : Collider
-    {
-        public Vector3 center = Vector3.zero;
-        public float radius = 0.5f;
-        public override Bounds bounds => WorldBounds.Of(transform, center, Vector3.one * (2f * radius));
-    }
-
     public class CapsuleCollider : Collider
     {
         public Vector3 center = Vector3.zero;

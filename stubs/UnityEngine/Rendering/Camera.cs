@@ -4,8 +4,8 @@ using UnityEngine.Rendering;
 
 namespace UnityEngine
 {
-    public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
-    public enum StereoTargetEyeMask { None = 0, Left = 1, Right = 2, Both = 3 }
+    public enum CameraClearFlags { Skybox = 1, SolidColor = 2 }
+    public enum StereoTargetEyeMask { None = 0, Both = 3 }
 
     public class Camera : Behaviour
     {
@@ -32,7 +32,6 @@ namespace UnityEngine
 
         public static Camera main =>
             FindObjectsOfType<Camera>().FirstOrDefault(c => c.enabled && c.CompareTag("MainCamera"));
-        public static Camera[] allCameras => FindObjectsOfType<Camera>().Where(c => c.enabled).ToArray();
 
         public int pixelWidth => targetTexture != null ? targetTexture.width : Screen.width;
         public int pixelHeight => targetTexture != null ? targetTexture.height : Screen.height;
@@ -64,19 +63,6 @@ namespace UnityEngine
         public void ResetWorldToCameraMatrix() => customWorldToCamera = null;
         public void ResetProjectionMatrix() => customProjection = null;
         public void ResetCullingMatrix() => customCulling = null;
-
-        // Unity's oblique near plane: the clip plane (camera space) replaces the projection's near plane.
-        public Matrix4x4 CalculateObliqueMatrix(Vector4 clipPlane)
-        {
-            var p = projectionMatrix;
-            Vector4 q = p.inverse * new Vector4(Mathf.Sign(clipPlane.x), Mathf.Sign(clipPlane.y), 1f, 1f);
-            Vector4 c = clipPlane * (2f / Vector4.Dot(clipPlane, q));
-            p[2] = c.x - p[3];
-            p[6] = c.y - p[7];
-            p[10] = c.z - p[11];
-            p[14] = c.w - p[15];
-            return p;
-        }
 
         public void CopyFrom(Camera other)
         {

@@ -4,12 +4,9 @@ namespace UnityEngine
     public class Display
     {
         public static Display main { get; } = new Display();
-        public static Display[] displays => new[] { main };
 
         public int systemWidth { get; set; } = 1920;
         public int systemHeight { get; set; } = 1080;
-        public int renderingWidth => Screen.width;
-        public int renderingHeight => Screen.height;
     }
 
     public static class Gizmos

@@ -3,7 +3,7 @@ using UnityEngine.Rendering;
 
 namespace UnityEngine
 {
-    public enum ColorSpace { Uninitialized = -1, Gamma = 0, Linear = 1 }
+    public enum ColorSpace { Gamma = 0, Linear = 1 }
 
     public static class QualitySettings
     {

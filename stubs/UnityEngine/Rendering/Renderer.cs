@@ -55,7 +55,6 @@ namespace UnityEngine
             return shared;
         }
 
-        public bool HasPropertyBlock() => block.Count > 0;
         public void GetPropertyBlock(MaterialPropertyBlock properties) => properties.properties = new Dictionary<int, object>(block);
         public void SetPropertyBlock(MaterialPropertyBlock properties) =>
             block = properties == null ? new Dictionary<int, object>() : new Dictionary<int, object>(properties.properties);
