@@ -19,16 +19,14 @@ namespace TMPro
         public string text
         {
             get { return m_Text; }
-            set { SetText(value, true); }
-        }
-
-        void SetText(string value, bool sendCallback)
-        {
-            value = value ?? "";
-            if (characterLimit > 0 && value.Length > characterLimit) value = value.Substring(0, characterLimit);
-            if (m_Text == value) return;
-            m_Text = value;
-            if (sendCallback) onValueChanged.Invoke(value);
+            set
+            {
+                value = value ?? "";
+                if (characterLimit > 0 && value.Length > characterLimit) value = value.Substring(0, characterLimit);
+                if (m_Text == value) return;
+                m_Text = value;
+                onValueChanged.Invoke(value);
+            }
         }
     }
 }
