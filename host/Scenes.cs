@@ -12,7 +12,7 @@ using UnityEngine.UI;
 
 namespace Host
 {
-    public static class Scenes
+    public static partial class Scenes
     {
         public static readonly string[] Levels =
         {
@@ -24,11 +24,11 @@ namespace Host
         {
             Engine.ClearBuildList();
             Engine.AddScene("Startup", "Assets/Scenes/Startup.unity", Startup);
-            Engine.AddScene("Menu", "Assets/Scenes/Menu.unity", Camera);
-            Engine.AddScene("Level 0", "Assets/Scenes/Levels/Level 0.unity", Camera);
-            Engine.AddScene("The Manila Room", "Assets/Scenes/Levels/The Manila Room.unity", Camera);
-            foreach (var level in Levels) Engine.AddScene(level, "Assets/Scenes/Levels/" + level + ".unity", Camera);
-            Engine.AddScene("Rallaro Headquarters", "Assets/Scenes/Rallaro Headquarters.unity", Camera);
+            Engine.AddScene("Menu", "Assets/Scenes/Menu.unity", Menu);
+            Engine.AddScene("Level 0", "Assets/Scenes/Levels/Level 0.unity", () => Level("Level 0"));
+            Engine.AddScene("The Manila Room", "Assets/Scenes/Levels/The Manila Room.unity", () => Level("The Manila Room"));
+            foreach (var level in Levels) Engine.AddScene(level, "Assets/Scenes/Levels/" + level + ".unity", () => Level(level));
+            Engine.AddScene("Rallaro Headquarters", "Assets/Scenes/Rallaro Headquarters.unity", Headquarters);
         }
 
         /// <summary>Starts the game as the player does: a fresh engine, the build list, scene 0, a first frame.</summary>

@@ -1,0 +1,17 @@
+// The Menu scene: each part holds the objects one group of the menu's scripts looks up or binds.
+using UnityEngine;
+
+namespace Host
+{
+    public static partial class Scenes
+    {
+        static void Menu()
+        {
+            Camera();
+            var canvas = Object("Menu Canvas").transform;
+            MenuAccount(canvas);
+            MenuSessions(canvas);
+            MenuSettings(canvas);
+        }
+    }
+}
