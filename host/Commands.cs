@@ -218,17 +218,22 @@ namespace Host
             var words = spec.Split(' ');
             int frames = words.Length > 1 ? int.Parse(words[^1]) : 1;
             var name = words.Length > 1 ? string.Join(" ", words.Take(words.Length - 1)) : words[0];
-            var eq = name.IndexOf('=');
-            var key = KeyFor(name);
+            var keys = name.Split('+').Select(n => n.Trim()).ToArray();
             for (int i = 0; i < frames; i++)
             {
-                if (eq > 0) Input.SetAxis(name.Substring(0, eq), Number(name.Substring(eq + 1)));
-                else Input.SetKey(key, true);
+                foreach (var k in keys) Hold(k, true);
                 Engine.Step();
             }
-            if (eq > 0) Input.SetAxis(name.Substring(0, eq), 0);
-            else Input.SetKey(key, false);
+            foreach (var k in keys) Hold(k, false);
             Engine.Step();
+        }
+
+        /// <summary>Presses or releases one key, axis (name=value) or flag; `key forward+run 300` holds several together.</summary>
+        static void Hold(string name, bool down)
+        {
+            var eq = name.IndexOf('=');
+            if (eq > 0) Input.SetAxis(name.Substring(0, eq), down ? Number(name.Substring(eq + 1)) : 0);
+            else Input.SetKey(KeyFor(name), down);
         }
 
         /// <summary>The keyboard key behind each InputManager flag (InputManager reads these keys).</summary>

@@ -8,7 +8,7 @@ namespace Host
         static void Menu()
         {
             Camera();
-            var canvas = Object("Menu Canvas").transform;
+            var canvas = Interface("Menu Canvas");
             MenuAccount(canvas);
             MenuSessions(canvas);
             MenuSettings(canvas);

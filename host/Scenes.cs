@@ -65,7 +65,6 @@ namespace Host
         static void Startup()
         {
             Camera();
-            Object("Image FX", null, "HeavyImageFX").AddComponent<Volume>();
             Object<NetworkRunner>("Prototype Runner");
 
             var runnerPrefab = Engine.Prefab(Object("NetRunner"));
@@ -77,7 +76,19 @@ namespace Host
             Set(netManager.AddComponent<NetManager>(), ("netRunner", runnerPrefab), ("gameName", "backrooms"), ("pingGradient", gradient));
             netManager.AddComponent<NetCallbacks>();
 
-            var canvas = Object("Canvas", null, "Canvas");
+            Interface("Canvas");
+
+            var pad = Object<PadBackgroundDownloader>("PADCanvas");
+            var bar = Object("Loading Bar", pad.transform);
+            Set(pad, ("loadingBarRoot", bar), ("loadingBar", Object<Slider>("Slider", bar.transform)), ("statusText", Object<Text>("Status", bar.transform)));
+        }
+
+        /// <summary>Each scene's own UI: the image effects, the canvas whose UIStuffSetter hands its messages to UIStuff, the
+        /// moderators' session list, and Settings with InputManager. Returns the canvas for the scene's other parts.</summary>
+        static Transform Interface(string name)
+        {
+            Object("Image FX", null, "HeavyImageFX").AddComponent<Volume>();
+            var canvas = Object(name, null, "Canvas");
             canvas.AddComponent<CanvasScaler>();
             var ui = canvas.AddComponent<UIStuffSetter>();
             var loading = Object("Loading Panel", canvas.transform);
@@ -85,6 +96,7 @@ namespace Host
             var yesNo = Object("Yes No Panel", canvas.transform);
             var notification = Object<Animation>("Notification", canvas.transform);
             var ping = Object("Ping", canvas.transform);
+            loading.SetActive(false);
             error.SetActive(false);
             yesNo.SetActive(false);
             notification.gameObject.SetActive(false);
@@ -98,13 +110,15 @@ namespace Host
             foreach (var font in new[] { "titleFontENG", "messageFontENG", "titleFontFA", "messageFontFA", "titleFontRU", "messageFontRU", "titleFontTH", "messageFontTH" })
                 Set(ui, (font, new TMP_FontAsset { name = font }));
 
+            var sessions = Object("Sessions Panel", canvas.transform);
+            sessions.SetActive(false);
+            var list = Object("Content", Object("Viewport", Object("Scroll View", Object("Window", sessions.transform).transform).transform).transform);
+            Set(ui, ("sessionsListForModerators", list.transform));
+
             var settings = Object("Settings");
             settings.AddComponent<InputManager>();
             Commands.FillPlaceholders(settings.AddComponent<Settings>());
-
-            var pad = Object<PadBackgroundDownloader>("PADCanvas");
-            var bar = Object("Loading Bar", pad.transform);
-            Set(pad, ("loadingBarRoot", bar), ("loadingBar", Object<Slider>("Slider", bar.transform)), ("statusText", Object<Text>("Status", bar.transform)));
+            return canvas.transform;
         }
     }
 }

@@ -455,5 +455,52 @@ namespace Fusion
         public void SetPlayerObject(PlayerRef player, NetworkObject networkObject) => playerObjects[player] = networkObject;
 
         // ---- other peers (tests and the host stand in for them) ----
+
+        // Another peer joins the running session: it takes the session's next player id and a seat, and OnPlayerJoined runs here.
+        public PlayerRef JoinRemotePlayer()
+        {
+            if (!IsRunning || GameMode == GameMode.Single) throw new InvalidOperationException("no running session to join");
+            if (session.PlayerCount >= session.MaxPlayers) throw new InvalidOperationException("the session is full");
+            var player = PlayerRef.FromIndex(session.nextPlayerId++);
+            session.PlayerCount++;
+            players.Add(player);
+            Invoke(c => c.OnPlayerJoined(this, player));
+            return player;
+        }
+
+        // What that peer's own game spawns reaches this peer with the peer as input and state authority and its [Networked]
+        // properties as the peer set them (name → value, on the clone's NetworkBehaviours); then Spawned runs here.
+        public T SpawnRemote<T>(T prefab, Vector3 position, Quaternion rotation, PlayerRef player, IDictionary<string, object> state = null) where T : Component
+        {
+            if (!players.Contains(player) || player == LocalPlayer) throw new ArgumentException($"{player} is not another peer of this session");
+            T clone = Instantiate(prefab, position, rotation);
+            var nested = clone.GetComponentsInChildren<NetworkObject>(true);
+            foreach (var no in nested) Register(no, player, player);
+            if (state != null)
+                foreach (var b in clone.GetComponentsInChildren<NetworkBehaviour>(true))
+                    foreach (var (name, value) in state)
+                        for (var t = b.GetType(); t != null && t != typeof(NetworkBehaviour); t = t.BaseType)
+                        {
+                            var p = t.GetProperty(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
+                            if (p == null || !p.IsDefined(typeof(NetworkedAttribute), true)) continue;
+                            p.SetValue(b, value);
+                            break;
+                        }
+            foreach (var no in nested) CallSpawned(no);
+            return clone;
+        }
+
+        // The peer leaves: PlayerLeft on the IPlayerLeft behaviours, OnPlayerLeft here, then what it had state authority over goes.
+        public void LeaveRemotePlayer(PlayerRef player)
+        {
+            if (!players.Contains(player) || player == LocalPlayer) throw new ArgumentException($"{player} is not another peer of this session");
+            players.Remove(player);
+            session.PlayerCount--;
+            foreach (var no in objects.ToArray())
+                foreach (var b in no.behaviours.ToArray())
+                    if (b is IPlayerLeft left && no.IsValid) Try(() => left.PlayerLeft(player));
+            Invoke(c => c.OnPlayerLeft(this, player));
+            foreach (var no in objects.Where(o => o != null && o.IsValid && o.StateAuthority == player).ToArray()) Despawn(no, false);
+        }
     }
 }
