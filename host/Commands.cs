@@ -36,6 +36,10 @@ namespace Host
                     case "yes": Yes(); break;
                     case "print": Print(rest.Replace(' ', '.')); break;
                     case "show": Show(); break;
+                    case "open": Open(rest, true); break;
+                    case "join": Peers.Join(rest); break;
+                    case "leave": Peers.Leave(rest); break;
+                    case "session": Peers.Session(rest); break;
                     default: output.WriteLine("unknown command: " + parts[0]); break;
                 }
             }
@@ -276,6 +280,19 @@ namespace Host
 
         static string Text(string field) => Static(field)?.GetType().GetProperty("text")?.GetValue(Static(field)) as string;
 
+        /// <summary>Shows (or hides) the n-th object of that name, as the button that opens a panel does: `open Report Panel 1`.</summary>
+        static void Open(string spec, bool show)
+        {
+            var words = spec.Split(' ');
+            bool numbered = words.Length > 1 && int.TryParse(words[^1], out _);
+            int n = numbered ? int.Parse(words[^1]) : 0;
+            var name = numbered ? string.Join(" ", words.Take(words.Length - 1)) : spec;
+            var found = Object.FindObjectsOfType<Transform>(true).Where(t => t.name == name).Skip(n).FirstOrDefault()
+                ?? throw new ArgumentException("no object " + name + (n > 0 ? " number " + n : ""));
+            found.gameObject.SetActive(show);
+            Engine.Step();
+        }
+
         static bool Open(string field) => Static(field) is GameObject g && g != null && g.activeInHierarchy;
 
         /// <summary>Prints the screen: the scene, the loading text, the notification, the error and yes/no panels.</summary>
@@ -286,6 +303,26 @@ namespace Host
             if (Static("notification") is Component n && n != null && n.gameObject.activeInHierarchy) output.WriteLine("notification: " + Text("notificationText"));
             if (Open("errorPanel")) output.WriteLine("error: " + Text("errorTitle") + " | " + Text("errorText"));
             if (Open("yesNoPanel")) output.WriteLine("prompt: " + Text("yesNoTitle") + " | " + Text("yesNoText"));
+            if (!string.IsNullOrEmpty(Text("pingText")) && Static("pingText") is Behaviour p && p != null && p.isActiveAndEnabled) output.WriteLine("ping: " + Text("pingText").Replace("\n", " | "));
+            if (Static("sessionsListForModerators") is Transform list && list != null && list.gameObject.activeInHierarchy)
+                output.WriteLine("sessions: [" + string.Join(", ", list.Cast<Transform>().Select(b => b.GetChild(0).GetComponent<UnityEngine.UI.Text>().text)) + "]");
+            Hud();
+        }
+
+        /// <summary>The level's HUD: bars, countdown, players count, lose/win panels and the leaderboard rows.</summary>
+        void Hud()
+        {
+            if (!(Static("leaderboard") is Transform board) || board == null || !board.gameObject.activeInHierarchy) return;
+            string Bar(string bar, string percentage) =>
+                Static(bar) is UnityEngine.UI.Image i && i != null ? $"{Static(percentage)?.GetType().GetProperty("text")?.GetValue(Static(percentage))} ({Format(i.fillAmount)})" : "-";
+            output.WriteLine($"hud: health {Bar("healthBar", "healthPercentage")} | energy {Bar("energyBar", "energyPercentage")} | {Text("playersListText")}"
+                + (Open("gameReadyText") ? " | get ready" : "") + (Open("losePanel") ? " | LOST" : "") + (Open("winPanel") ? " | WON" : ""));
+            foreach (Transform row in board)
+            {
+                string Of(string child) => row.Find(child)?.GetComponent<UnityEngine.UI.Text>()?.text;
+                var colour = row.Find("Rank BG")?.GetComponent<UnityEngine.UI.Image>()?.color ?? Color.white;
+                output.WriteLine($"row {row.GetSiblingIndex()}: {Of("Username")} | rank {Of("Rank")} #{ColorUtility.ToHtmlStringRGB(colour)} {Of("Special Rank")}".TrimEnd());
+            }
         }
     }
 }

@@ -4,6 +4,7 @@ using System.Linq;
 using Fusion;
 using Fusion.Addons.SimpleKCC;
 using RTLTMPro;
+using TMPro;
 using UnityEngine;
 using UnityEngine.Rendering.Universal;
 using UnityEngine.UI;
@@ -21,6 +22,10 @@ namespace Host
             Commands.FillPlaceholders(Object<UICaller>("UI Caller", canvas));
             var privateGame = Object<PrivateGame>("Private Game", canvas);
             Set(privateGame, ("roomName", Object<InputField>("Room Name", privateGame.transform)));
+            // The region choice on the Menu's Settings, in the order Settings maps the entries to region codes.
+            var region = Object<TMP_Dropdown>("Region", canvas);
+            region.options.AddRange(new[] { "Europe", "USA East", "USA West", "Asia", "Japan", "South Korea", "South America" }.Select(r => new TMP_Dropdown.OptionData { text = r }));
+            Set(UnityEngine.Object.FindObjectOfType<Settings>(true), ("region", region));
         }
 
         static void Level(string name)

@@ -74,7 +74,10 @@ namespace Host
             var gradient = new Gradient();
             gradient.SetKeys(new[] { new GradientColorKey(Color.green, 0), new GradientColorKey(Color.red, 1) }, new[] { new GradientAlphaKey(1, 0) });
             Set(netManager.AddComponent<NetManager>(), ("netRunner", runnerPrefab), ("gameName", "backrooms"), ("pingGradient", gradient));
-            netManager.AddComponent<NetCallbacks>();
+            var sessionButton = Engine.Prefab(Object("Session Button"));
+            sessionButton.AddComponent<Button>();
+            Object<Text>("Text", sessionButton.transform);
+            Set(netManager.AddComponent<NetCallbacks>(), ("sessionButton", sessionButton));
 
             Interface("Canvas");
 

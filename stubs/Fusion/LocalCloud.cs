@@ -37,6 +37,16 @@ namespace Fusion
         public static List<SessionInfo> List(string lobby, string region) =>
             Sessions.Where(s => s.IsVisible && s.Lobby == lobby && s.Region == region).Select(s => s.Snapshot()).ToList();
 
+        // A session other peers already play in (its seats taken), as the lobby lists it.
+        public static SessionInfo Open(string name, string lobby, string region, int players, int maxPlayers = 10)
+        {
+            var session = new SessionInfo { Name = name, Lobby = lobby, Region = region, PlayerCount = players, MaxPlayers = maxPlayers };
+            session.nextPlayerId = players + 1;
+            session.masterClient = PlayerRef.FromIndex(1);
+            Sessions.Add(session);
+            return session;
+        }
+
         public static void Reset()
         {
             Sessions.Clear();

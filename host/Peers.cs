@@ -1,0 +1,59 @@
+// The other players: `join <username>` lets another peer into the running session with a seeded account, its Player
+// spawned as its own game spawns it; `leave <username>` lets it go; `session <name> <players> [max]` opens a session
+// other peers play in, for the lobby list.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Fusion;
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+namespace Host
+{
+    public static class Peers
+    {
+        public static void Join(string username)
+        {
+            var runner = CommonVars.netRunner;
+            if (runner == null || !runner.IsRunning) throw new InvalidOperationException("no running session");
+            var account = Account(username);
+            var spawner = Object.FindObjectOfType<ObjectSpawner>() ?? throw new InvalidOperationException("no ObjectSpawner in the scene");
+            var player = runner.JoinRemotePlayer();
+            // Its game picks a start point with no player within 2 units, as ObjectSpawner.SpawnAPlayer does.
+            var points = GameObject.FindWithTag("Respawn").transform;
+            var free = Enumerable.Range(0, points.childCount).Select(points.GetChild)
+                .Where(p => Object.FindObjectsOfType<Player>().All(x => Vector3.Distance(x.transform.position, p.position) >= 2f)).ToList();
+            var point = free.Count > 0 ? free[UnityEngine.Random.Range(0, free.Count)] : points.GetChild(0);
+            var inventory = account.inventory.Split('&');
+            // What its Player.Spawned sets with input authority, from its own account sync.
+            runner.SpawnRemote((Player)Serialized.Get(spawner, "_playerPrefab"), point.position, point.rotation, player, new Dictionary<string, object>
+            {
+                ["username"] = account.username, ["rank"] = account.rank, ["avatar"] = account.avatar, ["pfp"] = account.pfp,
+                ["platform"] = 4, ["hp"] = inventory.Length > 5 ? (float)int.Parse(inventory[5]) : 100f
+            });
+            Engine.Step();
+        }
+
+        public static void Leave(string username)
+        {
+            var player = Object.FindObjectsOfType<Player>().FirstOrDefault(p => p.username == username && !p.HasInputAuthority)
+                ?? throw new ArgumentException("no other player " + username);
+            CommonVars.netRunner.LeaveRemotePlayer(player.Object.InputAuthority);
+            Engine.Step();
+        }
+
+        public static void Session(string spec)
+        {
+            var words = spec.Split(' ');
+            bool withMax = words.Length > 2 && int.TryParse(words[^2], out _);
+            int players = int.Parse(words[withMax ? ^2 : ^1]);
+            int max = withMax ? int.Parse(words[^1]) : 10;
+            var name = string.Join(" ", words.Take(words.Length - (withMax ? 2 : 1)));
+            var region = string.IsNullOrEmpty(CommonVars.appSettings?.FixedRegion) ? LocalCloud.BestRegion : CommonVars.appSettings.FixedRegion;
+            LocalCloud.Open(name, "TheLobby", region, players, max);
+        }
+
+        static (string username, string rank, string avatar, int pfp, string inventory) Account(string username) =>
+            throw new NotImplementedException("the game-server stand-in is not in yet");
+    }
+}
