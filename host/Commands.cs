@@ -40,6 +40,7 @@ namespace Host
                     case "join": Peers.Join(rest); break;
                     case "leave": Peers.Leave(rest); break;
                     case "session": Peers.Session(rest); break;
+                    case "fail": Peers.Fail(rest); break;
                     default: output.WriteLine("unknown command: " + parts[0]); break;
                 }
             }

@@ -1,6 +1,6 @@
 // The other players: `join <username>` lets another peer into the running session with a seeded account, its Player
 // spawned as its own game spawns it; `leave <username>` lets it go; `session <name> <players> [max]` opens a session
-// other peers play in, for the lobby list.
+// other peers play in, for the lobby list; `fail <reason>` fails the cloud's next start or connection.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -51,6 +51,13 @@ namespace Host
             var name = string.Join(" ", words.Take(words.Length - (withMax ? 2 : 1)));
             var region = string.IsNullOrEmpty(CommonVars.appSettings?.FixedRegion) ? LocalCloud.BestRegion : CommonVars.appSettings.FixedRegion;
             LocalCloud.Open(name, "TheLobby", region, players, max);
+        }
+
+        /// <summary>The cloud fails the next start with that ShutdownReason, or the next client connection with that NetConnectFailedReason.</summary>
+        public static void Fail(string reason)
+        {
+            if (Enum.TryParse(reason, out ShutdownReason shutdown)) LocalCloud.FailNextStart = shutdown;
+            else LocalCloud.FailNextConnect = Enum.Parse<Fusion.Sockets.NetConnectFailedReason>(reason);
         }
 
         static (string username, string rank, string avatar, int pfp, string inventory) Account(string username) =>

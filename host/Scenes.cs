@@ -83,7 +83,7 @@ namespace Host
 
             var pad = Object<PadBackgroundDownloader>("PADCanvas");
             var bar = Object("Loading Bar", pad.transform);
-            Set(pad, ("loadingBarRoot", bar), ("loadingBar", Object<Slider>("Slider", bar.transform)), ("statusText", Object<Text>("Status", bar.transform)));
+            Set(pad, ("playStoreVersion", Environment.GetEnvironmentVariable("STORE_BUILD") == "1"), ("loadingBarRoot", bar), ("loadingBar", Object<Slider>("Slider", bar.transform)), ("statusText", Object<Text>("Status", bar.transform)));
         }
 
         /// <summary>Each scene's own UI: the image effects, the canvas whose UIStuffSetter hands its messages to UIStuff, the

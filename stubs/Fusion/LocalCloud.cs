@@ -22,7 +22,7 @@ namespace Fusion
         // The next StartGame/JoinSessionLobby fails with this reason (used once).
         public static ShutdownReason? FailNextStart;
 
-        // The next client connection fails: OnConnectFailed is raised and StartGame fails with ConnectionRefused (used once).
+        // The next connection to an existing session fails: OnConnectFailed is raised and StartGame fails for that reason (used once).
         public static NetConnectFailedReason? FailNextConnect;
 
         // Custom authentication: null accepts everyone; otherwise a false answer fails the start with CustomAuthenticationFailed.

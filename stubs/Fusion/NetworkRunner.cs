@@ -234,11 +234,11 @@ namespace Fusion
                     if (GameMode == GameMode.Host || GameMode == GameMode.Server) { Fail(ShutdownReason.ServerInRoom); return; }
                     if (!found.IsOpen) { Fail(ShutdownReason.GameClosed); return; }
                     if (found.PlayerCount >= found.MaxPlayers) { Fail(ShutdownReason.GameIsFull); return; }
-                    if (GameMode == GameMode.Client && LocalCloud.FailNextConnect is NetConnectFailedReason why)
+                    if ((GameMode == GameMode.Client || GameMode == GameMode.Shared) && LocalCloud.FailNextConnect is NetConnectFailedReason why)
                     {
                         LocalCloud.FailNextConnect = null;
                         Invoke(c => c.OnConnectFailed(this, NetAddress.CreateFromIpPort("127.0.0.1", 5055), why));
-                        Fail(ShutdownReason.ConnectionRefused);
+                        Fail(why == NetConnectFailedReason.ServerFull ? ShutdownReason.GameIsFull : why == NetConnectFailedReason.Timeout ? ShutdownReason.PhotonCloudTimeout : ShutdownReason.ConnectionRefused);
                         return;
                     }
                 }
