@@ -9,6 +9,9 @@ namespace Host
     {
         public static int Main(string[] args)
         {
+            // The game-server stand-in answers the game's web requests, unless GAME_SERVER_URL names another server.
+            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("GAME_SERVER_URL")))
+                Environment.SetEnvironmentVariable("GAME_SERVER_URL", GameServer.Server.Start());
             Scenes.Start();
             var commands = new Commands(Console.Out);
             string line;

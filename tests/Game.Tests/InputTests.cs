@@ -6,6 +6,8 @@ namespace Game.Tests
 {
     public class InputTests : GameTest
     {
+        public InputTests() : base(server: false) { }
+
         static InputData Tick()
         {
             var input = new NetworkInput();

@@ -7,6 +7,8 @@ namespace Game.Tests
 {
     public class LanguageTests : GameTest
     {
+        public LanguageTests() : base(server: false) { }
+
         [Fact]
         public void StartupFillsLangStringsFromTheEnglishTable()
         {
