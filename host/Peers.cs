@@ -60,7 +60,11 @@ namespace Host
             else LocalCloud.FailNextConnect = Enum.Parse<Fusion.Sockets.NetConnectFailedReason>(reason);
         }
 
+        // The seeded account as that peer's own account sync reads it (NetManager keeps named ranks and shows others in thousands).
         static (string username, string rank, string avatar, int pfp, string inventory) Account(string username) =>
-            throw new NotImplementedException("the game-server stand-in is not in yet");
+            GameServer.Server.Read(store => store.ByName(username)) is GameServer.Account a
+                ? (a.Username, AccountInfo.IsSpecialRank(a.Rank) ? a.Rank : Mathf.Floor(int.Parse(a.Rank) / 1000).ToString(),
+                    a.EquippedSkins.FirstOrDefault() ?? "", a.ProfilePicture, a.Inventory)
+                : throw new ArgumentException("no account " + username + " on the game server");
     }
 }

@@ -25,6 +25,8 @@ namespace Game.Tests
             Environment.SetEnvironmentVariable("GAME_SERVER_ACCOUNT", null);
             GameServer.Server.Reset();
             typeof(AccountInfo).TypeInitializer.Invoke(null, null);
+            // Invoking the type initializer again does not rerun it: the id the sync sends and the ban it only ever sets go back by hand.
+            AccountInfo.id = AccountInfo.banned = "";
             Scenes.Start();
             // The start syncs the seeded player and opens the Menu, where the player is when a job begins.
             for (int frame = 0; server && frame < 600 && SceneManager.GetActiveScene().name != "Menu"; frame++) Engine.Step();
