@@ -30,7 +30,9 @@ namespace Host
 
         static void Level(string name)
         {
-            Object("Fallback Camera", null, "MainCamera").AddComponent<Camera>().gameObject.AddComponent<PlayerCamera>();
+            var fallback = Object("Fallback Camera", null, "MainCamera");
+            fallback.AddComponent<Camera>();
+            Set(fallback.AddComponent<PlayerCamera>(), ("followPower", 5f));
             Set(Object<BoxCollider>("Floor"), ("center", new Vector3(0, -0.5f, 0)), ("size", new Vector3(200, 1, 200)));
             Object("Players", null, "PlayersParent");
             var respawn = Object("Spawn Points", null, "Respawn").transform;
