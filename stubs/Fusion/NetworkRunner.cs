@@ -490,7 +490,8 @@ namespace Fusion
             return clone;
         }
 
-        // The peer leaves: PlayerLeft on the IPlayerLeft behaviours, OnPlayerLeft here, then what it had state authority over goes.
+        // The peer leaves: PlayerLeft on the IPlayerLeft behaviours, OnPlayerLeft here; what it had state authority over and
+        // nobody despawned stays, with no state authority.
         public void LeaveRemotePlayer(PlayerRef player)
         {
             if (!players.Contains(player) || player == LocalPlayer) throw new ArgumentException($"{player} is not another peer of this session");
@@ -500,7 +501,7 @@ namespace Fusion
                 foreach (var b in no.behaviours.ToArray())
                     if (b is IPlayerLeft left && no.IsValid) Try(() => left.PlayerLeft(player));
             Invoke(c => c.OnPlayerLeft(this, player));
-            foreach (var no in objects.Where(o => o != null && o.IsValid && o.StateAuthority == player).ToArray()) Despawn(no, false);
+            foreach (var no in objects.Where(o => o != null && o.IsValid && o.StateAuthority == player)) no.StateAuthority = PlayerRef.None;
         }
     }
 }

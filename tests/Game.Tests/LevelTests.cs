@@ -1,3 +1,5 @@
+using System.Linq;
+using Fusion;
 using Fusion.Addons.SimpleKCC;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -43,8 +45,15 @@ namespace Game.Tests
             Assert.Equal("Administrator", row.Find("Special Rank").GetComponent<UnityEngine.UI.Text>().text);
             Assert.EndsWith("2", UIStuff.playersListText.text);
             Assert.Equal(2, CommonVars.netRunner.SessionInfo.PlayerCount);
+            // Something else that peer spawned goes with it only where a DummyNetBehaviour removes it.
+            var peer = Object.FindObjectsOfType<Player>().Single(p => p.username == "Overseer").Object.InputAuthority;
+            var prefab = new GameObject("Dropped").AddComponent<NetworkObject>();
+            var kept = CommonVars.netRunner.SpawnRemote(prefab, Vector3.zero, Quaternion.identity, peer);
+            prefab.gameObject.AddComponent<DummyNetBehaviour>();
+            var removed = CommonVars.netRunner.SpawnRemote(prefab, Vector3.zero, Quaternion.identity, peer);
 
             Run("leave Overseer", "wait 0.1");
+            Assert.True(kept != null && removed == null);
             Assert.Equal(new[] { "Wanderer" }, Rows);
             Assert.Single(Object.FindObjectsOfType<Player>());
             Assert.Contains("Overseer", Notification);
