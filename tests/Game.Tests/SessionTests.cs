@@ -5,6 +5,7 @@ using Fusion;
 using Fusion.Sockets;
 using Host;
 using UnityEngine;
+using UnityEngine.AddressableAssets;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
@@ -148,9 +149,7 @@ namespace Game.Tests
         [Fact]
         public void TheStoreBuildRefusesDownloadableLevelsUntilTheDownloadIsReady()
         {
-            Environment.SetEnvironmentVariable("STORE_BUILD", "1");
-            try { StartAs("Wanderer"); }
-            finally { Environment.SetEnvironmentVariable("STORE_BUILD", null); }
+            StartTheStoreBuild();
             Assert.Equal(PadBackgroundDownloader.DownloadState.Downloading, PadBackgroundDownloader.Instance.State);
 
             Run("press UICaller.LoadANewSession 4", "wait 1");
@@ -159,6 +158,38 @@ namespace Game.Tests
 
             Run("wait 8", "press UICaller.LoadANewSession 4", "wait 10");
             Assert.Equal("Level -0", SceneManager.GetActiveScene().name);
+        }
+
+        static void StartTheStoreBuild()
+        {
+            Addressables.StandInDownloadedKeys.Clear();
+            Environment.SetEnvironmentVariable("STORE_BUILD", "1");
+            try { StartAs("Wanderer"); }
+            finally { Environment.SetEnvironmentVariable("STORE_BUILD", null); }
+        }
+
+        [Fact]
+        public void TheDownloaderShowsItsProgressFailsWhenItStallsAndRetries()
+        {
+            var rate = Addressables.StandInBytesPerSecond;
+            StartTheStoreBuild();
+            var pad = PadBackgroundDownloader.Instance;
+            var status = (Text)Serialized.Get(pad, "statusText");
+            Assert.InRange(((Slider)Serialized.Get(pad, "loadingBar")).value, 0.05f, 0.5f);
+            Assert.Contains("MB / 48", status.text);
+
+            try
+            {
+                Addressables.StandInBytesPerSecond = 0;
+                Run("wait 121");
+                Assert.Equal(PadBackgroundDownloader.DownloadState.Failed, pad.State);
+                Assert.Equal("DLC download stopped making progress! Please check your connection and try again.", status.text);
+            }
+            finally { Addressables.StandInBytesPerSecond = rate; }
+
+            Run("press PadBackgroundDownloader.Retry", "wait 7");
+            Assert.Equal(PadBackgroundDownloader.DownloadState.Ready, pad.State);
+            Assert.Equal("DLC levels loaded.", status.text);
         }
 
         [Fact]
