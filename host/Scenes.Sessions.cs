@@ -142,7 +142,7 @@ namespace Host
             var startingEffect = Object<ParticleSystem>("Starting Effect", root.transform);
             startingEffect.gameObject.AddComponent<AudioSource>();
 
-            var kcc = root.AddComponent<SimpleKCC>();
+            root.AddComponent<SimpleKCC>();
             Set(root.AddComponent<ControllerKCC>(), ("camShake", camShake), ("camShakeCode", handHeld), ("energyConsumptionSpeed", 0.1f),
                 ("energyRegenSpeed", 0.2f), ("TransformLocal", true), ("walkingDelay", 0.5f), ("runningDelay", 0.3f));
             var player = root.AddComponent<Player>();
