@@ -62,11 +62,11 @@ namespace Game.Tests
         [Fact]
         public void RandomIdlePicksAWholeRandomnessFrom1To9AndStraightensTheAvatarAfter()
         {
-            var skin = Add<SkinLoader>();
+            // The Menu's skins shop holds the SkinLoader and its avatar's animator.
+            var skin = Object.FindObjectOfType<SkinLoader>();
             var avatar = (Transform)Serialized.Get(skin, "avatarRoot");
             var behaviour = Serialized.Set(ScriptableObject.CreateInstance<RandomRandomness>(), "parentIsSkinLoader", true);
             Serialized.Set(behaviour, "enableRootMotion", true);
-            Engine.Build(() => avatar.gameObject.AddComponent<Animator>());
             var animator = avatar.GetComponent<Animator>();
             animator.AddState("Idle");
             animator.AddState("Random", length: 0.5f);

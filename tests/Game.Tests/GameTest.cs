@@ -28,6 +28,7 @@ namespace Game.Tests
             Scenes.Start();
             // The start syncs the seeded player and opens the Menu, where the player is when a job begins.
             for (int frame = 0; server && frame < 600 && SceneManager.GetActiveScene().name != "Menu"; frame++) Engine.Step();
+            if (server) Engine.Step();
         }
 
         protected static T Add<T>(string fields = "") where T : Component => (T)Commands.Add(typeof(T).Name + " " + fields);
