@@ -5,6 +5,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Object = UnityEngine.Object;
@@ -154,7 +155,7 @@ namespace Host
         {
             var names = path.Split('.');
             var type = GameType(names[0]);
-            object target = type.IsAbstract && type.IsSealed ? null : Find(type);
+            object target = type.IsAbstract && type.IsSealed || Member(type, names[1]).Item1 is FieldInfo { IsStatic: true } or PropertyInfo { GetMethod.IsStatic: true } ? null : Find(type);
             for (int i = 1; i < names.Length - 1; i++)
             {
                 var (m, mt) = Member(target?.GetType() ?? type, names[i]);
@@ -206,6 +207,8 @@ namespace Host
                 var p = new[] { "isOn", "value", "text" }.Select(n => widget.GetType().GetProperty(n)).FirstOrDefault(x => x != null && x.CanWrite);
                 if (p == null) throw new ArgumentException(type.Name + " holds no text, value or isOn");
                 p.SetValue(widget, Convert(text, p.PropertyType, null));
+                // Typing into a field ends with leaving it, which ends its edit.
+                if (widget is TMP_InputField field) field.onEndEdit.Invoke(field.text);
             }
             else if (member is FieldInfo f) f.SetValue(target, Convert(text, f.FieldType, null));
             else ((PropertyInfo)member).SetValue(target, Convert(text, type, null));
@@ -249,6 +252,8 @@ namespace Host
             var panel = Static("yesNoPanel") as GameObject;
             if (panel == null || !panel.activeInHierarchy) { throw new InvalidOperationException("no yes/no panel is open"); }
             var setter = Game.GetType("UIStuffSetter");
+            // The yes button closes its panel, then runs the action (which may open the next prompt).
+            panel.SetActive(false);
             setter.GetMethod("YesAction").Invoke(Find(setter), null);
             Engine.Step();
         }
@@ -273,7 +278,7 @@ namespace Host
 
         static bool Open(string field) => Static(field) is GameObject g && g != null && g.activeInHierarchy;
 
-        /// <summary>Prints the screen: the scene, the loading text, the notification, the error and yes/no panels.</summary>
+        /// <summary>Prints the screen: the scene, the loading text, the notification, the error and yes/no panels, the links opened and a quit.</summary>
         public void Show()
         {
             output.WriteLine("scene: " + SceneManager.GetActiveScene().name);
@@ -281,6 +286,8 @@ namespace Host
             if (Static("notification") is Component n && n != null && n.gameObject.activeInHierarchy) output.WriteLine("notification: " + Text("notificationText"));
             if (Open("errorPanel")) output.WriteLine("error: " + Text("errorTitle") + " | " + Text("errorText"));
             if (Open("yesNoPanel")) output.WriteLine("prompt: " + Text("yesNoTitle") + " | " + Text("yesNoText"));
+            foreach (var url in Application.openedUrls) output.WriteLine("opened: " + url);
+            if (Application.quitCount > 0) output.WriteLine("quit: the game asked to quit");
         }
     }
 }

@@ -1,5 +1,15 @@
 // The Menu's settings, messages, quick chat, shop previews and mirror; the intro scene.
+using System;
+using System.Linq;
+using FiveMinuteChat.UI;
+using RTLTMPro;
+using TMPro;
 using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.Localization;
+using UnityEngine.Rendering;
+using UnityEngine.Rendering.Universal;
+using UnityEngine.UI;
 
 namespace Host
 {
@@ -7,6 +17,130 @@ namespace Host
     {
         static void MenuSettings(Transform canvas)
         {
+            // Settings finds the UI scaler on the Canvas-tagged object and the image effects on the HeavyImageFX one.
+            canvas.gameObject.tag = "Canvas";
+            canvas.gameObject.AddComponent<CanvasScaler>();
+            var effects = ScriptableObject.CreateInstance<VolumeProfile>();
+            effects.components.Add(new ColorAdjustments { postExposure = new FloatParameter(1f, true) });
+            Object("Image FX", null, "HeavyImageFX").AddComponent<Volume>().sharedProfile = effects;
+            Object<AudioSource>("Music").tag = "Music";
+            Object<ReflectionProbe>("Reflection Probe").mode = ReflectionProbeMode.Realtime;
+
+            var ui = Messages(canvas);
+            var customization = Object("Customization Panel", canvas);
+            customization.SetActive(false);
+            var shown = new UnityEvent();
+            shown.AddListener(() => customization.SetActive(true));
+            Set(ui, ("menuCanvasAnimator", canvas.gameObject.AddComponent<Animator>()), ("donorButton", Object("Donor Button", canvas)),
+                ("onCustomizationPanelShown", shown), ("backpackPanel", Object("Backpack", canvas)), ("emotePanel", Object("Emotes", canvas)),
+                ("dropAmount", Object<InputField>("Drop Amount", canvas)));
+
+            var chat = Object("Chat", canvas);
+            var chatField = Object<TMP_InputField>("Chat Input", chat.transform);
+            chatField.gameObject.AddComponent<ChatInputFieldBehavior>();
+            Set(ui, ("chat", chat), ("chatNotif", Object("Chat Notification", canvas)));
+            var quick = Object<QuickChat>("Quick Chat", canvas);
+            Object("Presets", quick.transform);
+            var presets = new[] { "Hello!", "Follow me!", "Thank you!", "Help!" };
+            var overlay = Object("Lock", quick.transform);
+            overlay.SetActive(false);
+            Set(quick, ("chatField", chatField), ("lockOverlay", overlay), ("cooldownText", Object<Text>("Cooldown", overlay.transform)),
+                ("quickChatTexts", presets.Select((text, i) => { var t = Object<RTLTextMeshPro>("Quick Chat " + i, quick.transform.GetChild(0)); t.text = text; return t; }).ToArray()),
+                ("quickChatFields", presets.Select((_, i) => Object<TMP_InputField>("Custom " + i, quick.transform)).ToArray()));
+
+            var credits = Object<CreditScroller>("Credits", canvas);
+            var scroll = Object<Scrollbar>("Scrollbar", credits.transform);
+            Set(credits, ("MyScroll", scroll));
+            Set(Object<Screensaver>("Screensaver", canvas), ("screensaver", Object("Screen", canvas)));
+
+            var settings = Object("Settings", canvas);
+            settings.AddComponent<InputManager>();
+            Commands.FillPlaceholders(Set(SettingsScreen(settings.AddComponent<Settings>()), ("credits", scroll)));
+
+            var mirror = Object<MeshRenderer>("Mirror");
+            mirror.transform.SetPositionAndRotation(new Vector3(0, 1, 5), Quaternion.Euler(0, 180, 0));
+            mirror.gameObject.AddComponent<PlanarMirrorURP>();
+        }
+
+        /// <summary>The loading, error, yes/no and notification panels UIStuffSetter hands to UIStuff, with its fonts and string table.</summary>
+        static UIStuffSetter Messages(Transform canvas)
+        {
+            var ui = canvas.gameObject.AddComponent<UIStuffSetter>();
+            var loading = Object("Loading Panel", canvas);
+            var error = Object("Error Panel", canvas);
+            var yesNo = Object("Yes No Panel", canvas);
+            var notification = Object<Animation>("Notification", canvas);
+            loading.SetActive(false);
+            error.SetActive(false);
+            yesNo.SetActive(false);
+            notification.gameObject.SetActive(false);
+            Set(ui, ("loadingPanel", loading), ("loadingState", Object<RTLTextMeshPro>("Loading State", loading.transform)),
+                ("errorPanel", error), ("errorTitle", Object<RTLTextMeshPro>("Title", error.transform)), ("errorText", Object<RTLTextMeshPro>("Text", error.transform)),
+                ("yesNoPanel", yesNo), ("yesNoTitle", Object<RTLTextMeshPro>("Title", yesNo.transform)), ("yesNoText", Object<RTLTextMeshPro>("Text", yesNo.transform)),
+                ("notification", notification), ("notificationText", Object<RTLTextMeshPro>("Text", notification.transform)),
+                ("langStringsTable", new LocalizedStringTable("LangStrings")));
+            foreach (var font in new[] { "titleFontENG", "messageFontENG", "titleFontFA", "messageFontFA", "titleFontRU", "messageFontRU", "titleFontTH", "messageFontTH" })
+                Set(ui, (font, new TMP_FontAsset { name = font }));
+            return ui;
+        }
+
+        static readonly string[] Resolutions =
+        {
+            "Current", "640 x 360", "800 x 600", "1024 x 768", "1280 x 720", "1280 x 800", "1280 x 1024", "1360 x 768", "1366 x 768", "1440 x 900",
+            "1536 x 864", "1600 x 900", "1680 x 1050", "1920 x 1080", "1920 x 1200", "2048 x 1152", "2560 x 1080", "2560 x 1440", "3440 x 1440", "3840 x 2160"
+        };
+
+        static readonly string[] Regions = { "Europe", "US East", "US West", "Asia", "Japan", "South Korea", "South America" };
+
+        /// <summary>The settings screen's sliders, toggles, dropdowns and fields, each wired to its Settings method as the scene's events are.</summary>
+        static Settings SettingsScreen(Settings settings)
+        {
+            var panel = settings.transform;
+            void Slide(string field, float min, float max, float value, Action changed)
+            {
+                var slider = Object<Slider>(field, panel);
+                slider.minValue = min;
+                slider.maxValue = max;
+                slider.value = value;
+                slider.onValueChanged.AddListener(_ => changed());
+                Set(settings, (field, slider));
+            }
+            void Tick(string field, bool on, Action changed)
+            {
+                var toggle = Object<Toggle>(field, panel);
+                toggle.isOn = on;
+                toggle.onValueChanged.AddListener(_ => changed());
+                Set(settings, (field, toggle));
+            }
+            void Choose(string field, string[] options, Action changed)
+            {
+                var dropdown = Object<TMP_Dropdown>(field, panel);
+                dropdown.options.AddRange(options.Select(o => new TMP_Dropdown.OptionData { text = o }));
+                dropdown.captionText = Object<TextMeshProUGUI>("Label", dropdown.transform);
+                dropdown.RefreshShownValue();
+                dropdown.onValueChanged.AddListener(_ => changed());
+                Set(settings, (field, dropdown));
+            }
+            void Edit(string field, Action changed)
+            {
+                var input = Object<TMP_InputField>(field, panel);
+                input.onEndEdit.AddListener(_ => changed());
+                Set(settings, (field, input));
+            }
+            Slide("masterVolume", 0, 1, 1, settings.VolumeChanged);
+            Slide("musicVolume", 0, 1, 1, settings.MusicVolumeChanged);
+            Slide("viewSensitivity", 0.1f, 5, 1, settings.ViewSensitivityChanged);
+            Slide("UIScale", 500, 2000, 800, settings.UIScaleChanged);
+            Tick("imageEffectToggle", true, settings.ImageEffectToggled);
+            Tick("realtimeReflectionsToggle", true, settings.RealtimeReflectionsToggled);
+            Tick("onScreenInput", false, settings.OnScreenInput);
+            Tick("fullscreenToggle", true, settings.FullscreenToggled);
+            Tick("defaultInputToggle", true, settings.ToggleCustomInput);
+            Choose("resolution", Resolutions, settings.SetResolution);
+            Choose("region", Regions, settings.SetRegionPrompt);
+            Edit("customFPS", settings.SetCustomFPS);
+            Edit("customScreensaver", settings.SetCustomScreensaverTime);
+            return settings;
         }
 
         static void Headquarters()

@@ -100,7 +100,7 @@ namespace Host
 
             var settings = Object("Settings");
             settings.AddComponent<InputManager>();
-            Commands.FillPlaceholders(settings.AddComponent<Settings>());
+            Commands.FillPlaceholders(SettingsScreen(settings.AddComponent<Settings>()));
 
             var pad = Object<PadBackgroundDownloader>("PADCanvas");
             var bar = Object("Loading Bar", pad.transform);

@@ -1,4 +1,4 @@
-// Stand-in for TMPro.TMP_InputField: holds its text (cut to characterLimit), raises onValueChanged and onSubmit.
+// Stand-in for TMPro.TMP_InputField: holds its text (cut to characterLimit), raises onValueChanged, onEndEdit and onSubmit.
 using System;
 using UnityEngine;
 using UnityEngine.Events;
@@ -14,6 +14,7 @@ namespace TMPro
         string m_Text = "";
         public int characterLimit;
         public OnChangeEvent onValueChanged = new OnChangeEvent();
+        public SubmitEvent onEndEdit = new SubmitEvent();
         public SubmitEvent onSubmit = new SubmitEvent();
 
         public string text

@@ -51,7 +51,9 @@ namespace UnityEngine
     {
         public static readonly List<string> openedUrls = new List<string>();
         public static int quitCount;
-        public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
+        // The UNITY_PLATFORM setting (a RuntimePlatform name) plays another build; LinuxPlayer by default.
+        public static RuntimePlatform platform =>
+            Enum.TryParse(Environment.GetEnvironmentVariable("UNITY_PLATFORM"), out RuntimePlatform p) ? p : RuntimePlatform.LinuxPlayer;
         public static bool isPlaying => true;
         public static bool isFocused => true;
         public static bool runInBackground { get; set; }

@@ -70,5 +70,6 @@ namespace UnityEngine
         internal Dictionary<int, object> properties = new Dictionary<int, object>();
 
         public void SetTexture(int id, Texture value) => properties[id] = value;
+        public Texture GetTexture(int id) => properties.TryGetValue(id, out var v) ? v as Texture : null;
     }
 }
