@@ -185,9 +185,12 @@ namespace Host
             var type = GameType(words[0].Substring(0, dot));
             var name = words[0].Substring(dot + 1);
             var args = words.Length > 1 ? words[1].Split(' ', StringSplitOptions.RemoveEmptyEntries) : new string[0];
-            var method = type.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static)
-                .FirstOrDefault(m => m.Name == name && m.GetParameters().Length == args.Length)
-                ?? throw new ArgumentException("no public method " + name + " with " + args.Length + " arguments");
+            var methods = type.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static).Where(m => m.Name == name).ToList();
+            var method = methods.FirstOrDefault(m => m.GetParameters().Length == args.Length);
+            // A method taking one text gets the whole rest of the line (e.g. a link's name with spaces).
+            if (method == null && args.Length > 1 && (method = methods.FirstOrDefault(m => m.GetParameters().Length == 1 && m.GetParameters()[0].ParameterType == typeof(string))) != null)
+                args = new[] { words[1] };
+            if (method == null) throw new ArgumentException("no public method " + name + " with " + args.Length + " arguments");
             var target = method.IsStatic ? null : Find(type);
             var values = method.GetParameters().Select((p, i) => Convert(args[i], p.ParameterType, null)).ToArray();
             var result = method.Invoke(target, values);

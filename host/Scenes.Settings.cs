@@ -34,6 +34,7 @@ namespace Host
             Set(ui, ("menuCanvasAnimator", canvas.gameObject.AddComponent<Animator>()), ("donorButton", Object("Donor Button", canvas)),
                 ("onCustomizationPanelShown", shown), ("backpackPanel", Object("Backpack", canvas)), ("emotePanel", Object("Emotes", canvas)),
                 ("dropAmount", Object<InputField>("Drop Amount", canvas)));
+            Widget<InputField>(ui, "dropAmount").onValueChanged.AddListener(_ => ui.DropAmountChanged());
 
             var chat = Object("Chat", canvas);
             var chatField = Object<TMP_InputField>("Chat Input", chat.transform);
@@ -83,6 +84,8 @@ namespace Host
                 Set(ui, (font, new TMP_FontAsset { name = font }));
             return ui;
         }
+
+        static T Widget<T>(Component owner, string field) => (T)Serialized.Get(owner, field);
 
         static readonly string[] Resolutions =
         {

@@ -1,0 +1,59 @@
+using System;
+using UnityEngine;
+using Object = UnityEngine.Object;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class NavigationTests : MenuTest
+    {
+        static UICaller Caller => Object.FindObjectOfType<UICaller>() ?? Add<UICaller>();
+
+        [Fact]
+        public void LinksQuitComingSoonAndTheLoginMenuAskFirstThenDoIt()
+        {
+            Caller.PauseOrUnpause(true);
+            Assert.True(CommonVars.paused);
+            Assert.True(((GameObject)Serialized.Get(Caller, "pausePanel")).activeSelf);
+            Assert.Equal(CursorLockMode.None, Cursor.lockState);
+
+            Environment.SetEnvironmentVariable("UNITY_PLATFORM", "WindowsPlayer");
+            try
+            {
+                var shown = Host("press UICaller.AskIfOpenThisLink This Level's wiki page", "show");
+                Assert.Contains("prompt: Open Link", shown);
+                Assert.DoesNotContain("opened: http://backrooms-wiki.wikidot.com", shown);
+                Assert.Contains("opened: http://backrooms-wiki.wikidot.com", Host("yes", "show"));
+            }
+            finally { Environment.SetEnvironmentVariable("UNITY_PLATFORM", null); }
+
+            int quits = Application.quitCount;
+            Host("press UICaller.AskIfQuitTheGame");
+            Assert.Equal(quits, Application.quitCount);
+            Assert.Contains("loading: Bye! Come back soon :)", Host("yes", "show"));
+            Assert.Equal(quits + 1, Application.quitCount);
+
+            Cursor.lockState = CursorLockMode.Locked;
+            Assert.Contains("error: Coming Soon", Host("press UICaller.ComingSoon", "show"));
+            Assert.Equal(CursorLockMode.None, Cursor.lockState);
+            Host("press UIStuffSetter.LockCursorIfItWasLocked");
+            Assert.Equal(CursorLockMode.Locked, Cursor.lockState);
+
+            Host("press UICaller.AskIfGoBackToLoginMenu");
+            Assert.Contains("scene: Startup", Host("yes", "wait 0.1", "show"));
+        }
+
+        [Fact]
+        public void EachLevelOpensItsOwnWikiPageAndOtherScenesTheWikisMainPage()
+        {
+            foreach (var (scene, page) in new[] { ("Level 0", "/level-0"), ("The Manila Room", "/manila-room"), ("Level Fun =)", "/level-fun"), ("Menu", "wikidot.com") })
+            {
+                Host("scene " + scene);
+                Caller.AskIfOpenThisLink("This Level's wiki page");
+                Assert.EndsWith(page, (string)Serialized.Get(Caller, "linkToOpen"));
+            }
+            Caller.AskIfOpenThisLink("https://example.org/");
+            Assert.Equal("https://example.org/", Serialized.Get(Caller, "linkToOpen"));
+        }
+    }
+}

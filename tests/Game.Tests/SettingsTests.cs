@@ -1,0 +1,115 @@
+using System.IO;
+using System.Linq;
+using Host;
+using TMPro;
+using UnityEngine;
+using UnityEngine.Localization.Settings;
+using UnityEngine.Rendering;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>Tests played through the host's commands from the Menu scene.</summary>
+    public abstract class MenuTest : GameTest
+    {
+        protected MenuTest() => Host("scene Menu");
+
+        /// <summary>Runs host command lines and returns what they print.</summary>
+        protected static string Host(params string[] lines)
+        {
+            var output = new StringWriter();
+            var commands = new Commands(output);
+            foreach (var line in lines) commands.Run(line);
+            return output.ToString();
+        }
+
+        protected static T Widget<T>(Component owner, string field) => (T)Serialized.Get(owner, field);
+    }
+
+    public class SettingsTests : MenuTest
+    {
+        static Settings Settings => Object.FindObjectOfType<Settings>();
+
+        [Fact]
+        public void EachControlSavesItsKeyAndDrivesItsSettingAndResetAllRestoresThem()
+        {
+            var look = Add<MouseLook>();
+            Host("set Settings.masterVolume 0.3", "set Settings.musicVolume 0.4", "set Settings.viewSensitivity 2", "set Settings.UIScale 1200",
+                "set Settings.imageEffectToggle false", "set Settings.fullscreenToggle false", "set Settings.customFPS 45",
+                "set Settings.customScreensaver 30", "set Settings.defaultInputToggle false", "press Settings.SetQualityLevel 1", "press Settings.SetLanguage 1", "wait 0.5");
+
+            Assert.Equal(0.3f, AudioListener.volume);
+            Assert.Equal(0.4f, GameObject.FindWithTag("Music").GetComponent<AudioSource>().volume);
+            Assert.Equal(4f, Widget<float>(look, "xSensitivity"));
+            Assert.Equal(new Vector2(1200, 1200), Object.FindObjectOfType<CanvasScaler>().referenceResolution);
+            Assert.False(GameObject.FindWithTag("HeavyImageFX").GetComponent<Volume>().enabled);
+            Assert.False(Screen.fullScreen);
+            Assert.Equal(45, Application.targetFrameRate);
+            Assert.True(CommonVars.inputManager.overrideDefaultInput);
+            Assert.Equal(1, QualitySettings.GetQualityLevel());
+            Assert.Equal("Russian (ru)", LocalizationSettings.SelectedLocale.LocaleName);
+            Assert.Equal(new[] { 0.3f, 0.4f, 2f, 1200f }, new[] { "MasterVolume", "MusicVolume", "ViewSensitivity", "UIScale" }.Select(k => PlayerPrefs.GetFloat(k)));
+            Assert.Equal(new[] { 0, 0, 45, 30, 1, 1 }, new[] { "ImageEffects", "Fullscreen", "FPS", "ScreensaverTime", "CustomInput", "Language" }.Select(k => PlayerPrefs.GetInt(k)));
+
+            Assert.Contains("prompt: Reset All Settings", Host("press Settings.ResetDataPrompt", "show"));
+            Host("yes", "wait 0.5");
+            Assert.Equal(1f, AudioListener.volume);
+            Assert.Equal(new Vector2(800, 600), Object.FindObjectOfType<CanvasScaler>().referenceResolution);
+            Assert.Equal("English (en)", LocalizationSettings.SelectedLocale.LocaleName);
+            Assert.False(PlayerPrefs.HasKey("MasterVolume") || PlayerPrefs.HasKey("FPS") || PlayerPrefs.HasKey("CustomInput"));
+            QualitySettings.SetQualityLevel(5);
+            Screen.fullScreen = true;
+        }
+
+        [Fact]
+        public void RegionEntriesMapToCodesBothWaysAndUnknownCodesShowEurope()
+        {
+            string[] codes = { "eu", "us", "usw", "asia", "jp", "kr", "sa" };
+            for (int i = codes.Length - 1; i >= 0; i--)
+            {
+                Host("set Settings.region " + i, "yes");
+                Assert.Equal(codes[i], PlayerPrefs.GetString("PreferedRegion"));
+                Assert.Equal(codes[i], CommonVars.preferedRegion);
+            }
+            PlayerPrefs.SetString("PreferedRegion", "kr");
+            Host("scene Menu");
+            Assert.Equal(5, Widget<TMP_Dropdown>(Settings, "region").value);
+            PlayerPrefs.SetString("PreferedRegion", "mars");
+            Host("scene Menu");
+            Assert.Equal(0, Widget<TMP_Dropdown>(Settings, "region").value);
+        }
+
+        [Fact]
+        public void ResolutionEntriesSetTheirSizeInTheFullscreenModeOfTheToggle()
+        {
+            Host("set Settings.resolution 13");
+            Assert.Equal((1920, 1080, true), (Screen.width, Screen.height, Screen.fullScreen));
+            Host("set Settings.fullscreenToggle false", "set Settings.resolution 1");
+            Assert.Equal((640, 360, false), (Screen.width, Screen.height, Screen.fullScreen));
+            Host("set Settings.resolution 19", "set Settings.resolution 0");
+            Assert.Equal((3840, 2160), (Screen.width, Screen.height));
+            Host("press Settings.ResetResolution");
+            Assert.Equal((1920, 1080, false), (Screen.width, Screen.height, Screen.fullScreen));
+            Screen.fullScreen = true;
+        }
+
+        [Fact]
+        public void ControlsChangedBeforeStartEndsAreNotSavedButTheCustomInputToggleIs()
+        {
+            SceneManager.LoadScene("Menu");
+            Widget<Slider>(Settings, "masterVolume").value = 0.2f;
+            Widget<Toggle>(Settings, "imageEffectToggle").isOn = false;
+            Widget<Toggle>(Settings, "defaultInputToggle").isOn = false;
+            Assert.False(PlayerPrefs.HasKey("MasterVolume") || PlayerPrefs.HasKey("ImageEffects"));
+            Assert.Equal(1f, AudioListener.volume);
+            Assert.True(GameObject.FindWithTag("HeavyImageFX").GetComponent<Volume>().enabled);
+            Assert.Equal(1, PlayerPrefs.GetInt("CustomInput"));
+
+            Engine.Step();
+            Widget<Slider>(Settings, "masterVolume").value = 0.6f;
+            Assert.Equal(0.6f, PlayerPrefs.GetFloat("MasterVolume"));
+        }
+    }
+}
