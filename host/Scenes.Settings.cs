@@ -146,9 +146,38 @@ namespace Host
             return settings;
         }
 
+        /// <summary>The intro: the body choice, then the customization of the character's four copies (elevator and room, male and female), the upload and the experiment room.</summary>
         static void Headquarters()
         {
             Camera();
+            var canvas = Object("Canvas", null, "Canvas");
+            canvas.AddComponent<CanvasScaler>();
+            Messages(canvas.transform);
+            var choice = Object("Body Choice", canvas.transform);
+            var menu = Object("Customization Menu", canvas.transform);
+            menu.SetActive(false);
+
+            var intro = Object<IntroCharacterCustomization>("Character Customization");
+            intro.gameObject.AddComponent<AudioSource>().playOnAwake = false;
+            Object<AudioSource>("Runic Etching", intro.transform).playOnAwake = false;
+            var elevator = Object("Elevator");
+            var room = Object("Experiment Room");
+            room.SetActive(false);
+            Set(intro, ("elevator", elevator), ("experimentRoom", room),
+                ("toDisableForCharacterCustomization", new System.Collections.Generic.List<GameObject> { choice }),
+                ("toEnableForCharacterCustomization", new System.Collections.Generic.List<GameObject> { menu }));
+            foreach (var (copy, place) in new[] { ("Elevator", elevator), ("ElevatorF", elevator), ("Room", room), ("RoomF", room) })
+            {
+                var character = Object("Character" + copy, place.transform).transform;
+                var visor = Object<MeshRenderer>("Visor", character);
+                visor.sharedMaterials = new[] { new Material(Shader.Find("Standard")) { name = "Helmet" }, new Material(Shader.Find("Standard")) { name = "Visor Glass" } };
+                Set(intro, ("visor" + copy, visor));
+                foreach (var part in new[] { "suit", "suithead", "gloves", "belt", "shoes" })
+                    Set(intro, (part + copy, Object<SkinnedMeshRenderer>(part, character)));
+                Set(intro, ("logo" + copy, Object<DecalProjector>("Logo", character)));
+            }
+            foreach (var logo in new[] { "none", "rallaro", "melvarel", "backroomsTheLore", "backrooms", "awesomeOS", "jolt", "taldatraMotors" })
+                Set(intro, (logo, new Material(Shader.Find("Decal")) { name = logo }));
         }
     }
 }

@@ -40,7 +40,7 @@ namespace Game.Tests
             Assert.Equal(CursorLockMode.Locked, Cursor.lockState);
 
             Host("press UICaller.AskIfGoBackToLoginMenu");
-            Assert.Contains("scene: Startup", Host("yes", "wait 0.1", "show"));
+            Assert.Contains("scene: Startup", Host("yes", "show"));
         }
 
         [Fact]

@@ -11,10 +11,11 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Tests played through the host's commands from the Menu scene.</summary>
+    /// <summary>Tests played through the host's commands from the Menu scene, where GameTest starts them.</summary>
     public abstract class MenuTest : GameTest
     {
-        protected MenuTest() => Host("scene Menu");
+        // The Menu's scripts start and the start's last steps (the menu session) end.
+        protected MenuTest() => Host("wait 1");
 
         /// <summary>Runs host command lines and returns what they print.</summary>
         protected static string Host(params string[] lines)

@@ -82,7 +82,7 @@ namespace Game.Tests
             Assert.True(UIStuff.loadingPanel.activeSelf);
 
             var old = Object.FindObjectOfType<NetManager>();
-            Host("press UIStuffSetter.InitializationRepeat", "wait 0.1");
+            Host("press UIStuffSetter.InitializationRepeat");
             Assert.Equal("Startup", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
             Assert.True(old == null);
             Assert.NotNull(Object.FindObjectOfType<NetManager>());
