@@ -37,6 +37,7 @@ namespace Game.Tests
         public void EachControlSavesItsKeyAndDrivesItsSettingAndResetAllRestoresThem()
         {
             var look = Add<MouseLook>();
+            var controller = Add<ControllerKCC>();
             Host("set Settings.masterVolume 0.3", "set Settings.musicVolume 0.4", "set Settings.viewSensitivity 2", "set Settings.UIScale 1200",
                 "set Settings.imageEffectToggle false", "set Settings.fullscreenToggle false", "set Settings.customFPS 45",
                 "set Settings.customScreensaver 30", "set Settings.defaultInputToggle false", "press Settings.SetQualityLevel 1", "press Settings.SetLanguage 1", "wait 0.5");
@@ -44,10 +45,13 @@ namespace Game.Tests
             Assert.Equal(0.3f, AudioListener.volume);
             Assert.Equal(0.4f, GameObject.FindWithTag("Music").GetComponent<AudioSource>().volume);
             Assert.Equal(4f, Widget<float>(look, "xSensitivity"));
+            Assert.Equal(12f, Widget<float>(controller, "xSensitivity"));
             Assert.Equal(new Vector2(1200, 1200), Object.FindObjectOfType<CanvasScaler>().referenceResolution);
             Assert.False(GameObject.FindWithTag("HeavyImageFX").GetComponent<Volume>().enabled);
             Assert.False(Screen.fullScreen);
             Assert.Equal(45, Application.targetFrameRate);
+            Host("wait 30.5");
+            Assert.True(Widget<GameObject>(Object.FindObjectOfType<Screensaver>(), "screensaver").activeSelf);
             Assert.True(CommonVars.inputManager.overrideDefaultInput);
             Assert.Equal(1, QualitySettings.GetQualityLevel());
             Assert.Equal("Russian (ru)", LocalizationSettings.SelectedLocale.LocaleName);
