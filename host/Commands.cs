@@ -158,6 +158,13 @@ namespace Host
             object target = type.IsAbstract && type.IsSealed || Member(type, names[1]).Item1 is FieldInfo { IsStatic: true } or PropertyInfo { GetMethod.IsStatic: true } ? null : Find(type);
             for (int i = 1; i < names.Length - 1; i++)
             {
+                // A number picks an element of an array or list (e.g. QuickChat.quickChatFields.2.text).
+                if (target is IList list && int.TryParse(names[i], out var index))
+                {
+                    target = list[index];
+                    type = target?.GetType() ?? type;
+                    continue;
+                }
                 var (m, mt) = Member(target?.GetType() ?? type, names[i]);
                 target = m is FieldInfo f ? f.GetValue(target) : ((PropertyInfo)m).GetValue(target);
                 type = target?.GetType() ?? mt;
