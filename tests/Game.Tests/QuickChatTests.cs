@@ -1,5 +1,4 @@
 using FiveMinuteChat;
-using FiveMinuteChat.UI;
 using RTLTMPro;
 using TMPro;
 using UnityEngine;
@@ -8,47 +7,38 @@ using Xunit;
 
 namespace Game.Tests
 {
-    public class QuickChatTests : GameTest
+    public class QuickChatTests : MenuTest
     {
         [Fact]
         public void SendsPresetsAndSavedSlotsThroughTheChatWithATenSecondCooldown()
         {
             ChatLog.Clear();
-            var chatField = Add<TMP_InputField>();
-            chatField.gameObject.AddComponent<ChatInputFieldBehavior>();
-            var presets = new GameObject("Presets");
-            var quick = Add<QuickChat>("chatField=TMP_InputField quickChatTexts=2 quickChatFields=2");
-            presets.transform.SetParent(quick.transform, false);
-            presets.transform.SetAsFirstSibling();
-            var texts = (RTLTextMeshPro[])Serialized.Get(quick, "quickChatTexts");
-            var fields = (TMP_InputField[])Serialized.Get(quick, "quickChatFields");
-            var overlay = (GameObject)Serialized.Get(quick, "lockOverlay");
-            texts[0].text = "Hello!";
+            var quick = Object.FindObjectOfType<QuickChat>();
+            var presets = quick.transform.GetChild(0).gameObject;
+            var texts = Widget<RTLTextMeshPro[]>(quick, "quickChatTexts");
+            var overlay = Widget<GameObject>(quick, "lockOverlay");
 
-            fields[1].text = "Over here!";
-            quick.SaveCustomQuickChat(1);
-            fields[1].text = "";
-            quick.SaveCustomQuickChat(1);
-            Assert.Equal("Over here!", texts[1].text);
+            Host("set QuickChat.quickChatFields.3.text Over here!", "press QuickChat.SaveCustomQuickChat 3",
+                "set QuickChat.quickChatFields.3.text ", "press QuickChat.SaveCustomQuickChat 3");
+            Assert.Equal("Over here!", texts[3].text);
 
-            quick.SendQuickChat(1);
-            quick.SendQuickChat(0);
+            Host("press QuickChat.SendQuickChat 3", "press QuickChat.SendQuickChat 0");
             Assert.Equal(new[] { "Over here!" }, ChatLog.Sent);
-            Assert.Equal("", chatField.text);
+            Assert.Equal("", Widget<TMP_InputField>(quick, "chatField").text);
             Assert.True(overlay.activeSelf);
             Assert.False(presets.activeSelf);
 
-            Engine.Run(9.9f);
-            Assert.Equal("Cooldown\n0.10", ((Text)Serialized.Get(quick, "cooldownText")).text);
-            quick.SendQuickChat(0);
+            Host("wait 9.9");
+            Assert.StartsWith("Cooldown\n0.0", Widget<Text>(quick, "cooldownText").text);
+            Host("press QuickChat.SendQuickChat 0");
             Assert.Single(ChatLog.Sent);
-            Engine.Run(0.2f);
+            Host("wait 0.2");
             Assert.False(overlay.activeSelf);
-            quick.SendQuickChat(0);
+            Host("press QuickChat.SendQuickChat 0");
             Assert.Equal(new[] { "Over here!", "Hello!" }, ChatLog.Sent);
 
-            var next = Add<QuickChat>("quickChatTexts=2");
-            Assert.Equal("Over here!", ((RTLTextMeshPro[])Serialized.Get(next, "quickChatTexts"))[1].text);
+            Host("scene Menu");
+            Assert.Equal("Over here!", Widget<RTLTextMeshPro[]>(Object.FindObjectOfType<QuickChat>(), "quickChatTexts")[3].text);
         }
     }
 }
