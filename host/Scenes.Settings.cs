@@ -17,16 +17,14 @@ namespace Host
     {
         static void MenuSettings(Transform canvas)
         {
-            // Settings finds the UI scaler on the Canvas-tagged object and the image effects on the HeavyImageFX one.
-            canvas.gameObject.tag = "Canvas";
-            canvas.gameObject.AddComponent<CanvasScaler>();
+            // The scene's own UI (Interface) is there: its image effects get the exposure UIStuffSetter fades.
             var effects = ScriptableObject.CreateInstance<VolumeProfile>();
             effects.components.Add(new ColorAdjustments { postExposure = new FloatParameter(1f, true) });
-            Object("Image FX", null, "HeavyImageFX").AddComponent<Volume>().sharedProfile = effects;
+            GameObject.FindWithTag("HeavyImageFX").GetComponent<Volume>().sharedProfile = effects;
             Object<AudioSource>("Music").tag = "Music";
             Object<ReflectionProbe>("Reflection Probe").mode = ReflectionProbeMode.Realtime;
 
-            var ui = Messages(canvas);
+            var ui = canvas.GetComponent<UIStuffSetter>();
             var customization = Object("Customization Panel", canvas);
             customization.SetActive(false);
             var shown = new UnityEvent();
@@ -52,37 +50,12 @@ namespace Host
             var credits = Object<CreditScroller>("Credits", canvas);
             var scroll = Object<Scrollbar>("Scrollbar", credits.transform);
             Set(credits, ("MyScroll", scroll));
+            Set(UnityEngine.Object.FindObjectOfType<Settings>(true), ("credits", scroll));
             Set(Object<Screensaver>("Screensaver", canvas), ("screensaver", Object("Screen", canvas)));
-
-            var settings = Object("Settings", canvas);
-            settings.AddComponent<InputManager>();
-            Commands.FillPlaceholders(Set(SettingsScreen(settings.AddComponent<Settings>()), ("credits", scroll)));
 
             var mirror = Object<MeshRenderer>("Mirror");
             mirror.transform.SetPositionAndRotation(new Vector3(0, 1, 5), Quaternion.Euler(0, 180, 0));
             mirror.gameObject.AddComponent<PlanarMirrorURP>();
-        }
-
-        /// <summary>The loading, error, yes/no and notification panels UIStuffSetter hands to UIStuff, with its fonts and string table.</summary>
-        static UIStuffSetter Messages(Transform canvas)
-        {
-            var ui = canvas.gameObject.AddComponent<UIStuffSetter>();
-            var loading = Object("Loading Panel", canvas);
-            var error = Object("Error Panel", canvas);
-            var yesNo = Object("Yes No Panel", canvas);
-            var notification = Object<Animation>("Notification", canvas);
-            loading.SetActive(false);
-            error.SetActive(false);
-            yesNo.SetActive(false);
-            notification.gameObject.SetActive(false);
-            Set(ui, ("loadingPanel", loading), ("loadingState", Object<RTLTextMeshPro>("Loading State", loading.transform)),
-                ("errorPanel", error), ("errorTitle", Object<RTLTextMeshPro>("Title", error.transform)), ("errorText", Object<RTLTextMeshPro>("Text", error.transform)),
-                ("yesNoPanel", yesNo), ("yesNoTitle", Object<RTLTextMeshPro>("Title", yesNo.transform)), ("yesNoText", Object<RTLTextMeshPro>("Text", yesNo.transform)),
-                ("notification", notification), ("notificationText", Object<RTLTextMeshPro>("Text", notification.transform)),
-                ("langStringsTable", new LocalizedStringTable("LangStrings")));
-            foreach (var font in new[] { "titleFontENG", "messageFontENG", "titleFontFA", "messageFontFA", "titleFontRU", "messageFontRU", "titleFontTH", "messageFontTH" })
-                Set(ui, (font, new TMP_FontAsset { name = font }));
-            return ui;
         }
 
         static T Widget<T>(Component owner, string field) => (T)Serialized.Get(owner, field);
@@ -150,11 +123,9 @@ namespace Host
         static void Headquarters()
         {
             Camera();
-            var canvas = Object("Canvas", null, "Canvas");
-            canvas.AddComponent<CanvasScaler>();
-            Messages(canvas.transform);
-            var choice = Object("Body Choice", canvas.transform);
-            var menu = Object("Customization Menu", canvas.transform);
+            var canvas = Interface("Canvas");
+            var choice = Object("Body Choice", canvas);
+            var menu = Object("Customization Menu", canvas);
             menu.SetActive(false);
 
             var intro = Object<IntroCharacterCustomization>("Character Customization");
