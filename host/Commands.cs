@@ -38,6 +38,7 @@ namespace Host
                     case "print": Print(rest.Replace(' ', '.')); break;
                     case "show": Show(); break;
                     case "open": Open(rest, true); break;
+                    case "close": Open(rest, false); break;
                     case "join": Peers.Join(rest); break;
                     case "leave": Peers.Leave(rest); break;
                     case "session": Peers.Session(rest); break;
