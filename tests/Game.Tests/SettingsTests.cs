@@ -40,7 +40,7 @@ namespace Game.Tests
             var controller = Add<ControllerKCC>();
             Host("set Settings.masterVolume 0.3", "set Settings.musicVolume 0.4", "set Settings.viewSensitivity 2", "set Settings.UIScale 1200",
                 "set Settings.imageEffectToggle false", "set Settings.fullscreenToggle false", "set Settings.customFPS 45",
-                "set Settings.customScreensaver 30", "set Settings.defaultInputToggle false", "press Settings.SetQualityLevel 1", "press Settings.SetLanguage 1", "wait 0.5");
+                "set Settings.customScreensaver 2", "set Settings.defaultInputToggle false", "press Settings.SetQualityLevel 1", "press Settings.SetLanguage 1", "wait 0.5");
 
             Assert.Equal(0.3f, AudioListener.volume);
             Assert.Equal(0.4f, GameObject.FindWithTag("Music").GetComponent<AudioSource>().volume);
@@ -50,13 +50,13 @@ namespace Game.Tests
             Assert.False(GameObject.FindWithTag("HeavyImageFX").GetComponent<Volume>().enabled);
             Assert.False(Screen.fullScreen);
             Assert.Equal(45, Application.targetFrameRate);
-            Host("wait 30.5");
+            Host("wait 2.5");
             Assert.True(Widget<GameObject>(Object.FindObjectOfType<Screensaver>(), "screensaver").activeSelf);
             Assert.True(CommonVars.inputManager.overrideDefaultInput);
             Assert.Equal(1, QualitySettings.GetQualityLevel());
             Assert.Equal("Russian (ru)", LocalizationSettings.SelectedLocale.LocaleName);
             Assert.Equal(new[] { 0.3f, 0.4f, 2f, 1200f }, new[] { "MasterVolume", "MusicVolume", "ViewSensitivity", "UIScale" }.Select(k => PlayerPrefs.GetFloat(k)));
-            Assert.Equal(new[] { 0, 0, 45, 30, 1, 1 }, new[] { "ImageEffects", "Fullscreen", "FPS", "ScreensaverTime", "CustomInput", "Language" }.Select(k => PlayerPrefs.GetInt(k)));
+            Assert.Equal(new[] { 0, 0, 45, 2, 1, 1 }, new[] { "ImageEffects", "Fullscreen", "FPS", "ScreensaverTime", "CustomInput", "Language" }.Select(k => PlayerPrefs.GetInt(k)));
 
             Assert.Contains("prompt: Reset All Settings", Host("press Settings.ResetDataPrompt", "show"));
             Host("yes", "wait 0.5");
