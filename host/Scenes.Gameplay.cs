@@ -1,12 +1,295 @@
-// The level scenes' items, doors, entities, vehicles and panels.
+// The level scenes' items, doors, entities, vehicles and panels. They are laid out from the first
+// player start point: lanes of objects straight ahead of it (x = 0 items, x = 4 doors, x = -4 the
+// terminal and triggers), so a player walks or strafes to them.
+using System.Linq;
+using Fusion;
+using RTLTMPro;
 using UnityEngine;
+using UnityEngine.AI;
+using UnityEngine.Localization;
+using UnityEngine.Localization.Tables;
+using UnityEngine.Rendering;
+using UnityEngine.UI;
 
 namespace Host
 {
     public static partial class Scenes
     {
+        // Layers the level scripts name: 0 walls and floor, 6 players, 9 things to use, 12 safe NPCs, 14 entities.
+        public const int PlayerLayer = 6, InteractableLayer = 9, HostileLayer = 14;
+        const int Walls = 1 << 0;
+
+        static readonly string[] CarLevels = { "The Hub", "Level 3", "Level 69" };
+        public const string CarName = "Free Ehsan Motors Citista";
+
+        static LocalizedString Text(string key) =>
+            new LocalizedString { TableReference = "Gameplay", TableEntryReference = new TableEntryReference { Key = key } };
+
         static void LevelGameplay(string name)
         {
+            var start = GameObject.FindWithTag("Respawn")?.transform;
+            var from = start != null && start.childCount > 0 ? start.GetChild(0) : Object("Origin").transform;
+            Vector3 At(float x, float z) => from.position + from.rotation * new Vector3(x, 0f, z);
+
+            Set(Object<BoxCollider>("Floor"), ("center", new Vector3(0f, -0.5f, 0f)), ("size", new Vector3(400f, 1f, 400f)));
+
+            // The items, each a prefab too, so drops, entity chips and the spawner's list clone them.
+            string next = NextLevel(name);
+            var almondWater = Item("Almond Water", Items.AlmondWater, At(0f, 1.5f));
+            var flashlight = Item("Flashlight", Items.Flashlight, At(0f, 4f), 50f);
+            var healthKit = Item("Health Kit", Items.HealthKit, At(0f, 6.5f));
+            var marshmallows = Item("Greasy Marshmallows", Items.GreasyMarshmallows, At(0f, 9f));
+            var chips = Item("Chips", Items.Chips, At(0f, 11.5f), 5f);
+            var knifeHit = Item("Knife Hit", Items.ParticleEffect, Vector3.zero, 1f, false);
+            Set(knifeHit, ("itemDisplayName", new LocalizedString()));
+            knifeHit.gameObject.AddComponent<ParticleSystem>();
+
+            var exit = Item("Exit Door", Items.Door, At(4f, 1.5f), 1f, false);
+            Set(exit, ("isExit", true));
+            var locked = Item("Locked Door", Items.Door, At(4f, 4f), 1f, false);
+            locked.locked = true;
+            var door = Item("Door", Items.Door, At(4f, 6.5f), 1f, false);
+            Set(door, ("doorTeleportTarget", Object("Behind The Door", null).transform));
+            door.doorTeleportTarget.position = At(4f, 20f);
+            var terminal = Item("Office Terminal", Items.OfficeTerminal, At(-4f, 1.5f), 1f, false);
+            Set(terminal, ("cinematicCamera", Object<Camera>("Terminal Camera").gameObject));
+            terminal.cinematicCamera.SetActive(false);
+            var noClip = Item("No-Clip Point", Items.NoClipPoint, At(-4f, 30f), 1f, false);
+            noClip.GetComponent<BoxCollider>().isTrigger = true;
+            foreach (var exitItem in new[] { exit, noClip })
+                foreach (var level in new[] { "Minus0", "0", "1", "2", "3", "4", "6", "12", "19", "202", "69", "Fun" })
+                    Set(exitItem, ("levelsToLoadWhenInLevel" + level, new[] { next }));
+            foreach (var exitItem in new[] { exit, noClip })
+                Set(exitItem, ("levelsToLoadWhenInManilaRoom", new[] { next }), ("levelsToLoadWhenInTheHub", new[] { next }));
+
+            // Triggers: a dark area, an enemy trigger and a notification trigger, each 2 units wide.
+            Set(Trigger<DarkArea>("Dark Area", At(-4f, 8f)).GetComponent<BoxCollider>(), ("size", new Vector3(4f, 3f, 4f)));
+            Set(Trigger<EnemyTrigger>("Enemy Trigger", At(-4f, 14f)), ("damage", 10f));
+            Set(Trigger<NotificationOnTrigger>("Notification Trigger", At(-4f, 18f)), ("notification", Text("Notification")));
+
+            // Entities wander between their points, far down the lanes.
+            var wander = GameObject.FindWithTag("WanderPoints") ?? Object("Wander Points", null, "WanderPoints");
+            for (int i = 0; i < 3; i++) Object("Wander Point " + i, wander.transform).transform.position = At(-10f + 10f * i, 40f);
+            var smiler = EntityPrefab("Smiler", EntityType.Smiler);
+            // EntityType names only the Smiler; any other value is an ordinary entity.
+            var other = EntityPrefab("Entity", (EntityType)1);
+            var entityPoint = Object("Entity Spawn Point").transform;
+            entityPoint.position = At(0f, 40f);
+
+            var spawner = UnityEngine.Object.FindObjectOfType<ObjectSpawner>(true);
+            if (spawner != null)
+            {
+                Set(spawner, ("maximumNumberOfEntities", 2), ("entities", new[] { smiler, other }), ("entitySpawnPoints", new[] { entityPoint }),
+                    ("entityChips", Prefab(chips)), ("knifeHitEffect", Prefab(knifeHit)));
+                PlayerPrefab(spawner, almondWater, flashlight, healthKit, marshmallows);
+            }
+            if (CarLevels.Contains(name)) Cars(spawner, At(8f, 3f), At(12f, 3f));
+            Panels();
+        }
+
+        static string NextLevel(string name)
+        {
+            var all = new[] { "Level 0", "The Manila Room" }.Concat(Levels).ToList();
+            return "Scenes/Levels/" + all[(all.IndexOf(name) + 1) % all.Count];
+        }
+
+        static T Prefab<T>(T component) where T : Component
+        {
+            var copy = UnityEngine.Object.Instantiate(component);
+            copy.name = component.name;
+            Engine.Prefab(copy.gameObject);
+            return copy;
+        }
+
+        static Item Item(string name, Items kind, Vector3 at, float charge = 1f, bool collectible = true)
+        {
+            var go = Object(name);
+            go.layer = InteractableLayer;
+            go.transform.position = at;
+            go.AddComponent<NetworkObject>();
+            var visual = Object("Visual", go.transform);
+            var outline = Object("Outline", go.transform);
+            outline.SetActive(false);
+            // Tall enough for a standing player's look to meet it.
+            Set(go.AddComponent<BoxCollider>(), ("center", new Vector3(0f, 1f, 0f)), ("size", new Vector3(0.6f, 2f, 0.6f)));
+            var item = Set(go.AddComponent<Item>(), ("itemName", kind), ("itemDisplayName", Text(name)), ("collectible", collectible), ("randomPos", false),
+                ("outline", outline), ("possibleGrounds", (LayerMask)Walls), ("maximumNumber", 5));
+            if (kind == Items.Chips)
+            {
+                var visuals = Enumerable.Range(0, 9).Select(i => Object("Chip " + i, visual.transform)).ToArray();
+                Set(item, ("chipsVisual", visuals), ("chipsVisualBG", visuals.Select(v => Object("Back", v.transform)).ToArray()));
+            }
+            item.charge = charge;
+            item.volumeInInventory = 1;
+            Commands.FillPlaceholders(item);
+            return item;
+        }
+
+        static T Trigger<T>(string name, Vector3 at) where T : Component
+        {
+            var go = Object(name);
+            go.transform.position = at;
+            Set(go.AddComponent<BoxCollider>(), ("center", new Vector3(0f, 1f, 0f)), ("size", new Vector3(2f, 2f, 2f)), ("isTrigger", true));
+            return go.AddComponent<T>();
+        }
+
+        static Entity EntityPrefab(string name, EntityType type)
+        {
+            var go = Engine.Prefab(Object(name));
+            go.layer = HostileLayer;
+            go.AddComponent<NetworkObject>();
+            go.AddComponent<CapsuleCollider>().center = new Vector3(0f, 1f, 0f);
+            go.AddComponent<NavMeshAgent>();
+            go.AddComponent<AudioSource>();
+            var animator = go.AddComponent<Animator>();
+            animator.AddState("Walking", loop: true);
+            animator.AddState("Running", loop: true);
+            animator.AddState("Attack", 0.5f);
+            animator.AddState("Attack Cooldown", 0.5f);
+            animator.AddState("Getting Hit", 0.5f);
+            animator.AddState("Die", 1f);
+            animator.AddTransition(null, "Die", "Die");
+            animator.AddTransition(null, "Getting Hit", "Getting Hit");
+            animator.AddTransition("Walking", "Running", "Pursuing", true);
+            animator.AddTransition("Running", "Attack", "Attack", true);
+            animator.AddTransition("Running", "Walking", "Walking", true);
+            animator.AddTransition("Attack", "Attack Cooldown", exitTime: 1f);
+            animator.AddTransition("Attack Cooldown", "Running", "Attack", false);
+            animator.AddTransition("Getting Hit", "Running", exitTime: 1f);
+            var face = Object("Smiler Face", go.transform);
+            var death = Object("Death Effect", go.transform);
+            death.SetActive(false);
+            var entity = Set(go.AddComponent<Entity>(), ("entityName", type), ("displayName", Text(name)), ("quickHelp", Text(name + " Help")),
+                ("smilerFace", face), ("maximumNumber", 1), ("damage", 25f), ("ignoreLinecast", (LayerMask)Walls), ("smilerAttackCooldownTime", 2f),
+                ("pursuitEyesightDistance", 20f), ("pursuitEyesightRadius", 90f), ("pursuitHearingRange", 6f),
+                ("eyesightDistance", 10f), ("eyesightRadius", 60f), ("hearingRange", 3f),
+                ("wanderSpeed", 1.5f), ("pursuitSpeed", 3f), ("toCooldownTime", 3f), ("cooldownTime", 5f),
+                ("myAnimator", animator), ("deathEffect", death.transform), ("hitClips", new[] { new AudioClip { name = "Hit", length = 0.5f } }));
+            // A [Networked] default, as Fusion's inspector holds it: entities start at full health.
+            Serialized.Set(entity, "<hp>k__BackingField", 100f);
+            Commands.FillPlaceholders(entity);
+            return entity;
+        }
+
+        /// <summary>The player prefab's inventory: the item prefabs it drops, the held visuals and what its looks hit.</summary>
+        static void PlayerPrefab(ObjectSpawner spawner, Item almondWater, Item flashlight, Item healthKit, Item marshmallows)
+        {
+            var player = (Player)Serialized.Get(spawner, "_playerPrefab");
+            var inventory = player != null ? player.GetComponent<Inventory>() : null;
+            if (inventory == null) return;
+            var flashlightVisual = Engine.Prefab(Object("Flashlight Visual"));
+            Object<Light>("Light", flashlightVisual.transform);
+            flashlightVisual.AddComponent<AudioSource>();
+            flashlightVisual.AddComponent<MeshRenderer>();
+            Set(inventory, ("almondWaterItemPrefab", Prefab(almondWater)), ("flashlightItemPrefab", Prefab(flashlight)),
+                ("healthKitItemPrefab", Prefab(healthKit)), ("marshmallowItemPrefab", Prefab(marshmallows)),
+                ("flashlightVisualPrefab", flashlightVisual), ("knifeVisualPrefab", Engine.Prefab(Object("Knife Visual"))),
+                ("almondWaterVisualPrefab", Engine.Prefab(Object("Almond Water Visual"))), ("marshmallowVisualPrefab", Engine.Prefab(Object("Marshmallow Visual"))),
+                ("interactables", (LayerMask)(1 << InteractableLayer)), ("blockables", (LayerMask)(Walls | 1 << PlayerLayer | 1 << 12 | 1 << HostileLayer)),
+                ("dropBlockables", (LayerMask)Walls), ("flashlightEmission", Color.white));
+            foreach (var item in new[] { "knife", "flashlight", "almondWater", "healthKit", "marshmallow" })
+                Set(inventory, (item + "Name", Text(Title(item))), (item + "Description", Text(Title(item) + " Description")));
+            Commands.FillPlaceholders(inventory);
+        }
+
+        static string Title(string field) => field switch
+        {
+            "almondWater" => "Almond Water", "healthKit" => "Health Kit", "marshmallow" => "Greasy Marshmallows",
+            _ => char.ToUpper(field[0]) + field.Substring(1),
+        };
+
+        /// <summary>The car the spawner hands out, its spawn points, the camera that follows it, and the key's animation.</summary>
+        static void Cars(ObjectSpawner spawner, params Vector3[] points)
+        {
+            if (GameObject.FindWithTag("VehiclesParent") == null) Object("Vehicles", null, "VehiclesParent");
+            var camera = Object("Vehicle Camera");
+            camera.AddComponent<Camera>().enabled = false;
+            camera.AddComponent<AudioListener>().enabled = false;
+            camera.AddComponent<VehicleCamera>().enabled = false;
+
+            var car = Engine.Prefab(Object(CarName));
+            car.AddComponent<NetworkObject>();
+            car.AddComponent<Rigidbody>().isKinematic = true;
+            var idle = Object<AudioSource>("Idle Engine", car.transform);
+            var buggy = car.AddComponent<BuggyControl>();
+            buggy.carSounds.IdleEngine = idle;
+            buggy.carSetting.cameraSwitchView.Add(Object("Camera View", car.transform).transform);
+            var key = Object<Animation>("Key Animation", car.transform);
+            key.clip = new AnimationClip { name = "Key", length = 1f };
+            key.playAutomatically = false;
+            key.gameObject.AddComponent<RPCPlayMyAnimation>();
+
+            var body = Object("Car", car.transform);
+            body.AddComponent<NetworkObject>();
+            body.AddComponent<AudioSource>();
+            var shell = Object<BoxCollider>("Body", body.transform);
+            shell.gameObject.layer = InteractableLayer;
+            shell.center = new Vector3(0f, 1f, 0f);
+            shell.size = new Vector3(2f, 2f, 4f);
+            var seats = new[] { "Driver Seat", "Front Seat", "Back Seat" }.Select(s => Seat(s, body.transform)).ToArray();
+            var doors = new[] { -1.5f, 1.5f }.Select(x => Object(x < 0 ? "Left Door" : "Right Door", body.transform).transform).ToArray();
+            foreach (var d in doors) d.localPosition = new Vector3(d.name == "Left Door" ? -1.5f : 1.5f, 0f, 0f);
+            var cinematic = Object<Camera>("Cinematic Camera", body.transform).gameObject;
+            cinematic.SetActive(false);
+            var item = Set(body.AddComponent<Item>(), ("itemName", Items.Vehicle), ("itemDisplayName", Text("Car")), ("collectible", false), ("randomPos", false),
+                ("seats", seats), ("doors", doors), ("cinematicCamera", cinematic), ("outline", Object("Outline", body.transform)));
+            Commands.FillPlaceholders(item);
+
+            var lights = Object<MeshRenderer>("Lights", car.transform);
+            lights.sharedMaterials = new[] { new Material(Shader.Find("Standard")), new Material(Shader.Find("Standard")), new Material(Shader.Find("Standard")) { name = "Light" } };
+            Light[] Lights(string what) => new[] { Object<Light>(what, car.transform) };
+            LensFlareComponentSRP[] Flares(string what) => new[] { Object<LensFlareComponentSRP>(what, car.transform) };
+            Set(car.AddComponent<CarStuffSyncer>(), ("carBody", shell.gameObject), ("lightMat", lights),
+                ("redlights", Lights("Brake Light")), ("redlightFlares", Flares("Brake Flare")), ("revlights", Lights("Reverse Light")), ("revlightFlares", Flares("Reverse Flare")),
+                ("driverlights", Lights("Head Light")), ("driverlightFlares", Flares("Head Flare")), ("engineSounds", new[] { idle }));
+
+            if (spawner == null) return;
+            var spawnPoints = points.Select((p, i) =>
+            {
+                var t = Object("Vehicle Spawn Point " + i).transform;
+                t.position = p;
+                return t;
+            }).ToArray();
+            Set(spawner, ("vehicles", new[] { car.GetComponent<NetworkObject>() }), ("vehicleSpawnPoints", spawnPoints));
+        }
+
+        // A seat holds the two sitting avatars (male, female) a passenger shows as.
+        static Transform Seat(string name, Transform car)
+        {
+            var seat = Object(name, car).transform;
+            foreach (var avatar in new[] { "Sitting M", "Sitting F" })
+            {
+                var sitting = Object<CharacterCustomizationHandler>(avatar, seat);
+                Commands.FillPlaceholders(sitting);
+                sitting.gameObject.SetActive(false);
+            }
+            return seat;
+        }
+
+        /// <summary>The pause, emote and car-key panels UICaller drives, and the payout on the win panel.</summary>
+        static void Panels()
+        {
+            var setter = UnityEngine.Object.FindObjectsOfType<UIStuffSetter>(true).LastOrDefault();
+            var canvas = setter != null ? setter.transform : Object("Canvas").transform;
+            if (setter != null && Serialized.Get(setter, "winPanel") is GameObject win && win != null && win.GetComponent<AddGemsAndRank>() == null)
+            {
+                var payout = win.AddComponent<AddGemsAndRank>();
+                Set(payout, ("payoutText", Object<RTLTextMeshPro>("Payout", win.transform)), ("prevRank", Object<Text>("Rank", win.transform)),
+                    ("nextRank", Object<Text>("Next Rank", win.transform)), ("rankSlider", Object<Slider>("Rank Slider", win.transform)));
+                payout.GetComponentInChildren<Slider>().maxValue = 1000;
+            }
+            if (UnityEngine.Object.FindObjectOfType<UICaller>(true) != null) return;
+            var emotes = setter != null ? Serialized.Get(setter, "emotePanel") as GameObject : null;
+            if (emotes == null) emotes = Object("Emote Panel", canvas);
+            var pause = Object("Pause Panel", canvas);
+            pause.SetActive(false);
+            var keys = Object("Car Keys", canvas);
+            var buttons = new[] { "Lock", "Kick", "Remove" }.Select(b => Object<Button>(b, keys.transform)).ToArray();
+            var emoteButtons = new[] { "Wave", "Dance", "Sit" }.Select(e => Object(e, emotes.transform)).ToArray();
+            foreach (var e in emoteButtons) e.SetActive(false);
+            Set(Object<UICaller>("UI Caller", canvas), ("pausePanel", pause), ("emotePanel", emotes), ("menuButton", Object<Button>("Menu", pause.transform)),
+                ("carKeysOtherThanSpawn", buttons), ("emoteButtons", emoteButtons), ("carLock", Object<Image>("Car Lock", keys.transform)),
+                ("carLocked", new Sprite { name = "Locked" }), ("carUnlocked", new Sprite { name = "Unlocked" }));
         }
     }
 }
