@@ -16,7 +16,8 @@ namespace Host
     public static partial class Scenes
     {
         // Layers the level scripts name: 0 walls and floor, 6 players, 9 things to use, 12 safe NPCs, 14 entities.
-        public const int PlayerLayer = 6, InteractableLayer = 9, HostileLayer = 14;
+        // Trigger volumes sit on Ignore Raycast (2), so looks and sight lines pass through them.
+        public const int IgnoreRaycastLayer = 2, PlayerLayer = 6, InteractableLayer = 9, HostileLayer = 14;
         const int Walls = 1 << 0;
 
         static readonly string[] CarLevels = { "The Hub", "Level 3", "Level 69" };
@@ -31,7 +32,7 @@ namespace Host
             var from = start != null && start.childCount > 0 ? start.GetChild(0) : Object("Origin").transform;
             Vector3 At(float x, float z) => from.position + from.rotation * new Vector3(x, 0f, z);
 
-            Set(Object<BoxCollider>("Floor"), ("center", new Vector3(0f, -0.5f, 0f)), ("size", new Vector3(400f, 1f, 400f)));
+            if (GameObject.Find("Floor") == null) Set(Object<BoxCollider>("Floor"), ("center", new Vector3(0f, -0.5f, 0f)), ("size", new Vector3(400f, 1f, 400f)));
 
             // The items, each a prefab too, so drops, entity chips and the spawner's list clone them.
             string next = NextLevel(name);
@@ -68,8 +69,11 @@ namespace Host
             Set(Trigger<NotificationOnTrigger>("Notification Trigger", At(-4f, 18f)), ("notification", Text("Notification")));
 
             // Entities wander between their points, far down the lanes.
-            var wander = GameObject.FindWithTag("WanderPoints") ?? Object("Wander Points", null, "WanderPoints");
-            for (int i = 0; i < 3; i++) Object("Wander Point " + i, wander.transform).transform.position = At(-10f + 10f * i, 40f);
+            if (GameObject.FindWithTag("WanderPoints") == null)
+            {
+                var wander = Object("Wander Points", null, "WanderPoints");
+                for (int i = 0; i < 3; i++) Object("Wander Point " + i, wander.transform).transform.position = At(-10f + 10f * i, 40f);
+            }
             var smiler = EntityPrefab("Smiler", EntityType.Smiler);
             // EntityType names only the Smiler; any other value is an ordinary entity.
             var other = EntityPrefab("Entity", (EntityType)1);
@@ -128,6 +132,7 @@ namespace Host
         static T Trigger<T>(string name, Vector3 at) where T : Component
         {
             var go = Object(name);
+            go.layer = IgnoreRaycastLayer;
             go.transform.position = at;
             Set(go.AddComponent<BoxCollider>(), ("center", new Vector3(0f, 1f, 0f)), ("size", new Vector3(2f, 2f, 2f)), ("isTrigger", true));
             return go.AddComponent<T>();
@@ -161,8 +166,8 @@ namespace Host
             death.SetActive(false);
             var entity = Set(go.AddComponent<Entity>(), ("entityName", type), ("displayName", Text(name)), ("quickHelp", Text(name + " Help")),
                 ("smilerFace", face), ("maximumNumber", 1), ("damage", 25f), ("ignoreLinecast", (LayerMask)Walls), ("smilerAttackCooldownTime", 2f),
-                ("pursuitEyesightDistance", 20f), ("pursuitEyesightRadius", 90f), ("pursuitHearingRange", 6f),
-                ("eyesightDistance", 10f), ("eyesightRadius", 60f), ("hearingRange", 3f),
+                ("pursuitEyesightDistance", 12f), ("pursuitEyesightRadius", 90f), ("pursuitHearingRange", 4f),
+                ("eyesightDistance", 6f), ("eyesightRadius", 60f), ("hearingRange", 2f),
                 ("wanderSpeed", 1.5f), ("pursuitSpeed", 3f), ("toCooldownTime", 3f), ("cooldownTime", 5f),
                 ("myAnimator", animator), ("deathEffect", death.transform), ("hitClips", new[] { new AudioClip { name = "Hit", length = 0.5f } }));
             // A [Networked] default, as Fusion's inspector holds it: entities start at full health.
@@ -177,6 +182,9 @@ namespace Host
             var player = (Player)Serialized.Get(spawner, "_playerPrefab");
             var inventory = player != null ? player.GetComponent<Inventory>() : null;
             if (inventory == null) return;
+            player.gameObject.layer = PlayerLayer;
+            foreach (var hints in player.GetComponentsInChildren<InfoShower>(true))
+                Set(hints, ("interactables", (LayerMask)(1 << PlayerLayer | 1 << 12 | 1 << HostileLayer)), ("blockables", (LayerMask)Walls));
             var flashlightVisual = Engine.Prefab(Object("Flashlight Visual"));
             Object<Light>("Light", flashlightVisual.transform);
             flashlightVisual.AddComponent<AudioSource>();
@@ -269,7 +277,7 @@ namespace Host
         /// <summary>The pause, emote and car-key panels UICaller drives, and the payout on the win panel.</summary>
         static void Panels()
         {
-            var setter = UnityEngine.Object.FindObjectsOfType<UIStuffSetter>(true).LastOrDefault();
+            var setter = UnityEngine.Object.FindObjectsOfType<UIStuffSetter>(true).LastOrDefault(s => s.gameObject.scene.Equals(UnityEngine.SceneManagement.SceneManager.GetActiveScene()));
             var canvas = setter != null ? setter.transform : Object("Canvas").transform;
             if (setter != null && Serialized.Get(setter, "winPanel") is GameObject win && win != null && win.GetComponent<AddGemsAndRank>() == null)
             {
