@@ -85,7 +85,7 @@ namespace Host
             {
                 Set(spawner, ("maximumNumberOfEntities", 2), ("entities", new[] { smiler, other }), ("entitySpawnPoints", new[] { entityPoint }),
                     ("entityChips", Prefab(chips)), ("knifeHitEffect", Prefab(knifeHit)));
-                PlayerPrefab(spawner, almondWater, flashlight, healthKit, marshmallows);
+                PlayerInventory(spawner, almondWater, flashlight, healthKit, marshmallows);
             }
             if (CarLevels.Contains(name)) Cars(spawner, At(8f, 3f), At(12f, 3f));
             Panels();
@@ -177,7 +177,7 @@ namespace Host
         }
 
         /// <summary>The player prefab's inventory: the item prefabs it drops, the held visuals and what its looks hit.</summary>
-        static void PlayerPrefab(ObjectSpawner spawner, Item almondWater, Item flashlight, Item healthKit, Item marshmallows)
+        static void PlayerInventory(ObjectSpawner spawner, Item almondWater, Item flashlight, Item healthKit, Item marshmallows)
         {
             var player = (Player)Serialized.Get(spawner, "_playerPrefab");
             var inventory = player != null ? player.GetComponent<Inventory>() : null;
@@ -281,10 +281,10 @@ namespace Host
             var canvas = setter != null ? setter.transform : Object("Canvas").transform;
             if (setter != null && Serialized.Get(setter, "winPanel") is GameObject win && win != null && win.GetComponent<AddGemsAndRank>() == null)
             {
-                var payout = win.AddComponent<AddGemsAndRank>();
-                Set(payout, ("payoutText", Object<RTLTextMeshPro>("Payout", win.transform)), ("prevRank", Object<Text>("Rank", win.transform)),
-                    ("nextRank", Object<Text>("Next Rank", win.transform)), ("rankSlider", Object<Slider>("Rank Slider", win.transform)));
-                payout.GetComponentInChildren<Slider>().maxValue = 1000;
+                var slider = Object<Slider>("Rank Slider", win.transform);
+                slider.maxValue = 1000;
+                Set(win.AddComponent<AddGemsAndRank>(), ("payoutText", Object<RTLTextMeshPro>("Payout", win.transform)), ("prevRank", Object<Text>("Rank", win.transform)),
+                    ("nextRank", Object<Text>("Next Rank", win.transform)), ("rankSlider", slider));
             }
             if (UnityEngine.Object.FindObjectOfType<UICaller>(true) != null) return;
             var emotes = setter != null ? Serialized.Get(setter, "emotePanel") as GameObject : null;
