@@ -173,6 +173,7 @@ namespace Host
             // A [Networked] default, as Fusion's inspector holds it: entities start at full health.
             Serialized.Set(entity, "<hp>k__BackingField", 100f);
             Commands.FillPlaceholders(entity);
+            entity.inViewPlayer = null;
             return entity;
         }
 

@@ -105,13 +105,14 @@ namespace UnityEngine
         static void StepTriggers()
         {
             var all = Live().ToList();
+            var box = all.Select(c => c.bounds).ToList();
             var now = new HashSet<(Collider, Collider)>();
             for (int i = 0; i < all.Count; i++)
                 for (int j = i + 1; j < all.Count; j++)
                 {
                     Collider a = all[i], b = all[j];
                     if (!a.isTrigger && !b.isTrigger) continue;
-                    if (SameBody(a, b) || !a.bounds.Intersects(b.bounds)) continue;
+                    if (!box[i].Intersects(box[j]) || SameBody(a, b)) continue;
                     now.Add(a.GetInstanceID() < b.GetInstanceID() ? (a, b) : (b, a));
                 }
             var before = contacts;
