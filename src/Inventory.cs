@@ -336,7 +336,6 @@ public class Inventory : NetworkBehaviour
 
 				ThingsInInventory.filledVolume += itemInView.volumeInInventory * (itemInView.itemName == Items.Flashlight || itemInView.itemName == Items.SquirtGun ? 1f : itemInView.charge);
 				UIStuff.backpackCapacityBar.fillAmount = ThingsInInventory.filledVolume / ThingsInInventory.overallCapacity;
-				StartCoroutine(ThingsInInventory.SyncInventorySilently());
 
 				switch (itemInView.itemName) {
 					case Items.Flashlight:
@@ -389,6 +388,7 @@ public class Inventory : NetworkBehaviour
 						break;
 				}
 
+				StartCoroutine(ThingsInInventory.SyncInventorySilently());
 				itemInView.RPC_KillYourselfRightNow();
 				return;
 			}
