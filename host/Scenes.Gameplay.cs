@@ -161,7 +161,7 @@ namespace Host
             animator.AddTransition("Attack", "Attack Cooldown", exitTime: 1f);
             animator.AddTransition("Attack Cooldown", "Running", "Attack", false);
             animator.AddTransition("Getting Hit", "Running", exitTime: 1f);
-            var face = Object("Smiler Face", go.transform);
+            var face = type == EntityType.Smiler ? Object("Smiler Face", go.transform) : null;
             var death = Object("Death Effect", go.transform);
             death.SetActive(false);
             var entity = Set(go.AddComponent<Entity>(), ("entityName", type), ("displayName", Text(name)), ("quickHelp", Text(name + " Help")),
