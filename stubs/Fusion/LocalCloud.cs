@@ -22,7 +22,7 @@ namespace Fusion
         // The next StartGame/JoinSessionLobby fails with this reason (used once).
         public static ShutdownReason? FailNextStart;
 
-        // The next client connection fails: OnConnectFailed is raised and StartGame fails with ConnectionRefused (used once).
+        // The next connection to an existing session fails: OnConnectFailed is raised and StartGame fails for that reason (used once).
         public static NetConnectFailedReason? FailNextConnect;
 
         // Custom authentication: null accepts everyone; otherwise a false answer fails the start with CustomAuthenticationFailed.
@@ -36,6 +36,16 @@ namespace Fusion
 
         public static List<SessionInfo> List(string lobby, string region) =>
             Sessions.Where(s => s.IsVisible && s.Lobby == lobby && s.Region == region).Select(s => s.Snapshot()).ToList();
+
+        // A session other peers already play in (its seats taken), as the lobby lists it.
+        public static SessionInfo Open(string name, string lobby, string region, int players, int maxPlayers = 10)
+        {
+            var session = new SessionInfo { Name = name, Lobby = lobby, Region = region, PlayerCount = players, MaxPlayers = maxPlayers };
+            session.nextPlayerId = players + 1;
+            session.masterClient = PlayerRef.FromIndex(1);
+            Sessions.Add(session);
+            return session;
+        }
 
         public static void Reset()
         {
