@@ -188,7 +188,9 @@ namespace Host
             var dot = words[0].LastIndexOf('.');
             var type = GameType(words[0].Substring(0, dot));
             var name = words[0].Substring(dot + 1);
-            var args = words.Length > 1 ? words[1].Split(' ', StringSplitOptions.RemoveEmptyEntries) : new string[0];
+            // Arguments are split on spaces; one in double quotes may hold spaces ("Almond Water").
+            var args = words.Length > 1 ? System.Text.RegularExpressions.Regex.Matches(words[1], "\"([^\"]*)\"|\\S+")
+                .Select(m => m.Groups[1].Success ? m.Groups[1].Value : m.Value).ToArray() : new string[0];
             var method = type.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static)
                 .FirstOrDefault(m => m.Name == name && m.GetParameters().Length == args.Length)
                 ?? throw new ArgumentException("no public method " + name + " with " + args.Length + " arguments");

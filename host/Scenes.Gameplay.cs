@@ -69,16 +69,15 @@ namespace Host
             Set(Trigger<NotificationOnTrigger>("Notification Trigger", At(-4f, 18f)), ("notification", Text("Notification")));
 
             // Entities wander between their points, far down the lanes.
-            if (GameObject.FindWithTag("WanderPoints") == null)
-            {
-                var wander = Object("Wander Points", null, "WanderPoints");
-                for (int i = 0; i < 3; i++) Object("Wander Point " + i, wander.transform).transform.position = At(-10f + 10f * i, 40f);
-            }
+            // The wander points lie 40 units down the lanes, away from the start, so a fresh player is not hunted at once.
+            var wander = (GameObject.FindWithTag("WanderPoints") ?? Object("Wander Points", null, "WanderPoints")).transform;
+            for (int i = wander.childCount; i < 3; i++) Object("Wander Point " + i, wander);
+            for (int i = 0; i < wander.childCount; i++) wander.GetChild(i).position = At(-10f + 20f * i / (wander.childCount - 1), 40f);
             var smiler = EntityPrefab("Smiler", EntityType.Smiler);
             // EntityType names only the Smiler; any other value is an ordinary entity.
             var other = EntityPrefab("Entity", (EntityType)1);
             var entityPoint = Object("Entity Spawn Point").transform;
-            entityPoint.position = At(0f, 40f);
+            entityPoint.position = At(0f, 45f);
 
             var spawner = UnityEngine.Object.FindObjectOfType<ObjectSpawner>(true);
             if (spawner != null)

@@ -1,0 +1,134 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.AI;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class EntityTests : GameplayTest
+    {
+        static Entity The(bool smiler) => Object.FindObjectsOfType<Entity>().Single(e => (e.entityName == EntityType.Smiler) == smiler);
+
+        static string State(Entity e) => Serialized.Get(e, "<myState>k__BackingField").ToString();
+
+        static float Hp(Entity e) => (float)Serialized.Get(e, "<hp>k__BackingField");
+
+        // Puts the entity at a spot, facing a way, and holds its agent still there.
+        static void Place(Entity e, Vector3 at, Vector3 facing)
+        {
+            e.transform.position = at;
+            e.transform.rotation = Quaternion.LookRotation(facing);
+            e.GetComponent<NavMeshAgent>().isStopped = true;
+        }
+
+        [Fact]
+        public void AnEntityThatHearsThePlayerPursuesAndHurtsItUntilThePlayerLoses()
+        {
+            EnterLevel();
+            var entity = The(false);
+            Me.TeleportTo(new Vector3(-20f, 0f, -20f), Quaternion.Euler(0f, 180f, 0f));
+            Engine.Step();
+            Place(entity, new Vector3(-20f, 0f, -18.5f), Vector3.forward);
+            Engine.Run(0.5f);
+            Assert.Equal(EyeState.Pursuit, Me.GetComponent<Eye>().currentState);
+            Assert.Equal("Attacking", State(entity));
+            Assert.True(Me.hp < 100f);
+
+            Engine.Run(10f);
+            Assert.True(CommonVars.died);
+            Assert.Equal(0f, Me == null ? 0f : Me.hp);
+            Assert.True(Shown(UIStuff.losePanel));
+        }
+
+        [Fact]
+        public void AnEntitySeesOnlyWhatIsInFrontOfItAndNothingThroughAWall()
+        {
+            EnterLevel();
+            var entity = The(false);
+            Me.TeleportTo(new Vector3(-20f, 0f, -20f), Quaternion.identity);
+            Engine.Step();
+            Place(entity, new Vector3(-20f, 0f, -15f), Vector3.forward);
+            Engine.Run(1f);
+            Assert.Equal("Patrolling", State(entity));
+
+            var wall = new GameObject("Wall").AddComponent<BoxCollider>();
+            wall.size = new Vector3(4f, 4f, 0.5f);
+            wall.transform.position = new Vector3(-20f, 0f, -17.5f);
+            Place(entity, new Vector3(-20f, 0f, -15f), -Vector3.forward);
+            Engine.Run(1f);
+            Assert.Equal("Patrolling", State(entity));
+
+            Object.Destroy(wall.gameObject);
+            Engine.Run(0.2f);
+            Assert.Equal("Pursuiting", State(entity));
+            Assert.Equal(EyeState.Pursuit, Me.GetComponent<Eye>().currentState);
+        }
+
+        [Fact]
+        public void KnifeHitsHarmAnEntityUntilItDiesAndDropsChips()
+        {
+            EnterLevel();
+            var entity = The(false);
+            Serialized.Set(entity, "damage", 0f);
+            Me.TeleportTo(new Vector3(-20f, 0f, -20f), Quaternion.identity);
+            host.Run("press UIStuffSetter.ShowItemInfo Knife");
+            host.Run("press UIStuffSetter.UseItem");
+            Place(entity, new Vector3(-20f, 0f, -18.5f), -Vector3.forward);
+
+            host.Run("key use");
+            Assert.Equal(70f, Hp(entity));
+            for (int i = 0; i < 3; i++)
+            {
+                Engine.Run(2.1f);
+                Place(entity, new Vector3(-20f, 0f, -18.5f), -Vector3.forward);
+                host.Run("key use");
+            }
+            Assert.Equal("Died", State(entity));
+            Assert.True(entity.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Die"));
+
+            Engine.Run(6f);
+            Assert.True(entity == null);
+            var chips = Object.FindObjectsOfType<Item>().Single(i => i.itemName == Items.Chips && i.transform.position.z < -15f);
+            Assert.InRange(chips.charge, 20f, 99f);
+        }
+
+        [Fact]
+        public void TheSmilerAttacksWhenTheFlashlightGoesOnInTheDarkAndStopsOutsideIt()
+        {
+            EnterLevel();
+            var smiler = The(true);
+            var dark = Find("Dark Area").transform.position;
+            Me.TeleportTo(dark, Quaternion.Euler(0f, 180f, 0f));
+            Engine.Run(0.5f);
+            Assert.Equal(EyeState.DarkArea, Me.GetComponent<Eye>().currentState);
+            smiler.transform.position = dark + new Vector3(0f, 0f, 4f);
+
+            host.Run("press UIStuffSetter.ShowItemInfo Flashlight");
+            host.Run("press UIStuffSetter.UseItem");
+            host.Run("key use");
+            var face = (GameObject)Serialized.Get(smiler, "smilerFace");
+            Assert.True(face.activeSelf);
+            Assert.Equal(EyeState.Pursuit, Me.GetComponent<Eye>().currentState);
+            Engine.Run(3f);
+            Assert.True(Vector3.Distance(smiler.transform.position, Me.transform.position) < 2.1f);
+            Assert.True(Me.hp < 100f);
+
+            Me.TeleportTo(new Vector3(-20f, 0f, -20f), Quaternion.identity);
+            Engine.Run(0.5f);
+            Assert.False(face.activeSelf);
+            Assert.Equal(EyeState.Normal, Me.GetComponent<Eye>().currentState);
+        }
+
+        [Fact]
+        public void AnEnemyTriggerHurtsThePlayerWhoWalksIn()
+        {
+            EnterLevel();
+            var trigger = Find("Enemy Trigger").transform.position;
+            Me.TeleportTo(trigger - new Vector3(0f, 0f, 2f), Quaternion.identity);
+            Engine.Step();
+            host.Run("key forward 60");
+            Assert.Equal(90f, Me.hp);
+            Assert.Equal("90%", UIStuff.healthPercentage.text);
+        }
+    }
+}

@@ -1,0 +1,124 @@
+using System.Linq;
+using GameServer;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class InventoryTests : GameplayTest
+    {
+        [Fact]
+        public void PickingUpAlmondWaterFillsTheBackpackAndSyncsTheAccount()
+        {
+            EnterLevel();
+            Assert.Equal(2, Bag.items.Get(Items.AlmondWater));
+            Assert.Equal(0.3f, UIStuff.backpackCapacityBar.fillAmount, 3);
+
+            Face("Almond Water");
+            host.Run("key use");
+            Engine.Run(2f);
+
+            Assert.Equal(3, Bag.items.Get(Items.AlmondWater));
+            Assert.Equal("3", UIStuff.almondWaterAmountText.text);
+            Assert.Equal(0.4f, UIStuff.backpackCapacityBar.fillAmount, 3);
+            Assert.Null(Find("Almond Water"));
+            Assert.Equal("80&1&3&0&1&100", Server.Read(s => s.ById("1001").Inventory));
+        }
+
+        [Fact]
+        public void APickUpTakesWhatFitsAndAFullBackpackTakesNothing()
+        {
+            EnterLevel();
+            Find("Almond Water").GetComponent<Item>().charge = 9;
+            Face("Almond Water");
+            host.Run("key use");
+            Engine.Run(2f);
+            Assert.Equal(2 + 7, Bag.items.Get(Items.AlmondWater));
+            Assert.Equal(1f, UIStuff.backpackCapacityBar.fillAmount, 3);
+
+            Face("Health Kit");
+            host.Run("key use");
+            Assert.Equal(LangStrings.inventoryCapacityAlert, Notification);
+            Assert.Equal(1, Bag.items.Get(Items.HealthKit));
+            Assert.NotNull(Find("Health Kit"));
+        }
+
+        [Fact]
+        public void ChipsAddToTheScoreOnlyBelow2000()
+        {
+            EnterLevel();
+            Me.score = 1999;
+            Face("Chips");
+            host.Run("key use");
+            Engine.Run(2f);
+            Assert.Equal(2004, Me.score);
+            Assert.Equal("2,004", UIStuff.totalChipsText.text);
+
+            Object.FindObjectOfType<ObjectSpawner>().SpawnEntityChips(new Vector3(30f, 0f, 30f));
+            Engine.Run(1.5f);
+            Face(new Vector3(30f, 0f, 30f));
+            host.Run("key use");
+            Assert.Equal(LangStrings.errorTooManyChipsCollected, Notification);
+            Assert.Equal(2004, Me.score);
+        }
+
+        [Fact]
+        public void AlmondWaterAndTheHealthKitHealUpToFullAndAskFirstWhenHealthIsFull()
+        {
+            EnterLevel();
+            Me.hp = 50f;
+            host.Run("press UIStuffSetter.ShowItemInfo \"Almond Water\"");
+            Assert.Equal("Amount: 2", UIStuff.itemInfoAmount.text.Replace(LangStrings.amount, "Amount: "));
+            host.Run("press UIStuffSetter.UseItem");
+            Assert.Equal(70f, Me.hp);
+            Assert.Equal(1, Bag.items.Get(Items.AlmondWater));
+
+            host.Run("press UIStuffSetter.ShowItemInfo \"Health Kit\"");
+            host.Run("press UIStuffSetter.UseItem");
+            Assert.Equal(100f, Me.hp);
+            Assert.Equal(0, Bag.items.Get(Items.HealthKit));
+            host.Run("press UIStuffSetter.UseItem");
+            Assert.Equal(LangStrings.NoItemAlert, Notification);
+
+            host.Run("press UIStuffSetter.ShowItemInfo \"Almond Water\"");
+            host.Run("press UIStuffSetter.UseItem");
+            Assert.True(Shown(UIStuff.yesNoPanel));
+            Assert.Equal(1, Bag.items.Get(Items.AlmondWater));
+            host.Run("yes");
+            Assert.Equal(0, Bag.items.Get(Items.AlmondWater));
+        }
+
+        [Fact]
+        public void DroppingPutsTheItemInFrontOfThePlayer()
+        {
+            EnterLevel();
+            Me.TeleportTo(new Vector3(-20f, 0f, -20f), Quaternion.identity);
+            Engine.Step();
+            host.Run("press UIStuffSetter.ShowItemInfo \"Almond Water\"");
+            host.Run("set UIStuffSetter.dropAmount 2");
+            host.Run("press UIStuffSetter.DropItem");
+            Engine.Run(2f);
+
+            var dropped = Object.FindObjectsOfType<Item>().Single(i => i.itemName == Items.AlmondWater && i.transform.position.z < -10f);
+            Assert.Equal(2f, dropped.charge);
+            Assert.Equal(new Vector3(-20f, 0f, -19f), dropped.transform.position, new VectorClose(0.05f));
+            Assert.Equal(0, Bag.items.Get(Items.AlmondWater));
+            Assert.Equal("80&1&0&0&1&100", Server.Read(s => s.ById("1001").Inventory));
+        }
+
+        [Fact]
+        public void TheFlashlightDrainsWhileItIsOn()
+        {
+            EnterLevel();
+            Me.TeleportTo(new Vector3(-20f, 0f, -20f), Quaternion.identity);
+            host.Run("press UIStuffSetter.ShowItemInfo Flashlight");
+            host.Run("press UIStuffSetter.UseItem");
+            host.Run("key use");
+            Assert.True(Me.GetComponent<Inventory>().flashlightLight.activeInHierarchy);
+
+            Engine.Run(10f);
+            Assert.Equal(75f, Bag.flashlightBattery, 0);
+            Assert.Equal("75%", UIStuff.batteryPercentage.text);
+        }
+    }
+}
