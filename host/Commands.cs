@@ -196,7 +196,9 @@ namespace Host
             var dot = words[0].LastIndexOf('.');
             var type = GameType(words[0].Substring(0, dot));
             var name = words[0].Substring(dot + 1);
-            var args = words.Length > 1 ? words[1].Split(' ', StringSplitOptions.RemoveEmptyEntries) : new string[0];
+            // Arguments are split on spaces; one in double quotes may hold spaces ("Almond Water").
+            var args = words.Length > 1 ? System.Text.RegularExpressions.Regex.Matches(words[1], "\"([^\"]*)\"|\\S+")
+                .Select(m => m.Groups[1].Success ? m.Groups[1].Value : m.Value).ToArray() : new string[0];
             var methods = type.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static).Where(m => m.Name == name).ToList();
             var method = methods.FirstOrDefault(m => m.GetParameters().Length == args.Length);
             // A method taking one text gets the whole rest of the line (e.g. a link's name with spaces).
