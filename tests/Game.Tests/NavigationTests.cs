@@ -55,5 +55,31 @@ namespace Game.Tests
             Caller.AskIfOpenThisLink("https://example.org/");
             Assert.Equal("https://example.org/", Serialized.Get(Caller, "linkToOpen"));
         }
+
+        [Fact]
+        public void InALevelPauseAndEmotesOpenTheirPanelsTheWikiIsTheLevelsAndTheMenuIsAQuestionAway()
+        {
+            Host("press UICaller.PlayPublicGame");
+            for (int f = 0; f < 1500 && !(CommonVars.ourPlayer != null && CommonVars.ourPlayer.gameStarted); f++) Engine.Step();
+            Host("key pause");
+            Assert.True(CommonVars.paused && Widget<GameObject>(Caller, "pausePanel").activeSelf);
+            Assert.Equal(CursorLockMode.None, Cursor.lockState);
+            Host("key pause");
+            Assert.False(CommonVars.paused || Widget<GameObject>(Caller, "pausePanel").activeSelf);
+            Assert.Equal(CursorLockMode.Locked, Cursor.lockState);
+
+            Host("key horn");
+            Assert.True(Widget<GameObject>(Caller, "emotePanel").activeSelf);
+            Host("press UICaller.DoEmote 3", "wait 0.1");
+            Assert.False(Widget<GameObject>(Caller, "emotePanel").activeSelf);
+            Assert.Equal(3, CommonVars.ourPlayer.myAnimator.GetInteger("Emote"));
+
+            Environment.SetEnvironmentVariable("UNITY_PLATFORM", "WindowsPlayer");
+            try { Assert.Contains("opened: https://web.archive.org/web/20221022031007/https://backrooms-wiki.wikidot.com/level-0", Host("press UICaller.AskIfOpenThisLink This Level's wiki page", "yes", "show")); }
+            finally { Environment.SetEnvironmentVariable("UNITY_PLATFORM", null); }
+
+            Assert.Contains("prompt: Back to Menu", Host("press UICaller.AskIfGoBackToMainMenu", "show"));
+            Assert.Contains("scene: Menu", Host("yes", "wait 3", "show"));
+        }
     }
 }

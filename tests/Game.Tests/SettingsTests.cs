@@ -14,8 +14,13 @@ namespace Game.Tests
     /// <summary>Tests played through the host's commands from the Menu scene, where GameTest starts them.</summary>
     public abstract class MenuTest : GameTest
     {
-        // The Menu's scripts start and the start's last steps (the menu session) end.
-        protected MenuTest() => Host("wait 1");
+        // The Menu's scripts start and the start's last steps (the menu session) end; the next level and pause are a fresh run's.
+        protected MenuTest()
+        {
+            CommonVars.nextLevel = "Scenes/Levels/Level 0";
+            CommonVars.paused = false;
+            Host("wait 1");
+        }
 
         /// <summary>Runs host command lines and returns what they print.</summary>
         protected static string Host(params string[] lines)
