@@ -162,6 +162,13 @@ namespace Host
             object target = type.IsAbstract && type.IsSealed ? null : Find(type);
             for (int i = 1; i < names.Length - 1; i++)
             {
+                // An array element by its index, e.g. AvatarShowcase.avatarButtons.0.usernameText.text.
+                if (target is Array array && int.TryParse(names[i], out int index))
+                {
+                    target = array.GetValue(index);
+                    type = target?.GetType() ?? array.GetType().GetElementType();
+                    continue;
+                }
                 var (m, mt) = Member(target?.GetType() ?? type, names[i]);
                 target = m is FieldInfo f ? f.GetValue(target) : ((PropertyInfo)m).GetValue(target);
                 type = target?.GetType() ?? mt;

@@ -144,17 +144,24 @@ namespace Host
                     Serialized.Set(entry, name, value);
                 buttons.SetValue(entry, i);
             }
+            // The detail view; the report panel reads the author's name as its parent's child 2 and disables child 6 on a self-report.
             var detail = Object("Showcase", showcase.transform);
+            var pfp = Object<Image>("Profile Picture", detail.transform);
+            var rankBadge = Object<Image>("Rank Badge", detail.transform);
+            var username = Object<Text>("Username", detail.transform);
+            var likeCount = Object<Text>("Likes", detail.transform);
+            var likeOrDislike = Object<Text>("Like Or Dislike", detail.transform);
+            Set(Object<ReportPlayer>("Report Panel", detail.transform), ("gameName", "backrooms"));
+            Object<Button>("Report Button", detail.transform);
             Set(component, ("skinLoader", shop), ("avatarButtons", buttons), ("loadingAvatar", new Texture2D(8, 8)),
                 ("prevPage", Object<Button>("Previous Page", showcase.transform)), ("nextPage", Object<Button>("Next Page", showcase.transform)),
                 ("pageNo", Object<Text>("Page", showcase.transform)), ("jumpTo", Object<TMP_InputField>("Jump To", showcase.transform)),
                 ("melvarelCommentary", Object<Toggle>("Commentary Filter", showcase.transform)), ("myFavs", Object<Toggle>("My Favourites", showcase.transform)),
-                ("usernameShowcase", Object<Text>("Username", detail.transform)), ("likeCountShowcase", Object<Text>("Likes", detail.transform)),
-                ("likeOrDislikeTextShowcase", Object<Text>("Like Or Dislike", detail.transform)),
+                ("usernameShowcase", username), ("likeCountShowcase", likeCount), ("likeOrDislikeTextShowcase", likeOrDislike),
                 ("commentaryTitleShowcase", Object<Text>("Commentary Title", detail.transform)), ("commentaryShowcase", Object<Text>("Commentary", detail.transform)),
                 ("commentaryInputFieldShowcase", Object<TMP_InputField>("Commentary Input", detail.transform)),
-                ("rankShowcase", Object<Text>("Rank", detail.transform)), ("rankImageShowcase", Object<Image>("Rank Badge", detail.transform)),
-                ("pfpShowcase", Object<Image>("Profile Picture", detail.transform)), ("cars", Object("Cars", showcase.transform).transform));
+                ("rankShowcase", Object<Text>("Rank", rankBadge.transform)), ("rankImageShowcase", rankBadge), ("pfpShowcase", pfp),
+                ("cars", Object("Cars", showcase.transform).transform));
             Commands.FillPlaceholders(component);
         }
     }

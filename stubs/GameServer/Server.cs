@@ -257,7 +257,9 @@ namespace GameServer
             var a = Caller(form);
             if (a == null) return NoUser;
             if (store.ByName(form["username"]) != null) return "Username already exists!";
+            // The new name replaces the banned one; the ban stays until the appeal is looked at.
             store.Appeals.Add(new Record { By = a.Id, About = form["old_username"], What = form["username"] });
+            a.Username = form["username"];
             return "Success!";
         }
 
