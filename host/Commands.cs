@@ -196,6 +196,8 @@ namespace Host
             var type = GameType(words[0].Substring(0, dot));
             var name = words[0].Substring(dot + 1);
             var args = words.Length > 1 ? words[1].Split(' ', StringSplitOptions.RemoveEmptyEntries) : new string[0];
+            // A button's one argument may hold spaces (a skin's name): the rest of the line is that argument.
+            if (args.Length > 1 && !type.GetMethods().Any(m => m.Name == name && m.GetParameters().Length == args.Length)) args = new[] { words[1] };
             var method = type.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static)
                 .FirstOrDefault(m => m.Name == name && m.GetParameters().Length == args.Length)
                 ?? throw new ArgumentException("no public method " + name + " with " + args.Length + " arguments");
