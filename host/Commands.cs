@@ -5,6 +5,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Object = UnityEngine.Object;
@@ -159,14 +160,14 @@ namespace Host
         {
             var names = path.Split('.');
             var type = GameType(names[0]);
-            object target = type.IsAbstract && type.IsSealed ? null : Find(type);
+            object target = type.IsAbstract && type.IsSealed || Member(type, names[1]).Item1 is FieldInfo { IsStatic: true } or PropertyInfo { GetMethod.IsStatic: true } ? null : Find(type);
             for (int i = 1; i < names.Length - 1; i++)
             {
-                // An array element by its index, e.g. AvatarShowcase.avatarButtons.0.usernameText.text.
-                if (target is Array array && int.TryParse(names[i], out int index))
+                // A number picks an element of an array or list (e.g. QuickChat.quickChatFields.2.text).
+                if (target is IList list && int.TryParse(names[i], out var index))
                 {
-                    target = array.GetValue(index);
-                    type = target?.GetType() ?? array.GetType().GetElementType();
+                    target = list[index];
+                    type = target?.GetType() ?? type;
                     continue;
                 }
                 var (m, mt) = Member(target?.GetType() ?? type, names[i]);
@@ -195,12 +196,15 @@ namespace Host
             var dot = words[0].LastIndexOf('.');
             var type = GameType(words[0].Substring(0, dot));
             var name = words[0].Substring(dot + 1);
-            var args = words.Length > 1 ? words[1].Split(' ', StringSplitOptions.RemoveEmptyEntries) : new string[0];
-            // A button's one argument may hold spaces (a skin's name): the rest of the line is that argument.
-            if (args.Length > 1 && !type.GetMethods().Any(m => m.Name == name && m.GetParameters().Length == args.Length)) args = new[] { words[1] };
-            var method = type.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static)
-                .FirstOrDefault(m => m.Name == name && m.GetParameters().Length == args.Length)
-                ?? throw new ArgumentException("no public method " + name + " with " + args.Length + " arguments");
+            // Arguments are split on spaces; one in double quotes may hold spaces ("Almond Water").
+            var args = words.Length > 1 ? System.Text.RegularExpressions.Regex.Matches(words[1], "\"([^\"]*)\"|\\S+")
+                .Select(m => m.Groups[1].Success ? m.Groups[1].Value : m.Value).ToArray() : new string[0];
+            var methods = type.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static).Where(m => m.Name == name).ToList();
+            var method = methods.FirstOrDefault(m => m.GetParameters().Length == args.Length);
+            // A method taking one text gets the whole rest of the line (e.g. a link's name with spaces).
+            if (method == null && args.Length > 1 && (method = methods.FirstOrDefault(m => m.GetParameters().Length == 1 && m.GetParameters()[0].ParameterType == typeof(string))) != null)
+                args = new[] { words[1] };
+            if (method == null) throw new ArgumentException("no public method " + name + " with " + args.Length + " arguments");
             var target = method.IsStatic ? null : Find(type);
             var values = method.GetParameters().Select((p, i) => Convert(args[i], p.ParameterType, null)).ToArray();
             var result = method.Invoke(target, values);
@@ -220,6 +224,8 @@ namespace Host
                 var p = new[] { "isOn", "value", "text" }.Select(n => widget.GetType().GetProperty(n)).FirstOrDefault(x => x != null && x.CanWrite);
                 if (p == null) throw new ArgumentException(type.Name + " holds no text, value or isOn");
                 p.SetValue(widget, Convert(text, p.PropertyType, null));
+                // Typing into a field ends with leaving it, which ends its edit.
+                if (widget is TMP_InputField field) field.onEndEdit.Invoke(field.text);
             }
             else if (member is FieldInfo f) f.SetValue(target, Convert(text, f.FieldType, null));
             else ((PropertyInfo)member).SetValue(target, Convert(text, type, null));
@@ -268,6 +274,8 @@ namespace Host
             var panel = Static("yesNoPanel") as GameObject;
             if (panel == null || !panel.activeInHierarchy) { throw new InvalidOperationException("no yes/no panel is open"); }
             var setter = Game.GetType("UIStuffSetter");
+            // The yes button closes its panel, then runs the action (which may open the next prompt).
+            panel.SetActive(false);
             setter.GetMethod("YesAction").Invoke(Find(setter), null);
             Engine.Step();
         }
@@ -305,7 +313,7 @@ namespace Host
 
         static bool Open(string field) => Static(field) is GameObject g && g != null && g.activeInHierarchy;
 
-        /// <summary>Prints the screen: the scene, the loading text, the notification, the error and yes/no panels.</summary>
+        /// <summary>Prints the screen: the scene, the loading text, the notification, the error and yes/no panels, the links opened and a quit.</summary>
         public void Show()
         {
             output.WriteLine("scene: " + SceneManager.GetActiveScene().name);
@@ -313,6 +321,8 @@ namespace Host
             if (Static("notification") is Component n && n != null && n.gameObject.activeInHierarchy) output.WriteLine("notification: " + Text("notificationText"));
             if (Open("errorPanel")) output.WriteLine("error: " + Text("errorTitle") + " | " + Text("errorText"));
             if (Open("yesNoPanel")) output.WriteLine("prompt: " + Text("yesNoTitle") + " | " + Text("yesNoText"));
+            foreach (var url in Application.openedUrls) output.WriteLine("opened: " + url);
+            if (Application.quitCount > 0) output.WriteLine("quit: the game asked to quit");
             if (!string.IsNullOrEmpty(Text("pingText")) && Static("pingText") is Behaviour p && p != null && p.isActiveAndEnabled) output.WriteLine("ping: " + Text("pingText").Replace("\n", " | "));
             if (Static("sessionsListForModerators") is Transform list && list != null && list.gameObject.activeInHierarchy)
                 output.WriteLine("sessions: [" + string.Join(", ", list.Cast<Transform>().Select(b => b.GetChild(0).GetComponent<UnityEngine.UI.Text>().text)) + "]");
