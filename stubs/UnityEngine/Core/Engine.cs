@@ -36,6 +36,7 @@ namespace UnityEngine
         static readonly List<(Object obj, double at)> destroys = new List<(Object, double)>();
         static readonly Queue<Action> posted = new Queue<Action>();
         static readonly Dictionary<(Type, string, int), MethodInfo> methods = new Dictionary<(Type, string, int), MethodInfo>();
+        static readonly Dictionary<string, Dictionary<Type, MethodInfo>> messages = new Dictionary<string, Dictionary<Type, MethodInfo>>();
         internal static readonly List<SceneInfo> buildList = new List<SceneInfo>();
         internal static readonly Dictionary<int, SceneInfo> scenes = new Dictionary<int, SceneInfo>();
         static (SceneInfo scene, AsyncOperation op)? pendingLoad;
@@ -229,18 +230,20 @@ namespace UnityEngine
                 Time.Advance(FrameTime);
                 Input.BeginFrame();
                 RunPosted();
-                foreach (var c in Running())
-                    if (!c.started)
+                // Components added during this frame start next frame, so one list serves Start and the updates.
+                var running = Running();
+                foreach (var c in running)
+                    if (!c.started && !c.destroyed)
                     {
                         c.started = true;
                         Call(c, "Start");
                     }
-                CallAll("FixedUpdate");
+                CallAll("FixedUpdate", running);
                 OnFrame?.Invoke();
-                CallAll("Update");
+                CallAll("Update", running);
                 ResumeCoroutines(false);
                 RunInvokes();
-                CallAll("LateUpdate");
+                CallAll("LateUpdate", Running());
                 ResumeCoroutines(true);
                 RunDestroys();
                 if (pendingLoad is var (scene, op))
@@ -263,14 +266,21 @@ namespace UnityEngine
             for (int i = 0; i < frames; i++) Step();
         }
 
-        static List<Component> Running() =>
-            LiveObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.components.ToList())
-                .Where(c => c.awoken && c.IsEnabled && !c.destroyed).ToList();
-
-        static void CallAll(string name)
+        static List<Component> Running()
         {
-            foreach (var c in Running())
-                if (c.started && !c.destroyed && c.IsEnabled && c.go.activeInHierarchy && FindMethod(c.GetType(), name, 0) != null)
+            var running = new List<Component>();
+            foreach (var g in objects)
+                if (!g.destroyed && scenes.TryGetValue(g.scene.handle, out var s) && s.isLoaded && g.activeInHierarchy)
+                    foreach (var c in g.components)
+                        if (c.awoken && c.IsEnabled && !c.destroyed) running.Add(c);
+            return running;
+        }
+
+        static void CallAll(string name, List<Component> running)
+        {
+            if (!messages.TryGetValue(name, out var byType)) messages[name] = byType = new Dictionary<Type, MethodInfo>();
+            foreach (var c in running)
+                if ((byType.TryGetValue(c.GetType(), out var m) ? m : byType[c.GetType()] = FindMethod(c.GetType(), name, 0)) != null && c.started && !c.destroyed && c.IsEnabled && c.go.activeInHierarchy)
                     Call(c, name);
         }
 
@@ -371,11 +381,6 @@ namespace UnityEngine
             foreach (var c in coroutines.ToList())
             {
                 if (c.done) continue;
-                if (c.owner == null || !c.owner.gameObject.activeInHierarchy)
-                {
-                    Finish(c);
-                    continue;
-                }
                 bool ready = c.waitingOn switch
                 {
                     WaitForEndOfFrame _ => endOfFrame,
@@ -385,7 +390,9 @@ namespace UnityEngine
                     AsyncOperation op => op.isDone,
                     _ => true,
                 };
-                if (ready) Advance(c);
+                if (!ready) continue;
+                if (c.owner == null || !c.owner.gameObject.activeInHierarchy) Finish(c);
+                else Advance(c);
             }
         }
 
