@@ -42,7 +42,6 @@ namespace Game.Tests
         public void EachControlSavesItsKeyAndDrivesItsSettingAndResetAllRestoresThem()
         {
             var look = Add<MouseLook>();
-            var controller = Add<ControllerKCC>();
             Host("set Settings.masterVolume 0.3", "set Settings.musicVolume 0.4", "set Settings.viewSensitivity 2", "set Settings.UIScale 1200",
                 "set Settings.imageEffectToggle false", "set Settings.fullscreenToggle false", "set Settings.customFPS 45",
                 "set Settings.customScreensaver 2", "set Settings.defaultInputToggle false", "press Settings.SetQualityLevel 1", "press Settings.SetLanguage 1", "wait 0.5");
@@ -50,7 +49,6 @@ namespace Game.Tests
             Assert.Equal(0.3f, AudioListener.volume);
             Assert.Equal(0.4f, GameObject.FindWithTag("Music").GetComponent<AudioSource>().volume);
             Assert.Equal(4f, Widget<float>(look, "xSensitivity"));
-            Assert.Equal(12f, Widget<float>(controller, "xSensitivity"));
             Assert.Equal(new Vector2(1200, 1200), Object.FindObjectOfType<CanvasScaler>().referenceResolution);
             Assert.False(GameObject.FindWithTag("HeavyImageFX").GetComponent<Volume>().enabled);
             Assert.False(Screen.fullScreen);
@@ -71,6 +69,20 @@ namespace Game.Tests
             Assert.False(PlayerPrefs.HasKey("MasterVolume") || PlayerPrefs.HasKey("FPS") || PlayerPrefs.HasKey("CustomInput"));
             QualitySettings.SetQualityLevel(5);
             Screen.fullScreen = true;
+        }
+
+        [Fact]
+        public void InALevelTheSensitivityReachesThePlayersControllerAndLook()
+        {
+            Host("press UICaller.PlayPublicGame");
+            for (int f = 0; f < 1500 && CommonVars.ourPlayer == null; f++) Engine.Step();
+            var player = CommonVars.ourPlayer;
+            Assert.Equal(6f, Widget<float>(player.GetComponent<ControllerKCC>(), "xSensitivity"));
+            Host("set Settings.viewSensitivity 2");
+            Assert.Equal(12f, Widget<float>(player.GetComponent<ControllerKCC>(), "xSensitivity"));
+            var look = player.GetComponentInChildren<MouseLook>(true);
+            Assert.True(Widget<float>(look, "originalXSensitivity") > 0);
+            Assert.Equal(2f * Widget<float>(look, "originalXSensitivity"), Widget<float>(look, "xSensitivity"));
         }
 
         [Fact]
