@@ -43,7 +43,7 @@ namespace Game.Tests
         {
             var look = Add<MouseLook>();
             Host("set Settings.masterVolume 0.3", "set Settings.musicVolume 0.4", "set Settings.viewSensitivity 2", "set Settings.UIScale 1200",
-                "set Settings.imageEffectToggle false", "set Settings.fullscreenToggle false", "set Settings.customFPS 45",
+                "set Settings.imageEffectToggle false", "set Settings.realtimeReflectionsToggle false", "set Settings.fullscreenToggle false", "set Settings.customFPS 45",
                 "set Settings.customScreensaver 2", "set Settings.defaultInputToggle false", "press Settings.SetQualityLevel 1", "press Settings.SetLanguage 1", "wait 0.5");
 
             Assert.Equal(0.3f, AudioListener.volume);
@@ -52,6 +52,8 @@ namespace Game.Tests
             Assert.Equal(new Vector2(1200, 1200), Object.FindObjectOfType<CanvasScaler>().referenceResolution);
             Assert.False(GameObject.FindWithTag("HeavyImageFX").GetComponent<Volume>().enabled);
             Assert.False(Screen.fullScreen);
+            // Turned off, reflections leave the Menu's probes as they are.
+            Assert.True(Object.FindObjectOfType<ReflectionProbe>().enabled);
             Assert.Equal(45, Application.targetFrameRate);
             Host("wait 2.5");
             Assert.True(Widget<GameObject>(Object.FindObjectOfType<Screensaver>(), "screensaver").activeSelf);
@@ -59,7 +61,7 @@ namespace Game.Tests
             Assert.Equal(1, QualitySettings.GetQualityLevel());
             Assert.Equal("Russian (ru)", LocalizationSettings.SelectedLocale.LocaleName);
             Assert.Equal(new[] { 0.3f, 0.4f, 2f, 1200f }, new[] { "MasterVolume", "MusicVolume", "ViewSensitivity", "UIScale" }.Select(k => PlayerPrefs.GetFloat(k)));
-            Assert.Equal(new[] { 0, 0, 45, 2, 1, 1 }, new[] { "ImageEffects", "Fullscreen", "FPS", "ScreensaverTime", "CustomInput", "Language" }.Select(k => PlayerPrefs.GetInt(k)));
+            Assert.Equal(new[] { 0, 0, 0, 45, 2, 1, 1 }, new[] { "ImageEffects", "RealtimeReflections", "Fullscreen", "FPS", "ScreensaverTime", "CustomInput", "Language" }.Select(k => PlayerPrefs.GetInt(k)));
 
             Assert.Contains("prompt: Reset All Settings", Host("press Settings.ResetDataPrompt", "show"));
             Host("yes", "wait 0.5");
