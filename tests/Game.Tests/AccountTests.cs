@@ -17,7 +17,7 @@ namespace Game.Tests
             Assert.Equal(LangStrings.errorUsernameTooShort, Notification);
 
             Run("set MelvarelAccountSettings.newUsername Nightshift", "press MelvarelAccountSettings.Edit", "wait 2");
-            Assert.Equal("1001", OnServer("Nightshift").Id);
+            Assert.Equal("7341001", OnServer("Nightshift").Id);
             Assert.Equal("Nightshift", Run("print DisplayAccountInfo.username.text").Split(" = ")[1].Trim());
 
             Run("set MelvarelAccountSettings.newUsername Overseer", "press MelvarelAccountSettings.Edit", "wait 2");
@@ -117,8 +117,8 @@ namespace Game.Tests
             Assert.Equal(LangStrings.errorUsernameTaken, Notification);
 
             Run("set Appeal.appeal Wanderling", "press Appeal.DoAppeal", "yes", "wait 2");
-            Assert.Equal("1001", OnServer("Wanderling").Id);
-            Assert.Contains(Server.Read(s => s.Appeals), a => a.By == "1001" && a.About == "Wanderer" && a.What == "Wanderling");
+            Assert.Equal("7341001", OnServer("Wanderling").Id);
+            Assert.Contains(Server.Read(s => s.Appeals), a => a.By == "7341001" && a.About == "Wanderer" && a.What == "Wanderling");
             Assert.Equal(LangStrings.notifAutoExiting, Notification);
         }
     }

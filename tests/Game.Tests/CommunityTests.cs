@@ -46,13 +46,13 @@ namespace Game.Tests
             Run("press AvatarShowcase.LikeOrDislike", "wait 1");
             Assert.Equal("1", Print("AvatarShowcase.likeCountShowcase.text"));
             Assert.Equal("Dislike", Print("AvatarShowcase.likeOrDislikeTextShowcase.text"));
-            Assert.Contains("1002", Server.Read(s => s.ById("1001").Likes));
+            Assert.Contains("7341002", Server.Read(s => s.ById("7341001").Likes));
 
             // The player opens the showcase again: the page comes back with the like.
             Object.FindObjectOfType<AvatarShowcase>(true).gameObject.SetActive(true);
             Run("wait 1", "press AvatarShowcase.ShowcaseMe 1", "press AvatarShowcase.LikeOrDislike", "wait 1");
             Assert.Equal("Like", Print("AvatarShowcase.likeOrDislikeTextShowcase.text"));
-            Assert.DoesNotContain("1002", Server.Read(s => s.ById("1001").Likes));
+            Assert.DoesNotContain("7341002", Server.Read(s => s.ById("7341001").Likes));
         }
 
         [Fact]

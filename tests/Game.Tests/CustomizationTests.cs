@@ -52,7 +52,7 @@ namespace Game.Tests
             Assert.Equal(Color.red, visor.materials[1].color);
             Assert.Equal(Color.gray, ((SkinnedMeshRenderer)Serialized.Get(handler, "suitHeadF")).material.color);
             Assert.Equal("Livethink", ((DecalProjector)Serialized.Get(handler, "logo")).material.name);
-            Assert.Equal("M,red,gray,black,black,black,Livethink", GameServer.Server.Read(s => s.ById("1001").EquippedSkins[0]));
+            Assert.Equal("M,red,gray,black,black,black,Livethink", GameServer.Server.Read(s => s.ById("7341001").EquippedSkins[0]));
         }
 
         [Fact]
@@ -67,7 +67,7 @@ namespace Game.Tests
             Assert.Contains("notification: Character download started...", Host("set MenuSkin.characterURL " + link, "press MenuSkin.CheckCharacterURL x", "show"));
             Host("wait 0.5");
             Assert.True(System.IO.File.Exists(cached));
-            Assert.Equal(link, GameServer.Server.Read(s => s.ById("1001").EquippedSkins[0]));
+            Assert.Equal(link, GameServer.Server.Read(s => s.ById("7341001").EquippedSkins[0]));
         }
     }
 }

@@ -22,7 +22,7 @@ namespace Game.Tests
             Assert.Equal("3", UIStuff.almondWaterAmountText.text);
             Assert.Equal(0.4f, UIStuff.backpackCapacityBar.fillAmount, 3);
             Assert.Null(Find("Almond Water"));
-            Assert.Equal("80&1&3&0&1&100", Server.Read(s => s.ById("1001").Inventory));
+            Assert.Equal("80&1&3&0&1&100", Server.Read(s => s.ById("7341001").Inventory));
         }
 
         [Fact]
@@ -103,7 +103,7 @@ namespace Game.Tests
             Assert.Equal(2f, dropped.charge);
             Assert.Equal(new Vector3(-20f, 0f, -19f), dropped.transform.position, new VectorClose(0.05f));
             Assert.Equal(0, Bag.items.Get(Items.AlmondWater));
-            Assert.Equal("80&1&0&0&1&100", Server.Read(s => s.ById("1001").Inventory));
+            Assert.Equal("80&1&0&0&1&100", Server.Read(s => s.ById("7341001").Inventory));
         }
 
         [Fact]
