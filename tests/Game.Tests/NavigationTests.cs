@@ -24,6 +24,8 @@ namespace Game.Tests
                 Assert.Contains("prompt: Open Link", shown);
                 Assert.DoesNotContain("opened: http://backrooms-wiki.wikidot.com", shown);
                 Assert.Contains("opened: http://backrooms-wiki.wikidot.com", Host("yes", "show"));
+                // The account-removal mail carries the last seven digits of the account id.
+                Assert.Contains("user%20ID%20is%207341001", Host("press Settings.RequestAccountRemovalPrompt", "yes", "show"));
             }
             finally { Environment.SetEnvironmentVariable("UNITY_PLATFORM", null); }
 
