@@ -34,6 +34,14 @@ namespace Host
 
             if (GameObject.Find("Floor") == null) Set(Object<BoxCollider>("Floor"), ("center", new Vector3(0f, -0.5f, 0f)), ("size", new Vector3(400f, 1f, 400f)));
 
+            // UICaller pauses on Cancel unless a terminal is in use, so it updates before the terminal turns that off.
+            Panels();
+
+            // Every item answers Cancel while a terminal is in use, and the first to update turns it off: the terminal comes first.
+            var terminal = Item("Office Terminal", Items.OfficeTerminal, At(-4f, 1.5f), 1f, false);
+            Set(terminal, ("cinematicCamera", Object<Camera>("Terminal Camera").gameObject));
+            terminal.cinematicCamera.SetActive(false);
+
             // The items, each a prefab too, so drops, entity chips and the spawner's list clone them.
             string next = NextLevel(name);
             var almondWater = Item("Almond Water", Items.AlmondWater, At(0f, 1.5f));
@@ -52,9 +60,6 @@ namespace Host
             var door = Item("Door", Items.Door, At(4f, 6.5f), 1f, false);
             Set(door, ("doorTeleportTarget", Object("Behind The Door", null).transform));
             door.doorTeleportTarget.position = At(4f, 20f);
-            var terminal = Item("Office Terminal", Items.OfficeTerminal, At(-4f, 1.5f), 1f, false);
-            Set(terminal, ("cinematicCamera", Object<Camera>("Terminal Camera").gameObject));
-            terminal.cinematicCamera.SetActive(false);
             var noClip = Item("No-Clip Point", Items.NoClipPoint, At(-4f, 30f), 1f, false);
             noClip.GetComponent<BoxCollider>().isTrigger = true;
             foreach (var exitItem in new[] { exit, noClip })
@@ -87,7 +92,6 @@ namespace Host
                 PlayerInventory(spawner, almondWater, flashlight, healthKit, marshmallows);
             }
             if (CarLevels.Contains(name)) Cars(spawner, At(8f, 3f), At(12f, 3f));
-            Panels();
         }
 
         static string NextLevel(string name)
