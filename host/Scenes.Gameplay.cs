@@ -72,6 +72,8 @@ namespace Host
             Set(Trigger<DarkArea>("Dark Area", At(-4f, 8f)).GetComponent<BoxCollider>(), ("size", new Vector3(4f, 3f, 4f)));
             Set(Trigger<EnemyTrigger>("Enemy Trigger", At(-4f, 14f)), ("damage", 10f));
             Set(Trigger<NotificationOnTrigger>("Notification Trigger", At(-4f, 18f)), ("notification", Text("Notification")));
+            var skin = Trigger<ApplySkin>("Skin Changer", At(-4f, 22f)).gameObject.AddComponent<MeshRenderer>();
+            skin.sharedMaterial = new Material(Shader.Find("Standard")) { name = "Golden Suit" };
 
             // Entities wander between their points, far down the lanes.
             // The wander points lie 40 units down the lanes, away from the start, so a fresh player is not hunted at once.
@@ -89,7 +91,7 @@ namespace Host
             {
                 Set(spawner, ("maximumNumberOfEntities", 2), ("entities", new[] { smiler, other }), ("entitySpawnPoints", new[] { entityPoint }),
                     ("entityChips", Prefab(chips)), ("knifeHitEffect", Prefab(knifeHit)));
-                PlayerInventory(spawner, almondWater, flashlight, healthKit, marshmallows);
+                PlayerParts(spawner, almondWater, flashlight, healthKit, marshmallows);
             }
             if (CarLevels.Contains(name)) Cars(spawner, At(8f, 3f), At(12f, 3f));
         }
@@ -180,13 +182,24 @@ namespace Host
             return entity;
         }
 
-        /// <summary>The player prefab's inventory: the item prefabs it drops, the held visuals and what its looks hit.</summary>
-        static void PlayerInventory(ObjectSpawner spawner, Item almondWater, Item flashlight, Item healthKit, Item marshmallows)
+        /// <summary>The player prefab's gameplay parts: its layer, the inventory's item prefabs, held visuals and what its looks hit, its renderer, listener and camera shake.</summary>
+        static void PlayerParts(ObjectSpawner spawner, Item almondWater, Item flashlight, Item healthKit, Item marshmallows)
         {
             var player = (Player)Serialized.Get(spawner, "_playerPrefab");
             var inventory = player != null ? player.GetComponent<Inventory>() : null;
             if (inventory == null) return;
             player.gameObject.layer = PlayerLayer;
+            // ApplySkin paints the player's own renderer; the camera is the Steam Audio listener of the local player.
+            if (player.GetComponent<MeshRenderer>() == null) player.gameObject.AddComponent<MeshRenderer>();
+            var camera = player.GetComponentInChildren<Camera>(true);
+            if (camera != null && camera.GetComponent<NotifySteamListener>() == null) camera.gameObject.AddComponent<NotifySteamListener>();
+            // The camera shake: a sway state that hands over to the hand-held sway once the player stands still.
+            var shake = (Animator)Serialized.Get(player.GetComponent<ControllerKCC>(), "camShake");
+            if (shake != null)
+            {
+                shake.AddState("Sway", 1f, true);
+                shake.AddStateBehaviour("Sway", ScriptableObject.CreateInstance<DisableAnimatorOnEnd>());
+            }
             foreach (var hints in player.GetComponentsInChildren<InfoShower>(true))
                 Set(hints, ("interactables", (LayerMask)(1 << PlayerLayer | 1 << 12 | 1 << HostileLayer)), ("blockables", (LayerMask)Walls));
             var flashlightVisual = Engine.Prefab(Object("Flashlight Visual"));
