@@ -200,6 +200,16 @@ namespace Host
                 shake.AddState("Sway", 1f, true);
                 shake.AddStateBehaviour("Sway", ScriptableObject.CreateInstance<DisableAnimatorOnEnd>());
             }
+            // The first-person rig holds the knife while its "knife" flag is up.
+            var firstPerson = (Animator)Serialized.Get(player.GetComponent<CharacterCustomizationHandler>(), "myAnimatorFirstPerson");
+            if (firstPerson != null)
+            {
+                firstPerson.AddState("Idle", 1f, true);
+                firstPerson.AddState("Knife Hold", 1f, true);
+                firstPerson.AddStateBehaviour("Knife Hold", Serialized.Set(ScriptableObject.CreateInstance<ShowItemInHand>(), "whichItem", Items.Knife));
+                firstPerson.AddTransition("Idle", "Knife Hold", "knife", true);
+                firstPerson.AddTransition("Knife Hold", "Idle", "knife", false);
+            }
             foreach (var hints in player.GetComponentsInChildren<InfoShower>(true))
                 Set(hints, ("interactables", (LayerMask)(1 << PlayerLayer | 1 << 12 | 1 << HostileLayer)), ("blockables", (LayerMask)Walls));
             var flashlightVisual = Engine.Prefab(Object("Flashlight Visual"));
