@@ -5,6 +5,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Object = UnityEngine.Object;
@@ -159,9 +160,16 @@ namespace Host
         {
             var names = path.Split('.');
             var type = GameType(names[0]);
-            object target = type.IsAbstract && type.IsSealed ? null : Find(type);
+            object target = type.IsAbstract && type.IsSealed || Member(type, names[1]).Item1 is FieldInfo { IsStatic: true } or PropertyInfo { GetMethod.IsStatic: true } ? null : Find(type);
             for (int i = 1; i < names.Length - 1; i++)
             {
+                // A number picks an element of an array or list (e.g. QuickChat.quickChatFields.2.text).
+                if (target is IList list && int.TryParse(names[i], out var index))
+                {
+                    target = list[index];
+                    type = target?.GetType() ?? type;
+                    continue;
+                }
                 var (m, mt) = Member(target?.GetType() ?? type, names[i]);
                 target = m is FieldInfo f ? f.GetValue(target) : ((PropertyInfo)m).GetValue(target);
                 type = target?.GetType() ?? mt;
@@ -191,9 +199,12 @@ namespace Host
             // Arguments are split on spaces; one in double quotes may hold spaces ("Almond Water").
             var args = words.Length > 1 ? System.Text.RegularExpressions.Regex.Matches(words[1], "\"([^\"]*)\"|\\S+")
                 .Select(m => m.Groups[1].Success ? m.Groups[1].Value : m.Value).ToArray() : new string[0];
-            var method = type.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static)
-                .FirstOrDefault(m => m.Name == name && m.GetParameters().Length == args.Length)
-                ?? throw new ArgumentException("no public method " + name + " with " + args.Length + " arguments");
+            var methods = type.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static).Where(m => m.Name == name).ToList();
+            var method = methods.FirstOrDefault(m => m.GetParameters().Length == args.Length);
+            // A method taking one text gets the whole rest of the line (e.g. a link's name with spaces).
+            if (method == null && args.Length > 1 && (method = methods.FirstOrDefault(m => m.GetParameters().Length == 1 && m.GetParameters()[0].ParameterType == typeof(string))) != null)
+                args = new[] { words[1] };
+            if (method == null) throw new ArgumentException("no public method " + name + " with " + args.Length + " arguments");
             var target = method.IsStatic ? null : Find(type);
             var values = method.GetParameters().Select((p, i) => Convert(args[i], p.ParameterType, null)).ToArray();
             var result = method.Invoke(target, values);
@@ -213,6 +224,8 @@ namespace Host
                 var p = new[] { "isOn", "value", "text" }.Select(n => widget.GetType().GetProperty(n)).FirstOrDefault(x => x != null && x.CanWrite);
                 if (p == null) throw new ArgumentException(type.Name + " holds no text, value or isOn");
                 p.SetValue(widget, Convert(text, p.PropertyType, null));
+                // Typing into a field ends with leaving it, which ends its edit.
+                if (widget is TMP_InputField field) field.onEndEdit.Invoke(field.text);
             }
             else if (member is FieldInfo f) f.SetValue(target, Convert(text, f.FieldType, null));
             else ((PropertyInfo)member).SetValue(target, Convert(text, type, null));
@@ -261,6 +274,8 @@ namespace Host
             var panel = Static("yesNoPanel") as GameObject;
             if (panel == null || !panel.activeInHierarchy) { throw new InvalidOperationException("no yes/no panel is open"); }
             var setter = Game.GetType("UIStuffSetter");
+            // The yes button closes its panel, then runs the action (which may open the next prompt).
+            panel.SetActive(false);
             setter.GetMethod("YesAction").Invoke(Find(setter), null);
             Engine.Step();
         }
@@ -298,7 +313,7 @@ namespace Host
 
         static bool Open(string field) => Static(field) is GameObject g && g != null && g.activeInHierarchy;
 
-        /// <summary>Prints the screen: the scene, the loading text, the notification, the error and yes/no panels.</summary>
+        /// <summary>Prints the screen: the scene, the loading text, the notification, the error and yes/no panels, the links opened and a quit.</summary>
         public void Show()
         {
             output.WriteLine("scene: " + SceneManager.GetActiveScene().name);
@@ -306,6 +321,8 @@ namespace Host
             if (Static("notification") is Component n && n != null && n.gameObject.activeInHierarchy) output.WriteLine("notification: " + Text("notificationText"));
             if (Open("errorPanel")) output.WriteLine("error: " + Text("errorTitle") + " | " + Text("errorText"));
             if (Open("yesNoPanel")) output.WriteLine("prompt: " + Text("yesNoTitle") + " | " + Text("yesNoText"));
+            foreach (var url in Application.openedUrls) output.WriteLine("opened: " + url);
+            if (Application.quitCount > 0) output.WriteLine("quit: the game asked to quit");
             if (!string.IsNullOrEmpty(Text("pingText")) && Static("pingText") is Behaviour p && p != null && p.isActiveAndEnabled) output.WriteLine("ping: " + Text("pingText").Replace("\n", " | "));
             if (Static("sessionsListForModerators") is Transform list && list != null && list.gameObject.activeInHierarchy)
                 output.WriteLine("sessions: [" + string.Join(", ", list.Cast<Transform>().Select(b => b.GetChild(0).GetComponent<UnityEngine.UI.Text>().text)) + "]");

@@ -22,10 +22,6 @@ namespace Host
             Commands.FillPlaceholders(Object<UICaller>("UI Caller", canvas));
             var privateGame = Object<PrivateGame>("Private Game", canvas);
             Set(privateGame, ("roomName", Object<InputField>("Room Name", privateGame.transform)));
-            // The region choice on the Menu's Settings, in the order Settings maps the entries to region codes.
-            var region = Object<TMP_Dropdown>("Region", canvas);
-            region.options.AddRange(new[] { "Europe", "USA East", "USA West", "Asia", "Japan", "South Korea", "South America" }.Select(r => new TMP_Dropdown.OptionData { text = r }));
-            Set(UnityEngine.Object.FindObjectOfType<Settings>(true), ("region", region));
         }
 
         static void Level(string name)
@@ -142,7 +138,7 @@ namespace Host
             var startingEffect = Object<ParticleSystem>("Starting Effect", root.transform);
             startingEffect.gameObject.AddComponent<AudioSource>();
 
-            var kcc = root.AddComponent<SimpleKCC>();
+            root.AddComponent<SimpleKCC>();
             Set(root.AddComponent<ControllerKCC>(), ("camShake", camShake), ("camShakeCode", handHeld), ("energyConsumptionSpeed", 0.1f),
                 ("energyRegenSpeed", 0.2f), ("TransformLocal", true), ("walkingDelay", 0.5f), ("runningDelay", 0.3f));
             var player = root.AddComponent<Player>();

@@ -120,7 +120,7 @@ namespace Host
 
             var settings = Object("Settings");
             settings.AddComponent<InputManager>();
-            Commands.FillPlaceholders(settings.AddComponent<Settings>());
+            Commands.FillPlaceholders(SettingsScreen(settings.AddComponent<Settings>()));
             return canvas.transform;
         }
     }
