@@ -327,6 +327,26 @@ namespace Host
             if (Static("sessionsListForModerators") is Transform list && list != null && list.gameObject.activeInHierarchy)
                 output.WriteLine("sessions: [" + string.Join(", ", list.Cast<Transform>().Select(b => b.GetChild(0).GetComponent<UnityEngine.UI.Text>().text)) + "]");
             Hud();
+            Gameplay();
+        }
+
+        /// <summary>In a level: the action text, the backpack's counters, the open panels, the payout, and the account as the game server holds it.</summary>
+        void Gameplay()
+        {
+            if (!(Static("almondWaterAmountText") is Component counter) || counter == null || !counter.gameObject.scene.Equals(SceneManager.GetActiveScene())) return;
+            string Of(string field) => Static(field)?.GetType().GetProperty("text")?.GetValue(Static(field)) as string;
+            string Fill(string field) => Static(field) is UnityEngine.UI.Image i && i != null ? Format(i.fillAmount) : "-";
+            if (Static("actionText") is Behaviour a && a != null && a.isActiveAndEnabled && !string.IsNullOrEmpty(Of("actionText"))) output.WriteLine("action: " + Of("actionText").Replace("\n", " | "));
+            output.WriteLine($"backpack: almond water {Of("almondWaterAmountText")} | marshmallows {Of("marshmallowAmountText")} | health kits {Of("healthKitAmountText")} | flashlight {Of("batteryPercentage")} | chips {Of("totalChipsText")} | filled {Fill("backpackCapacityBar")}");
+            var caller = Object.FindObjectOfType<UICaller>();
+            var open = new[] { ("pause", caller != null ? Serialized.Get(caller, "pausePanel") : null), ("emotes", Static("emotePanel")), ("backpack", Static("backpackPanel")) }
+                .Where(p => p.Item2 is GameObject g && g != null && g.activeInHierarchy).Select(p => p.Item1).ToArray();
+            if (open.Length > 0) output.WriteLine("open: " + string.Join(", ", open));
+            if (Open("winPanel") && ((GameObject)Static("winPanel")).GetComponentInChildren<RTLTMPro.RTLTextMeshPro>() is Component payout && payout != null)
+                output.WriteLine("payout: " + payout.GetType().GetProperty("text").GetValue(payout).ToString().Replace("\n", " | "));
+            var id = Game.GetType("AccountInfo")?.GetField("id")?.GetValue(null) as string;
+            var account = GameServer.Server.Read(store => store.ById(id));
+            if (account != null) output.WriteLine($"server: {account.Username} | inventory {account.Inventory} | chips {account.Chips} | rank {account.Rank} | level {account.Level}");
         }
 
         /// <summary>The level's HUD: bars, countdown, players count, lose/win panels and the leaderboard rows.</summary>

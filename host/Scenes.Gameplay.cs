@@ -1,6 +1,7 @@
 // The level scenes' items, doors, entities, vehicles and panels. They are laid out from the first
 // player start point: lanes of objects straight ahead of it (x = 0 items, x = 4 doors, x = -4 the
-// terminal and triggers), so a player walks or strafes to them.
+// terminal and triggers, x = 8 and 12 the car's spawn points), so a player walks or strafes to them;
+// the entities wander 40 units ahead, off to the right.
 using System.Linq;
 using Fusion;
 using RTLTMPro;
@@ -75,16 +76,15 @@ namespace Host
             var skin = Trigger<ApplySkin>("Skin Changer", At(-4f, 22f)).gameObject.AddComponent<MeshRenderer>();
             skin.sharedMaterial = new Material(Shader.Find("Standard")) { name = "Golden Suit" };
 
-            // Entities wander between their points, far down the lanes.
-            // The wander points lie 40 units down the lanes, away from the start, so a fresh player is not hunted at once.
+            // The wander points lie 40 units ahead and 20 to 40 to the right, off the lanes, so a fresh player is not hunted at once.
             var wander = (GameObject.FindWithTag("WanderPoints") ?? Object("Wander Points", null, "WanderPoints")).transform;
             for (int i = wander.childCount; i < 3; i++) Object("Wander Point " + i, wander);
-            for (int i = 0; i < wander.childCount; i++) wander.GetChild(i).position = At(-10f + 20f * i / (wander.childCount - 1), 40f);
+            for (int i = 0; i < wander.childCount; i++) wander.GetChild(i).position = At(20f + 20f * i / (wander.childCount - 1), 40f);
             var smiler = EntityPrefab("Smiler", EntityType.Smiler);
             // EntityType names only the Smiler; any other value is an ordinary entity.
             var other = EntityPrefab("Entity", (EntityType)1);
             var entityPoint = Object("Entity Spawn Point").transform;
-            entityPoint.position = At(0f, 45f);
+            entityPoint.position = At(30f, 45f);
 
             var spawner = UnityEngine.Object.FindObjectOfType<ObjectSpawner>(true);
             if (spawner != null)
