@@ -65,6 +65,27 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AnEntityThatLosesThePlayerCoolsDownThenPatrolsAgain()
+        {
+            EnterLevel();
+            var entity = The(false);
+            Serialized.Set(entity, "damage", 0f);
+            Me.TeleportTo(new Vector3(-20f, 0f, -20f), Quaternion.identity);
+            Engine.Step();
+            Place(entity, new Vector3(-20f, 0f, -18.5f), -Vector3.forward);
+            Engine.Run(0.5f);
+            Assert.Equal("Attacking", State(entity));
+
+            Me.TeleportTo(new Vector3(-80f, 0f, -80f), Quaternion.identity);
+            Engine.Run(1.5f);
+            Assert.Equal("Cooldown", State(entity));
+            Assert.Equal(EyeState.Cooldown, Me.GetComponent<Eye>().currentState);
+            Engine.Run(6f);
+            Assert.Equal("Patrolling", State(entity));
+            Assert.Equal(EyeState.Normal, Me.GetComponent<Eye>().currentState);
+        }
+
+        [Fact]
         public void KnifeHitsHarmAnEntityUntilItDiesAndDropsChips()
         {
             EnterLevel();

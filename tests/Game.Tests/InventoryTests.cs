@@ -107,6 +107,30 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void RankLightensRunningAndGreasyMarshmallowsHalveItsCostForHalfAMinute()
+        {
+            EnterLevel();
+            var legs = Me.GetComponent<ControllerKCC>();
+            // Rank 4 (4,500 points) runs a little lighter than the prefab's 0.1: rank / 2500 less.
+            float usual = legs.energyConsumptionSpeed;
+            Assert.Equal(0.1f - 4f / 2500f, usual, 4);
+            Face("Greasy Marshmallows");
+            host.Run("key use");
+            Engine.Run(2f);
+            host.Run("press UIStuffSetter.ShowItemInfo \"Greasy Marshmallows\"");
+            host.Run("press UIStuffSetter.UseItem");
+            Assert.Equal(usual / 2f, legs.energyConsumptionSpeed, 4);
+            Assert.Equal(0.4f, legs.energyRegenSpeed);
+            Assert.Equal(EyeState.Drug, Me.GetComponent<Eye>().currentState);
+            Assert.Equal(0, Bag.items.Get(Items.GreasyMarshmallows));
+
+            Engine.Run(31f);
+            Assert.Equal(usual, legs.energyConsumptionSpeed, 4);
+            Assert.Equal(0.2f, legs.energyRegenSpeed);
+            Assert.Equal(EyeState.Normal, Me.GetComponent<Eye>().currentState);
+        }
+
+        [Fact]
         public void TheFlashlightDrainsWhileItIsOn()
         {
             EnterLevel();
