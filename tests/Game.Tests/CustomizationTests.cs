@@ -12,6 +12,10 @@ namespace Game.Tests
         [Fact]
         public void TheIntrosChoicesAreUploadedThenTheExperimentRoomOpensAndTheLevelLoads()
         {
+            // A player whose character is still a linked avatar has not been through the intro yet.
+            GameServer.Server.SignIn("Drifter");
+            AccountInfo.id = "";
+            Host("press UIStuffSetter.InitializationRepeat", "wait 3");
             Assert.Contains("scene: Rallaro Headquarters", Host("press UIStuffSetter.ShowTheStartMenuOrLoadTheStartupCutscene", "show"));
             var menu = (GameObject)((System.Collections.Generic.List<GameObject>)Serialized.Get(Intro, "toEnableForCharacterCustomization"))[0];
             Host("press IntroCharacterCustomization.ChooseGender true", "wait 7.5");
@@ -28,7 +32,7 @@ namespace Game.Tests
             Assert.Equal("jolt", ((DecalProjector)Serialized.Get(Intro, "logoRoom")).material.name);
 
             Host("press IntroCharacterCustomization.ConfirmCustomization", "wait 0.5");
-            Assert.Equal("F,red,gray,black,black,white,Jolt", GameServer.Server.Read(s => s.ById("1001").EquippedSkins[0]));
+            Assert.Equal("F,red,gray,black,black,white,Jolt", GameServer.Server.Read(s => s.ByName("Drifter").EquippedSkins[0]));
             var room = (GameObject)Serialized.Get(Intro, "experimentRoom");
             Host("wait 3.5");
             Assert.True(room.activeSelf);
