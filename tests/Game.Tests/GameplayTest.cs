@@ -11,16 +11,22 @@ namespace Game.Tests
     /// Tests of a level's jobs: they play a public game from the Menu (the level the player goes to is
     /// CommonVars.nextLevel) and wait until the player is unfrozen and the level's entities are out.
     /// </summary>
-    public abstract class GameplayTest : GameTest
+    public abstract class GameplayTest : GameTest, System.IDisposable
     {
         protected readonly Commands host = new Commands(TextWriter.Null);
 
-        // The level the game goes to and the car slept in start as a fresh run has them (a test may have gone through an exit).
-        protected GameplayTest()
+        // The level the game goes to and the car slept in start as a fresh run has them, and are left so for the
+        // next test (these tests go through exits and sleep in cars).
+        protected GameplayTest() => FreshRun();
+
+        public void Dispose() => FreshRun();
+
+        static void FreshRun()
         {
             CommonVars.nextLevel = "Scenes/Levels/Level 0";
             CommonVars.carModelISleptIn = CommonVars.carOwnerISleptIn = null;
             CommonVars.carSeatISleptIn = 0;
+            CommonVars.died = CommonVars.paused = CommonVars.usingTerminal = CommonVars.chatOpen = false;
         }
 
         protected static Player Me => CommonVars.ourPlayer;
