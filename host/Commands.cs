@@ -345,7 +345,8 @@ namespace Host
             if (Open("winPanel") && ((GameObject)Static("winPanel")).GetComponentInChildren<RTLTMPro.RTLTextMeshPro>() is Component payout && payout != null)
                 output.WriteLine("payout: " + payout.GetType().GetProperty("text").GetValue(payout).ToString().Replace("\n", " | "));
             var id = Game.GetType("AccountInfo")?.GetField("id")?.GetValue(null) as string;
-            var account = GameServer.Server.Read(store => store.ById(id));
+            // Only when the game-server stand-in runs in this process (not when GAME_SERVER_URL points elsewhere).
+            var account = GameServer.Server.Url != null ? GameServer.Server.Read(store => store.ById(id)) : null;
             if (account != null) output.WriteLine($"server: {account.Username} | inventory {account.Inventory} | chips {account.Chips} | rank {account.Rank} | level {account.Level}");
         }
 
