@@ -50,9 +50,11 @@ namespace Host
             var healthKit = Item("Health Kit", Items.HealthKit, At(0f, 6.5f));
             var marshmallows = Item("Greasy Marshmallows", Items.GreasyMarshmallows, At(0f, 9f));
             var chips = Item("Chips", Items.Chips, At(0f, 11.5f), 5f);
+            // The knife's hit effect is only a prefab: a one-shot particle system that despawns once it stops.
             var knifeHit = Item("Knife Hit", Items.ParticleEffect, Vector3.zero, 1f, false);
+            Engine.Prefab(knifeHit.gameObject);
             Set(knifeHit, ("itemDisplayName", new LocalizedString()));
-            knifeHit.gameObject.AddComponent<ParticleSystem>();
+            Set(knifeHit.gameObject.AddComponent<ParticleSystem>(), ("loop", false), ("duration", 0.5f), ("startLifetime", 0.5f));
 
             var exit = Item("Exit Door", Items.Door, At(4f, 1.5f), 1f, false);
             Set(exit, ("isExit", true));
@@ -90,7 +92,7 @@ namespace Host
             if (spawner != null)
             {
                 Set(spawner, ("maximumNumberOfEntities", 2), ("entities", new[] { smiler, other }), ("entitySpawnPoints", new[] { entityPoint }),
-                    ("entityChips", Prefab(chips)), ("knifeHitEffect", Prefab(knifeHit)));
+                    ("entityChips", Prefab(chips)), ("knifeHitEffect", knifeHit));
                 PlayerParts(spawner, almondWater, flashlight, healthKit, marshmallows);
             }
             if (CarLevels.Contains(name)) Cars(spawner, At(8f, 3f), At(12f, 3f));

@@ -131,6 +131,24 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AKnifeHitOnAWallLeavesAnEffectThatFades()
+        {
+            EnterLevel();
+            Me.TeleportTo(new Vector3(0f, 0f, -30f), Quaternion.identity);
+            host.Run("press UIStuffSetter.ShowItemInfo Knife");
+            host.Run("press UIStuffSetter.UseItem");
+            var wall = new GameObject("Wall").AddComponent<BoxCollider>();
+            wall.size = new Vector3(4f, 4f, 0.5f);
+            wall.transform.position = new Vector3(0f, 0f, -28.5f);
+            host.Run("key use");
+            var effect = Object.FindObjectsOfType<Item>().Single(i => i.itemName == Items.ParticleEffect);
+            Assert.Equal(-28.75f, effect.transform.position.z, 2);
+
+            Engine.Run(2f);
+            Assert.True(effect == null);
+        }
+
+        [Fact]
         public void TheFlashlightDrainsWhileItIsOn()
         {
             EnterLevel();
