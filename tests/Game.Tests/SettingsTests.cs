@@ -14,8 +14,13 @@ namespace Game.Tests
     /// <summary>Tests played through the host's commands from the Menu scene, where GameTest starts them.</summary>
     public abstract class MenuTest : GameTest
     {
-        // The Menu's scripts start and the start's last steps (the menu session) end.
-        protected MenuTest() => Host("wait 1");
+        // The Menu's scripts start and the start's last steps (the menu session) end; the next level and pause are a fresh run's.
+        protected MenuTest()
+        {
+            CommonVars.nextLevel = "Scenes/Levels/Level 0";
+            CommonVars.paused = false;
+            Host("wait 1");
+        }
 
         /// <summary>Runs host command lines and returns what they print.</summary>
         protected static string Host(params string[] lines)
@@ -37,26 +42,26 @@ namespace Game.Tests
         public void EachControlSavesItsKeyAndDrivesItsSettingAndResetAllRestoresThem()
         {
             var look = Add<MouseLook>();
-            var controller = Add<ControllerKCC>();
             Host("set Settings.masterVolume 0.3", "set Settings.musicVolume 0.4", "set Settings.viewSensitivity 2", "set Settings.UIScale 1200",
-                "set Settings.imageEffectToggle false", "set Settings.fullscreenToggle false", "set Settings.customFPS 45",
-                "set Settings.customScreensaver 30", "set Settings.defaultInputToggle false", "press Settings.SetQualityLevel 1", "press Settings.SetLanguage 1", "wait 0.5");
+                "set Settings.imageEffectToggle false", "set Settings.realtimeReflectionsToggle false", "set Settings.fullscreenToggle false", "set Settings.customFPS 45",
+                "set Settings.customScreensaver 2", "set Settings.defaultInputToggle false", "press Settings.SetQualityLevel 1", "press Settings.SetLanguage 1", "wait 0.5");
 
             Assert.Equal(0.3f, AudioListener.volume);
             Assert.Equal(0.4f, GameObject.FindWithTag("Music").GetComponent<AudioSource>().volume);
             Assert.Equal(4f, Widget<float>(look, "xSensitivity"));
-            Assert.Equal(12f, Widget<float>(controller, "xSensitivity"));
             Assert.Equal(new Vector2(1200, 1200), Object.FindObjectOfType<CanvasScaler>().referenceResolution);
             Assert.False(GameObject.FindWithTag("HeavyImageFX").GetComponent<Volume>().enabled);
             Assert.False(Screen.fullScreen);
+            // Turned off, reflections leave the Menu's probes as they are.
+            Assert.True(Object.FindObjectOfType<ReflectionProbe>().enabled);
             Assert.Equal(45, Application.targetFrameRate);
-            Host("wait 30.5");
+            Host("wait 2.5");
             Assert.True(Widget<GameObject>(Object.FindObjectOfType<Screensaver>(), "screensaver").activeSelf);
             Assert.True(CommonVars.inputManager.overrideDefaultInput);
             Assert.Equal(1, QualitySettings.GetQualityLevel());
             Assert.Equal("Russian (ru)", LocalizationSettings.SelectedLocale.LocaleName);
             Assert.Equal(new[] { 0.3f, 0.4f, 2f, 1200f }, new[] { "MasterVolume", "MusicVolume", "ViewSensitivity", "UIScale" }.Select(k => PlayerPrefs.GetFloat(k)));
-            Assert.Equal(new[] { 0, 0, 45, 30, 1, 1 }, new[] { "ImageEffects", "Fullscreen", "FPS", "ScreensaverTime", "CustomInput", "Language" }.Select(k => PlayerPrefs.GetInt(k)));
+            Assert.Equal(new[] { 0, 0, 0, 45, 2, 1, 1 }, new[] { "ImageEffects", "RealtimeReflections", "Fullscreen", "FPS", "ScreensaverTime", "CustomInput", "Language" }.Select(k => PlayerPrefs.GetInt(k)));
 
             Assert.Contains("prompt: Reset All Settings", Host("press Settings.ResetDataPrompt", "show"));
             Host("yes", "wait 0.5");
@@ -66,6 +71,20 @@ namespace Game.Tests
             Assert.False(PlayerPrefs.HasKey("MasterVolume") || PlayerPrefs.HasKey("FPS") || PlayerPrefs.HasKey("CustomInput"));
             QualitySettings.SetQualityLevel(5);
             Screen.fullScreen = true;
+        }
+
+        [Fact]
+        public void InALevelTheSensitivityReachesThePlayersControllerAndLook()
+        {
+            Host("press UICaller.PlayPublicGame");
+            for (int f = 0; f < 1500 && CommonVars.ourPlayer == null; f++) Engine.Step();
+            var player = CommonVars.ourPlayer;
+            Assert.Equal(6f, Widget<float>(player.GetComponent<ControllerKCC>(), "xSensitivity"));
+            Host("set Settings.viewSensitivity 2");
+            Assert.Equal(12f, Widget<float>(player.GetComponent<ControllerKCC>(), "xSensitivity"));
+            var look = player.GetComponentInChildren<MouseLook>(true);
+            Assert.True(Widget<float>(look, "originalXSensitivity") > 0);
+            Assert.Equal(2f * Widget<float>(look, "originalXSensitivity"), Widget<float>(look, "xSensitivity"));
         }
 
         [Fact]
