@@ -1,6 +1,7 @@
 // The level scenes' items, doors, entities, vehicles and panels. They are laid out from the first
 // player start point: lanes of objects straight ahead of it (x = 0 items, x = 4 doors, x = -4 the
-// terminal and triggers), so a player walks or strafes to them.
+// terminal and triggers, x = 8 and 12 the car's spawn points), so a player walks or strafes to them;
+// the entities wander 40 units ahead, off to the right.
 using System.Linq;
 using Fusion;
 using RTLTMPro;
@@ -34,6 +35,14 @@ namespace Host
 
             if (GameObject.Find("Floor") == null) Set(Object<BoxCollider>("Floor"), ("center", new Vector3(0f, -0.5f, 0f)), ("size", new Vector3(400f, 1f, 400f)));
 
+            // UICaller pauses on Cancel unless a terminal is in use, so it updates before the terminal turns that off.
+            Panels();
+
+            // Every item answers Cancel while a terminal is in use, and the first to update turns it off: the terminal comes first.
+            var terminal = Item("Office Terminal", Items.OfficeTerminal, At(-4f, 1.5f), 1f, false);
+            Set(terminal, ("cinematicCamera", Object<Camera>("Terminal Camera").gameObject));
+            terminal.cinematicCamera.SetActive(false);
+
             // The items, each a prefab too, so drops, entity chips and the spawner's list clone them.
             string next = NextLevel(name);
             var almondWater = Item("Almond Water", Items.AlmondWater, At(0f, 1.5f));
@@ -41,9 +50,11 @@ namespace Host
             var healthKit = Item("Health Kit", Items.HealthKit, At(0f, 6.5f));
             var marshmallows = Item("Greasy Marshmallows", Items.GreasyMarshmallows, At(0f, 9f));
             var chips = Item("Chips", Items.Chips, At(0f, 11.5f), 5f);
+            // The knife's hit effect is only a prefab: a one-shot particle system that despawns once it stops.
             var knifeHit = Item("Knife Hit", Items.ParticleEffect, Vector3.zero, 1f, false);
+            Engine.Prefab(knifeHit.gameObject);
             Set(knifeHit, ("itemDisplayName", new LocalizedString()));
-            knifeHit.gameObject.AddComponent<ParticleSystem>();
+            Set(knifeHit.gameObject.AddComponent<ParticleSystem>(), ("loop", false), ("duration", 0.5f), ("startLifetime", 0.5f));
 
             var exit = Item("Exit Door", Items.Door, At(4f, 1.5f), 1f, false);
             Set(exit, ("isExit", true));
@@ -52,9 +63,6 @@ namespace Host
             var door = Item("Door", Items.Door, At(4f, 6.5f), 1f, false);
             Set(door, ("doorTeleportTarget", Object("Behind The Door", null).transform));
             door.doorTeleportTarget.position = At(4f, 20f);
-            var terminal = Item("Office Terminal", Items.OfficeTerminal, At(-4f, 1.5f), 1f, false);
-            Set(terminal, ("cinematicCamera", Object<Camera>("Terminal Camera").gameObject));
-            terminal.cinematicCamera.SetActive(false);
             var noClip = Item("No-Clip Point", Items.NoClipPoint, At(-4f, 30f), 1f, false);
             noClip.GetComponent<BoxCollider>().isTrigger = true;
             foreach (var exitItem in new[] { exit, noClip })
@@ -67,27 +75,27 @@ namespace Host
             Set(Trigger<DarkArea>("Dark Area", At(-4f, 8f)).GetComponent<BoxCollider>(), ("size", new Vector3(4f, 3f, 4f)));
             Set(Trigger<EnemyTrigger>("Enemy Trigger", At(-4f, 14f)), ("damage", 10f));
             Set(Trigger<NotificationOnTrigger>("Notification Trigger", At(-4f, 18f)), ("notification", Text("Notification")));
+            var skin = Trigger<ApplySkin>("Skin Changer", At(-4f, 22f)).gameObject.AddComponent<MeshRenderer>();
+            skin.sharedMaterial = new Material(Shader.Find("Standard")) { name = "Golden Suit" };
 
-            // Entities wander between their points, far down the lanes.
-            // The wander points lie 40 units down the lanes, away from the start, so a fresh player is not hunted at once.
+            // The wander points lie 40 units ahead and 20 to 40 to the right, off the lanes, so a fresh player is not hunted at once.
             var wander = (GameObject.FindWithTag("WanderPoints") ?? Object("Wander Points", null, "WanderPoints")).transform;
             for (int i = wander.childCount; i < 3; i++) Object("Wander Point " + i, wander);
-            for (int i = 0; i < wander.childCount; i++) wander.GetChild(i).position = At(-10f + 20f * i / (wander.childCount - 1), 40f);
+            for (int i = 0; i < wander.childCount; i++) wander.GetChild(i).position = At(20f + 20f * i / (wander.childCount - 1), 40f);
             var smiler = EntityPrefab("Smiler", EntityType.Smiler);
             // EntityType names only the Smiler; any other value is an ordinary entity.
             var other = EntityPrefab("Entity", (EntityType)1);
             var entityPoint = Object("Entity Spawn Point").transform;
-            entityPoint.position = At(0f, 45f);
+            entityPoint.position = At(30f, 45f);
 
             var spawner = UnityEngine.Object.FindObjectOfType<ObjectSpawner>(true);
             if (spawner != null)
             {
                 Set(spawner, ("maximumNumberOfEntities", 2), ("entities", new[] { smiler, other }), ("entitySpawnPoints", new[] { entityPoint }),
-                    ("entityChips", Prefab(chips)), ("knifeHitEffect", Prefab(knifeHit)));
-                PlayerInventory(spawner, almondWater, flashlight, healthKit, marshmallows);
+                    ("entityChips", Prefab(chips)), ("knifeHitEffect", knifeHit));
+                PlayerParts(spawner, almondWater, flashlight, healthKit, marshmallows);
             }
             if (CarLevels.Contains(name)) Cars(spawner, At(8f, 3f), At(12f, 3f));
-            Panels();
         }
 
         static string NextLevel(string name)
@@ -176,13 +184,34 @@ namespace Host
             return entity;
         }
 
-        /// <summary>The player prefab's inventory: the item prefabs it drops, the held visuals and what its looks hit.</summary>
-        static void PlayerInventory(ObjectSpawner spawner, Item almondWater, Item flashlight, Item healthKit, Item marshmallows)
+        /// <summary>The player prefab's gameplay parts: its layer, the inventory's item prefabs, held visuals and what its looks hit, its renderer, listener and camera shake.</summary>
+        static void PlayerParts(ObjectSpawner spawner, Item almondWater, Item flashlight, Item healthKit, Item marshmallows)
         {
             var player = (Player)Serialized.Get(spawner, "_playerPrefab");
             var inventory = player != null ? player.GetComponent<Inventory>() : null;
             if (inventory == null) return;
             player.gameObject.layer = PlayerLayer;
+            // ApplySkin paints the player's own renderer; the camera is the Steam Audio listener of the local player.
+            if (player.GetComponent<MeshRenderer>() == null) player.gameObject.AddComponent<MeshRenderer>();
+            var camera = player.GetComponentInChildren<Camera>(true);
+            if (camera != null && camera.GetComponent<NotifySteamListener>() == null) camera.gameObject.AddComponent<NotifySteamListener>();
+            // The camera shake: a sway state that hands over to the hand-held sway once the player stands still.
+            var shake = (Animator)Serialized.Get(player.GetComponent<ControllerKCC>(), "camShake");
+            if (shake != null)
+            {
+                shake.AddState("Sway", 1f, true);
+                shake.AddStateBehaviour("Sway", ScriptableObject.CreateInstance<DisableAnimatorOnEnd>());
+            }
+            // The first-person rig holds the knife while its "knife" flag is up.
+            var firstPerson = (Animator)Serialized.Get(player.GetComponent<CharacterCustomizationHandler>(), "myAnimatorFirstPerson");
+            if (firstPerson != null)
+            {
+                firstPerson.AddState("Idle", 1f, true);
+                firstPerson.AddState("Knife Hold", 1f, true);
+                firstPerson.AddStateBehaviour("Knife Hold", Serialized.Set(ScriptableObject.CreateInstance<ShowItemInHand>(), "whichItem", Items.Knife));
+                firstPerson.AddTransition("Idle", "Knife Hold", "knife", true);
+                firstPerson.AddTransition("Knife Hold", "Idle", "knife", false);
+            }
             foreach (var hints in player.GetComponentsInChildren<InfoShower>(true))
                 Set(hints, ("interactables", (LayerMask)(1 << PlayerLayer | 1 << 12 | 1 << HostileLayer)), ("blockables", (LayerMask)Walls));
             var flashlightVisual = Engine.Prefab(Object("Flashlight Visual"));
