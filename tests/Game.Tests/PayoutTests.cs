@@ -21,9 +21,9 @@ namespace Game.Tests
             Assert.True(Shown(UIStuff.winPanel));
             Assert.StartsWith(LangStrings.payoutYouGot + "30" + LangStrings.payoutChips + LangStrings.payoutX3Chips + LangStrings.payoutRank + "6", PayoutText);
             Assert.Equal(LangStrings.notifProgressUploadedSuccessfully, Notification);
-            Assert.Equal(2530, Server.Read(s => s.ById("1001").Chips));
-            Assert.Equal("6000", Server.Read(s => s.ById("1001").Rank));
-            Assert.Equal("Scenes/Levels/The Manila Room", Server.Read(s => s.ById("1001").Level));
+            Assert.Equal(2530, Server.Read(s => s.ById("7341001").Chips));
+            Assert.Equal("6000", Server.Read(s => s.ById("7341001").Rank));
+            Assert.Equal("Scenes/Levels/The Manila Room", Server.Read(s => s.ById("7341001").Level));
         }
 
         [Fact]
@@ -76,15 +76,15 @@ namespace Game.Tests
             Payout.UploadProgress(false);
             Engine.Run(2f);
             Assert.EndsWith(LangStrings.payoutDontNeedRank, PayoutText);
-            Assert.Equal(2530, Server.Read(s => s.ById("1001").Chips));
-            Assert.Equal("VIP", Server.Read(s => s.ById("1001").Rank));
+            Assert.Equal(2530, Server.Read(s => s.ById("7341001").Chips));
+            Assert.Equal("VIP", Server.Read(s => s.ById("7341001").Rank));
 
             AccountInfo.rank = "4";
             Me.score = 0;
             Payout.UploadProgress(false);
             Engine.Run(2f);
             Assert.Equal(LangStrings.payoutDidntGetAnything, PayoutText);
-            Assert.Equal("4500", Server.Read(s => s.ById("1001").Rank));
+            Assert.Equal("4500", Server.Read(s => s.ById("7341001").Rank));
         }
     }
 }
