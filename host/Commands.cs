@@ -335,10 +335,9 @@ namespace Host
         void Gameplay()
         {
             if (!(Static("almondWaterAmountText") is Component counter) || counter == null || !counter.gameObject.scene.Equals(SceneManager.GetActiveScene())) return;
-            string Of(string field) => Static(field)?.GetType().GetProperty("text")?.GetValue(Static(field)) as string;
             string Fill(string field) => Static(field) is UnityEngine.UI.Image i && i != null ? Format(i.fillAmount) : "-";
-            if (Static("actionText") is Behaviour a && a != null && a.isActiveAndEnabled && !string.IsNullOrEmpty(Of("actionText"))) output.WriteLine("action: " + Of("actionText").Replace("\n", " | "));
-            output.WriteLine($"backpack: almond water {Of("almondWaterAmountText")} | marshmallows {Of("marshmallowAmountText")} | health kits {Of("healthKitAmountText")} | flashlight {Of("batteryPercentage")} | chips {Of("totalChipsText")} | filled {Fill("backpackCapacityBar")}");
+            if (Static("actionText") is Behaviour a && a != null && a.isActiveAndEnabled && !string.IsNullOrEmpty(Text("actionText"))) output.WriteLine("action: " + Text("actionText").Replace("\n", " | "));
+            output.WriteLine($"backpack: almond water {Text("almondWaterAmountText")} | marshmallows {Text("marshmallowAmountText")} | health kits {Text("healthKitAmountText")} | flashlight {Text("batteryPercentage")} | chips {Text("totalChipsText")} | filled {Fill("backpackCapacityBar")}");
             var caller = Object.FindObjectOfType<UICaller>();
             var open = new[] { ("pause", caller != null ? Serialized.Get(caller, "pausePanel") : null), ("emotes", Static("emotePanel")), ("backpack", Static("backpackPanel")) }
                 .Where(p => p.Item2 is GameObject g && g != null && g.activeInHierarchy).Select(p => p.Item1).ToArray();
@@ -356,7 +355,7 @@ namespace Host
         {
             if (!(Static("leaderboard") is Transform board) || board == null || !board.gameObject.activeInHierarchy) return;
             string Bar(string bar, string percentage) =>
-                Static(bar) is UnityEngine.UI.Image i && i != null ? $"{Static(percentage)?.GetType().GetProperty("text")?.GetValue(Static(percentage))} ({Format(i.fillAmount)})" : "-";
+                Static(bar) is UnityEngine.UI.Image i && i != null ? $"{Text(percentage)} ({Format(i.fillAmount)})" : "-";
             output.WriteLine($"hud: health {Bar("healthBar", "healthPercentage")} | energy {Bar("energyBar", "energyPercentage")} | {Text("playersListText")}"
                 + (Open("gameReadyText") ? " | get ready" : "") + (Open("losePanel") ? " | LOST" : "") + (Open("winPanel") ? " | WON" : ""));
             foreach (Transform row in board)

@@ -13,14 +13,14 @@ namespace Game.Tests
         [Fact]
         public void EditingTheNameChecksItsLengthAndTheServerTakesAFreeNameButNotATakenOne()
         {
-            Run("set MelvarelAccountSettings.newUsername ab", "press MelvarelAccountSettings.Edit");
+            Host("set MelvarelAccountSettings.newUsername ab", "press MelvarelAccountSettings.Edit");
             Assert.Equal(LangStrings.errorUsernameTooShort, Notification);
 
-            Run("set MelvarelAccountSettings.newUsername Nightshift", "press MelvarelAccountSettings.Edit", "wait 2");
+            Host("set MelvarelAccountSettings.newUsername Nightshift", "press MelvarelAccountSettings.Edit", "wait 2");
             Assert.Equal("7341001", OnServer("Nightshift").Id);
-            Assert.Equal("Nightshift", Run("print DisplayAccountInfo.username.text").Split(" = ")[1].Trim());
+            Assert.Equal("Nightshift", Host("print DisplayAccountInfo.username.text").Split(" = ")[1].Trim());
 
-            Run("set MelvarelAccountSettings.newUsername Overseer", "press MelvarelAccountSettings.Edit", "wait 2");
+            Host("set MelvarelAccountSettings.newUsername Overseer", "press MelvarelAccountSettings.Edit", "wait 2");
             Assert.Equal(LangStrings.errorUsernameTaken, Notification);
             Assert.Equal("Nightshift", AccountInfo.username);
         }
@@ -28,17 +28,17 @@ namespace Game.Tests
         [Fact]
         public void ANewEmailTakesEffectOnlyWithTheCodeTheServerSent()
         {
-            Run("set MelvarelAccountSettings.newEmail night@example.com", "press MelvarelAccountSettings.Edit", "wait 2");
+            Host("set MelvarelAccountSettings.newEmail night@example.com", "press MelvarelAccountSettings.Edit", "wait 2");
             var resetPanel = (GameObject)Serialized.Get(Object.FindObjectOfType<MelvarelAccountSettings>(), "resetCodePanel");
             Assert.True(resetPanel.activeSelf);
             Assert.Equal("wanderer@example.com", OnServer("Wanderer").Email);
 
-            Run("set MelvarelAccountSettings.resetCode abc", "press MelvarelAccountSettings.ResetCodeCheck");
+            Host("set MelvarelAccountSettings.resetCode abc", "press MelvarelAccountSettings.ResetCodeCheck");
             Assert.Equal(LangStrings.errorCodeMustBeSevenCharacters, Notification);
-            Run("set MelvarelAccountSettings.resetCode AAAA AAA", "press MelvarelAccountSettings.ResetCodeCheck", "wait 2");
+            Host("set MelvarelAccountSettings.resetCode AAAA AAA", "press MelvarelAccountSettings.ResetCodeCheck", "wait 2");
             Assert.Equal(LangStrings.errorWrongCode, Notification);
 
-            Run("set MelvarelAccountSettings.resetCode " + OnServer("Wanderer").ResetCode.ToLower(), "press MelvarelAccountSettings.MakeResetCodeAllCaps",
+            Host("set MelvarelAccountSettings.resetCode " + OnServer("Wanderer").ResetCode.ToLower(), "press MelvarelAccountSettings.MakeResetCodeAllCaps",
                 "press MelvarelAccountSettings.ResetCodeCheck", "wait 2");
             Assert.Equal("night@example.com", OnServer("Wanderer").Email);
             Assert.Equal("night@example.com", AccountInfo.email);
@@ -48,16 +48,16 @@ namespace Game.Tests
         [Fact]
         public void PictureAutoLoginAndTheProRankReachTheServer()
         {
-            Run("press MelvarelAccountSettings.SetPFPIndexTo 3", "wait 2");
+            Host("press MelvarelAccountSettings.SetPFPIndexTo 3", "wait 2");
             Assert.Equal(3, OnServer("Wanderer").ProfilePicture);
 
-            Run("set MelvarelAccountSettings.autoLogin true", "press MelvarelAccountSettings.AutoLoginChanged", "wait 2");
+            Host("set MelvarelAccountSettings.autoLogin true", "press MelvarelAccountSettings.AutoLoginChanged", "wait 2");
             Assert.Equal("True", PlayerPrefs.GetString("AutoLogin"));
             Assert.Equal(PlayerPrefs.GetString("LoginDeviceID"), Assert.Single(OnServer("Wanderer").RememberedDevices));
 
             OnServer("Warden").Rank = "10000000";
             StartAs("Warden");
-            Run("wait 1");
+            Host("wait 1");
             Assert.Equal("PRO", OnServer("Warden").Rank);
             Assert.Equal("PRO", AccountInfo.rank);
         }
@@ -65,12 +65,12 @@ namespace Game.Tests
         [Fact]
         public void TooManyEditsInAMinuteAreRefusedUntilTheMinuteIsOver()
         {
-            Run("set MelvarelAccountSettings.newUsername ab");
-            for (int i = 0; i < 22; i++) Run("press MelvarelAccountSettings.Edit");
+            Host("set MelvarelAccountSettings.newUsername ab");
+            for (int i = 0; i < 22; i++) Host("press MelvarelAccountSettings.Edit");
             Assert.Equal(LangStrings.errorTooManyRequestsTitle, Error);
 
             UIStuff.errorPanel.SetActive(false);
-            Run("wait 60", "press MelvarelAccountSettings.Edit");
+            Host("wait 60", "press MelvarelAccountSettings.Edit");
             Assert.Null(Error);
         }
 
@@ -78,14 +78,14 @@ namespace Game.Tests
         public void WithoutADonationTheDonorIsDowngradedAndAPaymentMakesTheRankADonors()
         {
             StartAs("Patron");
-            Run("wait 2");
+            Host("wait 2");
             Assert.Equal("No Donation Found", Error);
             Assert.Equal("0", OnServer("Patron").Rank);
 
             UIStuff.errorPanel.SetActive(false);
             StartAs("Wanderer");
             Server.MarkPaid("wanderer@example.com");
-            Run("press MelvarelAccountSettings.CheckForVIPValidity", "wait 2");
+            Host("press MelvarelAccountSettings.CheckForVIPValidity", "wait 2");
             Assert.Equal(LangStrings.donorAccountTitle, Error);
             Assert.Equal("$", OnServer("Wanderer").Rank);
             Assert.Equal("$", AccountInfo.rank);
@@ -101,7 +101,7 @@ namespace Game.Tests
             Assert.Contains("Admin Account", ((Text)Serialized.Get(panel, "specialAccess")).text);
             Assert.Equal(Color.red, ((Text)Serialized.Get(panel, "rank")).transform.parent.GetComponent<Image>().color);
 
-            Run("press MelvarelAccountSettings.Edit");
+            Host("press MelvarelAccountSettings.Edit");
             Assert.Equal("Admin or Moderator Restriction", Error);
         }
 
@@ -109,14 +109,14 @@ namespace Game.Tests
         public void ABadUsernameBanOpensTheAppealWhoseNewNameReachesTheServer()
         {
             OnServer("Wanderer").Banned = "Bad Username";
-            Run("press UICaller.PlayPublicGame", "wait 2");
+            Host("press UICaller.PlayPublicGame", "wait 2");
             var appeal = Object.FindObjectOfType<Appeal>(true);
             Assert.True(appeal.gameObject.activeInHierarchy);
 
-            Run("set Appeal.appeal Overseer", "press Appeal.DoAppeal", "yes", "wait 2");
+            Host("set Appeal.appeal Overseer", "press Appeal.DoAppeal", "yes", "wait 2");
             Assert.Equal(LangStrings.errorUsernameTaken, Notification);
 
-            Run("set Appeal.appeal Wanderling", "press Appeal.DoAppeal", "yes", "wait 2");
+            Host("set Appeal.appeal Wanderling", "press Appeal.DoAppeal", "yes", "wait 2");
             Assert.Equal("7341001", OnServer("Wanderling").Id);
             Assert.Contains(Server.Read(s => s.Appeals), a => a.By == "7341001" && a.About == "Wanderer" && a.What == "Wanderling");
             Assert.Equal(LangStrings.notifAutoExiting, Notification);

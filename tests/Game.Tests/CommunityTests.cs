@@ -9,29 +9,29 @@ namespace Game.Tests
     /// <summary>The avatar showcase, its likes, reports and admin commentary, and the donors ticker (jobs 12, 14, 15, 18).</summary>
     public class CommunityTests : SessionTest
     {
-        static string Print(string path) => Run("print " + path).Split(" = ", 2)[1].Trim();
+        static string Print(string path) => Host("print " + path).Split(" = ", 2)[1].Trim();
 
         static string Button(int i) => Print("AvatarShowcase.avatarButtons." + i + ".usernameText.text");
 
         [Fact]
         public void ShowcasePagesListTheSeededAvatarsByLikesWithTheirPreviewsAndFilters()
         {
-            Run("wait 1");
+            Host("wait 1");
             Assert.Equal("1 / 2", Print("AvatarShowcase.pageNo.text"));
             Assert.Equal(new[] { "Overseer", "Warden", "Patron" }, Enumerable.Range(0, 3).Select(Button));
             Assert.Equal("2", Print("AvatarShowcase.avatarButtons.0.likesCountText.text"));
             Assert.Equal("A", Print("AvatarShowcase.avatarButtons.0.rankText.text"));
             Assert.Equal("256", Print("AvatarShowcase.avatarButtons.9.avatarPreview.texture.width"));
 
-            Run("press AvatarShowcase.NextPage", "wait 1");
+            Host("press AvatarShowcase.NextPage", "wait 1");
             Assert.Equal("2 / 2", Print("AvatarShowcase.pageNo.text"));
             Assert.Equal("Humming", Button(0));
             Assert.Equal("False", Print("AvatarShowcase.avatarButtons.1.butt.gameObject.activeSelf"));
 
-            Run("set AvatarShowcase.jumpTo 3", "press AvatarShowcase.JumpToPage");
+            Host("set AvatarShowcase.jumpTo 3", "press AvatarShowcase.JumpToPage");
             Assert.Equal(LangStrings.pageNumberOutOfBounds, Notification);
 
-            Run("set AvatarShowcase.melvarelCommentary true", "press AvatarShowcase.MelvarelCommentaryToggled", "wait 1");
+            Host("set AvatarShowcase.melvarelCommentary true", "press AvatarShowcase.MelvarelCommentaryToggled", "wait 1");
             Assert.Equal("1 / 1", Print("AvatarShowcase.pageNo.text"));
             Assert.Equal("Overseer", Button(0));
         }
@@ -39,18 +39,18 @@ namespace Game.Tests
         [Fact]
         public void ALikeOnAShowcasedAvatarTogglesOnTheServer()
         {
-            Run("press AvatarShowcase.ShowcaseMe 1", "wait 1");
+            Host("press AvatarShowcase.ShowcaseMe 1", "wait 1");
             Assert.Equal("Warden", Print("AvatarShowcase.usernameShowcase.text"));
             Assert.Equal("Like", Print("AvatarShowcase.likeOrDislikeTextShowcase.text"));
 
-            Run("press AvatarShowcase.LikeOrDislike", "wait 1");
+            Host("press AvatarShowcase.LikeOrDislike", "wait 1");
             Assert.Equal("1", Print("AvatarShowcase.likeCountShowcase.text"));
             Assert.Equal("Dislike", Print("AvatarShowcase.likeOrDislikeTextShowcase.text"));
             Assert.Contains("7341002", Server.Read(s => s.ById("7341001").Likes));
 
             // The player opens the showcase again: the page comes back with the like.
             Object.FindObjectOfType<AvatarShowcase>(true).gameObject.SetActive(true);
-            Run("wait 1", "press AvatarShowcase.ShowcaseMe 1", "press AvatarShowcase.LikeOrDislike", "wait 1");
+            Host("wait 1", "press AvatarShowcase.ShowcaseMe 1", "press AvatarShowcase.LikeOrDislike", "wait 1");
             Assert.Equal("Like", Print("AvatarShowcase.likeOrDislikeTextShowcase.text"));
             Assert.DoesNotContain("7341002", Server.Read(s => s.ById("7341001").Likes));
         }
@@ -58,7 +58,7 @@ namespace Game.Tests
         [Fact]
         public void AShowcasedAvatarsAuthorCanBeReported()
         {
-            Run("press AvatarShowcase.ShowcaseMe 2", "press ReportPlayer.ForWhat Offensive", "press ReportPlayer.SendPlayerReport", "wait 1");
+            Host("press AvatarShowcase.ShowcaseMe 2", "press ReportPlayer.ForWhat Offensive", "press ReportPlayer.SendPlayerReport", "wait 1");
             Assert.Equal(LangStrings.notifReportSent, Notification);
             var report = Assert.Single(Server.Read(s => s.Reports));
             Assert.Equal(("Wanderer", "Patron", "Offensive"), (report.By, report.About, report.What));
@@ -67,14 +67,14 @@ namespace Game.Tests
         [Fact]
         public void OnlyAnAdminCommentsOnAShowcasedAvatar()
         {
-            Run("press AvatarShowcase.ShowcaseMe 1", "set AdminCommentary.comment Looks sharp", "press AdminCommentary.SendComment");
+            Host("press AvatarShowcase.ShowcaseMe 1", "set AdminCommentary.comment Looks sharp", "press AdminCommentary.SendComment");
             Assert.Equal("Catastrophic Error", Error);
 
             StartAs("Overseer");
-            Run("wait 1", "press AvatarShowcase.ShowcaseMe 1", "set AdminCommentary.comment ab", "press AdminCommentary.SendComment");
+            Host("wait 1", "press AvatarShowcase.ShowcaseMe 1", "set AdminCommentary.comment ab", "press AdminCommentary.SendComment");
             Assert.Contains("too short", Notification);
 
-            Run("set AdminCommentary.comment Looks sharp", "press AdminCommentary.SendComment", "wait 1");
+            Host("set AdminCommentary.comment Looks sharp", "press AdminCommentary.SendComment", "wait 1");
             Assert.Equal("Looks sharp", Server.Read(s => s.ByName("Warden").Commentary).Split('&')[1]);
             Assert.StartsWith("Written by Overseer on ", Server.Read(s => s.ByName("Warden").Commentary));
             Assert.Equal("Looks sharp", Print("AvatarShowcase.commentaryShowcase.text"));
@@ -83,11 +83,11 @@ namespace Game.Tests
         [Fact]
         public void TheDonorsTickerListsTheSeededDonorsAndScrollsLeft()
         {
-            Run("wait 0.5");
+            Host("wait 0.5");
             var ticker = Object.FindObjectOfType<DonorsScroll>();
             Assert.Equal("Patron, Lantern, Moth", ticker.GetComponent<Text>().text);
             float x = ticker.transform.localPosition.x;
-            Run("wait 0.5");
+            Host("wait 0.5");
             Assert.Equal(x - 50, ticker.transform.localPosition.x, 1);
         }
     }

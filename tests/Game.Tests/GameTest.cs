@@ -33,6 +33,15 @@ namespace Game.Tests
             if (server) Engine.Step();
         }
 
+        /// <summary>Runs host command lines and returns what they print.</summary>
+        protected static string Host(params string[] lines)
+        {
+            var output = new StringWriter();
+            var commands = new Commands(output);
+            foreach (var line in lines) commands.Run(line);
+            return output.ToString();
+        }
+
         protected static T Add<T>(string fields = "") where T : Component => (T)Commands.Add(typeof(T).Name + " " + fields);
     }
 }

@@ -15,7 +15,7 @@ namespace Game.Tests
         [Fact]
         public void OurPlayerSpawnsFrozenOnASpawnPointAndStartsAfterTheCountdown()
         {
-            Run("press UICaller.PlayPublicGame", "wait 3");
+            Host("press UICaller.PlayPublicGame", "wait 3");
 
             var player = CommonVars.ourPlayer;
             Assert.True(player.Object.HasInputAuthority);
@@ -28,7 +28,7 @@ namespace Game.Tests
             Assert.Equal("4", UIStuff.leaderboard.GetChild(0).Find("Rank").GetComponent<UnityEngine.UI.Text>().text);
             Assert.Equal(1f, UIStuff.healthBar.fillAmount);
 
-            Run("wait 6");
+            Host("wait 6");
             Assert.True(player.gameStarted);
             Assert.True(Controller.enabled);
             Assert.False(UIStuff.gameReadyText.activeInHierarchy);
@@ -37,7 +37,7 @@ namespace Game.Tests
         [Fact]
         public void AnotherPlayerGetsARowWithItsRankColourAndLosesItWhenItLeaves()
         {
-            Run("press UICaller.PlayPublicGame", "wait 10", "join Overseer");
+            Host("press UICaller.PlayPublicGame", "wait 10", "join Overseer");
 
             Assert.Equal(new[] { "Wanderer", "Overseer" }, Rows);
             var row = UIStuff.leaderboard.GetChild(1);
@@ -52,7 +52,7 @@ namespace Game.Tests
             prefab.gameObject.AddComponent<DummyNetBehaviour>();
             var removed = CommonVars.netRunner.SpawnRemote(prefab, Vector3.zero, Quaternion.identity, peer);
 
-            Run("leave Overseer", "wait 0.1");
+            Host("leave Overseer", "wait 0.1");
             Assert.True(kept != null && removed == null);
             Assert.Equal(new[] { "Wanderer" }, Rows);
             Assert.Single(Object.FindObjectsOfType<Player>());
@@ -63,42 +63,42 @@ namespace Game.Tests
         [Fact]
         public void KeysMoveThePlayerAndRunningAndJumpingSpendEnergy()
         {
-            Run("press UICaller.PlayPublicGame", "wait 15");
+            Host("press UICaller.PlayPublicGame", "wait 15");
             var start = CommonVars.ourPlayer.transform.position;
             Assert.Equal(1f, Controller.energy);
 
-            Run("key forward 60");
+            Host("key forward 60");
             Assert.Equal(2f, (CommonVars.ourPlayer.transform.position - start).z, 2);
             Assert.Equal(1f, Controller.energy);
 
-            Run("key forward+run 300");
+            Host("key forward+run 300");
             Assert.Equal(27f, (CommonVars.ourPlayer.transform.position - start).z, 1);
             Assert.InRange(Controller.energy, 0.45f, 0.55f);
             Assert.Equal(Controller.energy, UIStuff.energyBar.fillAmount);
             Assert.Equal((Controller.energy * 100).ToString("N0") + "%", UIStuff.energyPercentage.text);
 
             float before = Controller.energy;
-            Run("key jump 1", "wait 0.05");
+            Host("key jump 1", "wait 0.05");
             Assert.Equal(before - 0.25f, Controller.energy, 1);
             Assert.True(CommonVars.ourPlayer.transform.position.y > 0f);
             Assert.False(CommonVars.ourPlayer.GetComponent<SimpleKCC>().IsGrounded);
 
             // The mouse turns the body (6 degrees a tick at the default sensitivity), and forward follows it.
-            Run("wait 2", "key Mouse X=1 15");
+            Host("wait 2", "key Mouse X=1 15");
             var turned = CommonVars.ourPlayer.transform.position;
-            Run("key forward 60");
+            Host("key forward 60");
             Assert.Equal(2f, (CommonVars.ourPlayer.transform.position - turned).x, 1);
         }
 
         [Fact]
         public void TheFallbackCameraFollowsOurPlayerAndCanSwitchToTheNext()
         {
-            Run("press UICaller.PlayPublicGame", "wait 10", "join Patron", "wait 3");
+            Host("press UICaller.PlayPublicGame", "wait 10", "join Patron", "wait 3");
             var camera = Object.FindObjectOfType<PlayerCamera>();
             Assert.Equal(CommonVars.ourPlayer.transform, camera.cameraTarget);
             Assert.True(Vector3.Distance(camera.transform.position, CommonVars.ourPlayer.transform.position) < 0.01f);
 
-            Run("press PlayerCamera.NextPlayer", "wait 3");
+            Host("press PlayerCamera.NextPlayer", "wait 3");
             Assert.Equal("Patron", camera.cameraTarget.GetComponent<Player>().username);
             Assert.True(Vector3.Distance(camera.transform.position, camera.cameraTarget.position) < 0.01f);
         }

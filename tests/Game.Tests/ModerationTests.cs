@@ -13,15 +13,15 @@ namespace Game.Tests
         [Fact]
         public void AReportFromAnotherPlayersRowReachesTheServerAndASelfReportIsRefused()
         {
-            Run("press UICaller.PlayPublicGame", "wait 10", "join Patron");
+            Host("press UICaller.PlayPublicGame", "wait 10", "join Patron");
 
-            Run("open Report Panel 1", "press ReportPlayer.ForWhat Cheating", "press ReportPlayer.SendPlayerReport", "wait 1");
+            Host("open Report Panel 1", "press ReportPlayer.ForWhat Cheating", "press ReportPlayer.SendPlayerReport", "wait 1");
             var report = GameServer.Server.Read(store => store.Reports.Single());
             Assert.Equal(("Wanderer", "Patron", "Cheating"), (report.By, report.About, report.What));
             Assert.Equal(LangStrings.notifReportSent, Notification);
             Assert.False(UIStuff.leaderboard.GetChild(1).Find("Report Panel").gameObject.activeSelf);
 
-            Run("open Report Panel 0", "press ReportPlayer.ForWhat Cheating", "press ReportPlayer.SendPlayerReport", "wait 1");
+            Host("open Report Panel 0", "press ReportPlayer.ForWhat Cheating", "press ReportPlayer.SendPlayerReport", "wait 1");
             Assert.Equal(LangStrings.errorSelfReport, Notification);
             Assert.False(UIStuff.leaderboard.GetChild(0).GetChild(6).GetComponent<Button>().interactable);
             Assert.Single(GameServer.Server.Read(store => store.Reports.ToList()));
@@ -31,12 +31,12 @@ namespace Game.Tests
         public void AModeratorBansAnotherPlayerFromItsRow()
         {
             StartAs("Warden");
-            Run("press UICaller.LoadANewSession 3", "wait 10", "join Patron");
+            Host("press UICaller.LoadANewSession 3", "wait 10", "join Patron");
 
-            Run("open Moderation 1", "press Moderation.BanForWhat", "press Moderation.SendPlayerBan");
+            Host("open Moderation 1", "press Moderation.BanForWhat", "press Moderation.SendPlayerBan");
             Assert.Contains("enter a reason", Notification);
 
-            Run("set Moderation.banReason spamming", "press Moderation.BanForWhat", "press Moderation.SendPlayerBan", "wait 1");
+            Host("set Moderation.banReason spamming", "press Moderation.BanForWhat", "press Moderation.SendPlayerBan", "wait 1");
             Assert.Equal("spamming", Account("Patron").Banned);
             Assert.Equal("<b>Patron</b> is banned successfully!", Notification);
         }
@@ -45,18 +45,18 @@ namespace Game.Tests
         public void AnAdminPromotesTeleportsToAndKicksAnotherPlayer()
         {
             StartAs("Overseer");
-            Run("press UICaller.LoadANewSession 3", "wait 10", "join Wanderer");
+            Host("press UICaller.LoadANewSession 3", "wait 10", "join Wanderer");
             var other = Object.FindObjectsOfType<Player>().Single(p => p.username == "Wanderer");
 
-            Run("open Moderation 1", "press Moderation.PromotePlayerTo VIP", "wait 1");
+            Host("open Moderation 1", "press Moderation.PromotePlayerTo VIP", "wait 1");
             Assert.Equal("VIP", Account("Wanderer").Rank);
             Assert.Contains("promoted <color=yellow>Wanderer</color>", Notification);
 
-            Run("open Moderation 1", "press Moderation.TeleportToPlayer", "wait 0.1");
+            Host("open Moderation 1", "press Moderation.TeleportToPlayer", "wait 0.1");
             Assert.Equal(other.transform.position + Vector3.forward, CommonVars.ourPlayer.transform.position);
             Assert.Contains("teleported to <color=yellow>Wanderer</color>", Notification);
 
-            Run("press Moderation.KickPlayer");
+            Host("press Moderation.KickPlayer");
             Assert.Equal("Admin <color=red>Overseer</color> kicked <color=yellow>Wanderer</color> out.", Notification);
         }
     }

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using Fusion;
 using Fusion.Sockets;
@@ -16,15 +15,6 @@ namespace Game.Tests
     public abstract class SessionTest : GameTest
     {
         protected SessionTest(bool server = true) : base(server) { }
-
-        /// <summary>Runs host commands, one a line, and returns what they printed.</summary>
-        protected static string Run(params string[] lines)
-        {
-            var output = new StringWriter();
-            var commands = new Commands(output);
-            foreach (var line in lines) commands.Run(line);
-            return output.ToString();
-        }
 
         /// <summary>Starts the game again with another seeded account signed in on the game server.</summary>
         protected static void StartAs(string account)
@@ -49,7 +39,7 @@ namespace Game.Tests
         [Fact]
         public void TheStartSyncsTheAccountAndOpensTheMenuSession()
         {
-            Run("wait 0.5");
+            Host("wait 0.5");
             Assert.Equal("Menu", SceneManager.GetActiveScene().name);
             Assert.Equal("Wanderer", AccountInfo.username);
             Assert.Equal("4", AccountInfo.rank);
@@ -87,7 +77,7 @@ namespace Game.Tests
         [Fact]
         public void PublicGameStartsTheNextLevelsSessionOrJoinsItsMostPopulatedOpenOne()
         {
-            Run("press UICaller.PlayPublicGame", "wait 15");
+            Host("press UICaller.PlayPublicGame", "wait 15");
             Assert.Equal("Level 0", SceneManager.GetActiveScene().name);
             Assert.Equal(CommonVars.nextLevel + "#0", CommonVars.netRunner.SessionInfo.Name);
 
@@ -96,7 +86,7 @@ namespace Game.Tests
             LocalCloud.Open(CommonVars.nextLevel + "#2", "TheLobby", "eu", 5);
             LocalCloud.Open(CommonVars.nextLevel + "#3", "TheLobby", "eu", 10, 10);
             LocalCloud.Open("Scenes/Levels/Level 2#1", "TheLobby", "eu", 8);
-            Run("press UICaller.PlayPublicGame", "wait 15");
+            Host("press UICaller.PlayPublicGame", "wait 15");
             Assert.Equal(CommonVars.nextLevel + "#2", CommonVars.netRunner.SessionInfo.Name);
             Assert.Equal(6, CommonVars.netRunner.SessionInfo.PlayerCount);
         }
@@ -108,7 +98,7 @@ namespace Game.Tests
             LocalCloud.Open(CommonVars.nextLevel + "#1", "TheLobby", "eu", 2);
             LocalCloud.Open("Scenes/Levels/Level 2#1", "TheLobby", "eu", 8);
 
-            Run("press UICaller.PlayPublicGame", "wait 5");
+            Host("press UICaller.PlayPublicGame", "wait 5");
 
             Assert.Equal("Menu", SceneManager.GetActiveScene().name);
             Assert.True(UIStuff.sessionsListForModerators.gameObject.activeInHierarchy);
@@ -121,13 +111,13 @@ namespace Game.Tests
         [Fact]
         public void APrivateGameNeedsANameWithoutHashAndStartsThatSession()
         {
-            Run("set PrivateGame.roomName", "press PrivateGame.JoinOrCreatePrivateGame");
+            Host("set PrivateGame.roomName", "press PrivateGame.JoinOrCreatePrivateGame");
             Assert.Equal(LangStrings.errorEnterARoomName, Notification);
-            Run("set PrivateGame.roomName a#b", "press PrivateGame.JoinOrCreatePrivateGame");
+            Host("set PrivateGame.roomName a#b", "press PrivateGame.JoinOrCreatePrivateGame");
             Assert.Equal(LangStrings.privateRoomIllegalCharacter, Notification);
             Assert.Equal("Menu", SceneManager.GetActiveScene().name);
 
-            Run("set PrivateGame.roomName friends", "press PrivateGame.JoinOrCreatePrivateGame", "wait 10");
+            Host("set PrivateGame.roomName friends", "press PrivateGame.JoinOrCreatePrivateGame", "wait 10");
 
             Assert.Equal("Level 0", SceneManager.GetActiveScene().name);
             Assert.Equal("friends", CommonVars.netRunner.SessionInfo.Name);
@@ -139,7 +129,7 @@ namespace Game.Tests
         [InlineData("press UICaller.LoadANewSession 3", "The Manila Room", GameMode.Host, "New Session#3")]
         public void TheOtherStartsOpenTheirSessions(string press, string scene, GameMode mode, string session)
         {
-            Run(press, "wait 10");
+            Host(press, "wait 10");
 
             Assert.Equal(scene, SceneManager.GetActiveScene().name);
             Assert.Equal(mode, CommonVars.netRunner.GameMode);
@@ -152,11 +142,11 @@ namespace Game.Tests
             StartTheStoreBuild();
             Assert.Equal(PadBackgroundDownloader.DownloadState.Downloading, PadBackgroundDownloader.Instance.State);
 
-            Run("press UICaller.LoadANewSession 4", "wait 1");
+            Host("press UICaller.LoadANewSession 4", "wait 1");
             Assert.Equal("DLC Not Loaded Yet!", Error);
             Assert.Equal("Menu", SceneManager.GetActiveScene().name);
 
-            Run("wait 8", "press UICaller.LoadANewSession 4", "wait 10");
+            Host("wait 8", "press UICaller.LoadANewSession 4", "wait 10");
             Assert.Equal("Level -0", SceneManager.GetActiveScene().name);
         }
 
@@ -181,13 +171,13 @@ namespace Game.Tests
             try
             {
                 Addressables.StandInBytesPerSecond = 0;
-                Run("wait 121");
+                Host("wait 121");
                 Assert.Equal(PadBackgroundDownloader.DownloadState.Failed, pad.State);
                 Assert.Equal("DLC download stopped making progress! Please check your connection and try again.", status.text);
             }
             finally { Addressables.StandInBytesPerSecond = rate; }
 
-            Run("press PadBackgroundDownloader.Retry", "wait 7");
+            Host("press PadBackgroundDownloader.Retry", "wait 7");
             Assert.Equal(PadBackgroundDownloader.DownloadState.Ready, pad.State);
             Assert.Equal("DLC levels loaded.", status.text);
         }
@@ -195,11 +185,11 @@ namespace Game.Tests
         [Fact]
         public void TheChosenRegionIsSavedAndTheNextSessionRunsThere()
         {
-            Run("set Settings.region 1", "press Settings.SetRegionPrompt", "yes");
+            Host("set Settings.region 1", "press Settings.SetRegionPrompt", "yes");
             Assert.Equal("us", PlayerPrefs.GetString("PreferedRegion"));
             Assert.Equal("us", CommonVars.appSettings.FixedRegion);
 
-            Run("set PrivateGame.roomName friends", "press PrivateGame.JoinOrCreatePrivateGame", "wait 10");
+            Host("set PrivateGame.roomName friends", "press PrivateGame.JoinOrCreatePrivateGame", "wait 10");
             Assert.Equal("us", CommonVars.netRunner.SessionInfo.Region);
 
             // The saved region comes back in the Menu's settings on the next start.
@@ -210,11 +200,11 @@ namespace Game.Tests
         [Fact]
         public void ModeratorsAndAdminsSeeTheRegionPingAndSessionLine()
         {
-            Run("set PrivateGame.roomName friends", "press PrivateGame.JoinOrCreatePrivateGame", "wait 10");
+            Host("set PrivateGame.roomName friends", "press PrivateGame.JoinOrCreatePrivateGame", "wait 10");
             Assert.Equal("", UIStuff.pingText.text);
 
             StartAs("Overseer");
-            Run("set PrivateGame.roomName friends", "press PrivateGame.JoinOrCreatePrivateGame", "wait 10");
+            Host("set PrivateGame.roomName friends", "press PrivateGame.JoinOrCreatePrivateGame", "wait 10");
             Assert.Contains("<b>Region:</b> eu", UIStuff.pingText.text);
             Assert.Contains("50.00", UIStuff.pingText.text);
             Assert.Contains("<b>Session Name:</b> friends", UIStuff.pingText.text);
@@ -228,7 +218,7 @@ namespace Game.Tests
         [InlineData("InvalidRegion", "errorConnectionTitle")]
         public void AFailedStartShowsTheNetworkErrorForItsReason(string reason, string title)
         {
-            Run("fail " + reason, "press UICaller.LoadANewSession 3", "wait 3");
+            Host("fail " + reason, "press UICaller.LoadANewSession 3", "wait 3");
 
             Assert.Equal(typeof(LangStrings).GetField(title).GetValue(null), Error);
             Assert.Equal("Menu", SceneManager.GetActiveScene().name);
@@ -239,11 +229,11 @@ namespace Game.Tests
         {
             LocalCloud.Open("friends", "TheLobby", "eu", 3);
             LocalCloud.FailNextConnect = NetConnectFailedReason.ServerFull;
-            Run("set PrivateGame.roomName friends", "press PrivateGame.JoinOrCreatePrivateGame", "wait 3");
+            Host("set PrivateGame.roomName friends", "press PrivateGame.JoinOrCreatePrivateGame", "wait 3");
             Assert.Equal(LangStrings.errorGameFullTitle, Error);
 
             UIStuff.errorPanel.SetActive(false);
-            Run("set PrivateGame.roomName other", "press PrivateGame.JoinOrCreatePrivateGame", "wait 10");
+            Host("set PrivateGame.roomName other", "press PrivateGame.JoinOrCreatePrivateGame", "wait 10");
             Assert.Equal("Level 0", SceneManager.GetActiveScene().name);
             CommonVars.netRunner.Shutdown(true, ShutdownReason.PhotonCloudTimeout);
             Assert.Equal(LangStrings.errorConnectionTitle, Error);
@@ -259,11 +249,11 @@ namespace Game.Tests
         public void TheStartRetriesTenTimesThenReportsTheNetworkError()
         {
             Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://127.0.0.1:9");
-            Run("wait 5");
+            Host("wait 5");
             Assert.Equal("Failed to connect. Retrying...", UIStuff.loadingState.text);
             Assert.Null(Error);
 
-            Run("wait 10");
+            Host("wait 10");
             Assert.Equal(LangStrings.errorNetworkTitle, Error);
             Assert.Contains("after 10 tries", Notification);
             Assert.Equal("Startup", SceneManager.GetActiveScene().name);

@@ -1,4 +1,3 @@
-using System.IO;
 using System.Linq;
 using Host;
 using TMPro;
@@ -20,15 +19,6 @@ namespace Game.Tests
             CommonVars.nextLevel = "Scenes/Levels/Level 0";
             CommonVars.paused = false;
             Host("wait 1");
-        }
-
-        /// <summary>Runs host command lines and returns what they print.</summary>
-        protected static string Host(params string[] lines)
-        {
-            var output = new StringWriter();
-            var commands = new Commands(output);
-            foreach (var line in lines) commands.Run(line);
-            return output.ToString();
         }
 
         protected static T Widget<T>(Component owner, string field) => (T)Serialized.Get(owner, field);
