@@ -15,14 +15,14 @@ namespace Host
 
         static Material AccountMaterial(string name) => new Material(Shader.Find("Standard")) { name = name };
 
-        static void MenuAccount(Transform canvas)
+        /// <summary>Account settings (MelvarelAccountSettings with the SaveAndLoad beside it): the Menu's, or the Startup scene's page in startup mode.</summary>
+        static GameObject AccountSettings(Transform canvas, bool startup)
         {
-            // Account settings (MelvarelAccountSettings with the SaveAndLoad beside it).
             var settings = Object("Account Settings", canvas);
             settings.AddComponent<SaveAndLoad>();
             var resetCodePanel = Object("Reset Code Panel", settings.transform);
             resetCodePanel.SetActive(false);
-            Set(settings.AddComponent<MelvarelAccountSettings>(), ("gameName", "backrooms"), ("startup", false),
+            Set(settings.AddComponent<MelvarelAccountSettings>(), ("gameName", "backrooms"), ("startup", startup),
                 ("displayUsername", Object<Text>("Username", settings.transform)), ("displayEmail", Object<RTLTextMeshPro>("Email", settings.transform)),
                 ("displayEditDate", Object<Text>("Edit Date", settings.transform)), ("displayCreationDate", Object<Text>("Creation Date", settings.transform)),
                 ("newUsername", Object<InputField>("New Username", settings.transform)), ("newPassword", Object<InputField>("New Password", settings.transform)),
@@ -30,6 +30,12 @@ namespace Host
                 ("resetCodePanel", resetCodePanel), ("resetCode", Object<InputField>("Reset Code", resetCodePanel.transform)),
                 ("emailAlert", Object("Email Alert", settings.transform)), ("profilePics", ProfilePictures()),
                 ("profilePictureImage", Object<Image>("Profile Picture", settings.transform)), ("claimDonorButton", Object("Claim Donor", settings.transform)));
+            return settings;
+        }
+
+        static void MenuAccount(Transform canvas)
+        {
+            AccountSettings(canvas, false);
 
             // The account panel; its rank badge is the rank text's parent.
             var panel = Object("Account Panel", canvas);
@@ -119,8 +125,9 @@ namespace Host
         static void MenuShowcase(Transform canvas, MenuSkin shop)
         {
             var commentary = Object("Admin Commentary", canvas);
-            Set(commentary.AddComponent<AdminCommentary>(), ("comment", Object<TMP_InputField>("Comment", commentary.transform)),
+            var admin = Set(commentary.AddComponent<AdminCommentary>(), ("comment", Set(Object<TMP_InputField>("Comment", commentary.transform), ("characterLimit", 500))),
                 ("characterCount", Object<TextMeshProUGUI>("Character Count", commentary.transform)));
+            Widget<TMP_InputField>(admin, "comment").onValueChanged.AddListener(_ => admin.UpdateCharacterCount());
 
             var showcase = Object("Avatar Showcase", canvas);
             var component = showcase.AddComponent<AvatarShowcase>();
@@ -162,6 +169,8 @@ namespace Host
                 ("commentaryInputFieldShowcase", Object<TMP_InputField>("Commentary Input", detail.transform)),
                 ("rankShowcase", Object<Text>("Rank", rankBadge.transform)), ("rankImageShowcase", rankBadge), ("pfpShowcase", pfp),
                 ("cars", Object("Cars", showcase.transform).transform));
+            foreach (var filter in new[] { "melvarelCommentary", "myFavs" })
+                Widget<Toggle>(component, filter).onValueChanged.AddListener(_ => component.MelvarelCommentaryToggled());
             Commands.FillPlaceholders(component);
         }
     }

@@ -61,6 +61,7 @@ namespace Host
                 ("carKey", Closed("Car Key", canvas)), ("carKeyLock", Closed("Car Key Lock", canvas)), ("carLogo", Object<Image>("Car Logo", canvas)),
                 ("eyeAnimator", Object<Animator>("Eye", canvas)), ("backpackCapacityBar", Object<Image>("Backpack Capacity", canvas)),
                 ("useOrAttackIcon", Object<Image>("Use Or Attack", canvas)), ("dropAmount", Object<InputField>("Drop Amount", canvas)));
+            Widget<InputField>(ui, "dropAmount").onValueChanged.AddListener(_ => ui.DropAmountChanged());
             ((Text)Serialized.Get(ui, "speedometer")).gameObject.SetActive(false);
             ((RTLTextMeshPro)Serialized.Get(ui, "actionText")).gameObject.SetActive(false);
             foreach (var info in new[] { "itemInfoAmount", "itemInfoName", "itemInfoDescription" })

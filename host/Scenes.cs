@@ -61,7 +61,7 @@ namespace Host
             Object("Main Camera", null, "MainCamera").AddComponent<Camera>();
         }
 
-        /// <summary>The first scene: the persistent NetManager, the shared UI, the settings and the DLC downloader.</summary>
+        /// <summary>The first scene: the persistent NetManager, the shared UI, the settings, the startup account page and the DLC downloader.</summary>
         static void Startup()
         {
             Camera();
@@ -79,7 +79,10 @@ namespace Host
             Object<Text>("Text", sessionButton.transform);
             Set(netManager.AddComponent<NetCallbacks>(), ("sessionButton", sessionButton));
 
-            Interface("Canvas");
+            // The startup account page: on a set password its Animator takes "Email Match" to the next page.
+            var page = AccountSettings(Interface("Canvas"), true).AddComponent<Animator>();
+            page.AddState("Password Page");
+            page.AddTransition("Password Page", "Next Page", "Email Match");
 
             var pad = Object<PadBackgroundDownloader>("PADCanvas");
             var bar = Object("Loading Bar", pad.transform);

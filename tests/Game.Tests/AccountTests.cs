@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>The Menu's account screens against the game-server stand-in (jobs 8-11).</summary>
+    /// <summary>The Menu's account screens and the Startup scene's account page against the game-server stand-in (jobs 8-11).</summary>
     public class AccountTests : SessionTest
     {
         static Account OnServer(string name) => Server.Read(s => s.ByName(name));
@@ -103,6 +103,19 @@ namespace Game.Tests
 
             Host("press MelvarelAccountSettings.Edit");
             Assert.Equal("Admin or Moderator Restriction", Error);
+        }
+
+        [Fact]
+        public void TheStartupPageSetsOnlyThePasswordThenItsAnimatorMovesOnOnEmailMatch()
+        {
+            Server.Missing.Add("/id/user-info.php");
+            StartAs("Wanderer");
+            Host("set MelvarelAccountSettings.newPassword short", "press MelvarelAccountSettings.Edit");
+            Assert.Equal(LangStrings.errorPasswordTooShort, Notification);
+
+            Host("set MelvarelAccountSettings.newPassword CorrectHorse42", "press MelvarelAccountSettings.Edit", "wait 2");
+            Assert.Equal(CryptSharp.Crypter.Blowfish.Crypt("CorrectHorse42", "$2a$10$REPLACEWITHACCOUNTSALT"), OnServer("Wanderer").PasswordHash);
+            Assert.True(Object.FindObjectOfType<MelvarelAccountSettings>().GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Next Page"));
         }
 
         [Fact]

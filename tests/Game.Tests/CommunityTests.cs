@@ -31,7 +31,7 @@ namespace Game.Tests
             Host("set AvatarShowcase.jumpTo 3", "press AvatarShowcase.JumpToPage");
             Assert.Equal(LangStrings.pageNumberOutOfBounds, Notification);
 
-            Host("set AvatarShowcase.melvarelCommentary true", "press AvatarShowcase.MelvarelCommentaryToggled", "wait 1");
+            Host("set AvatarShowcase.melvarelCommentary true", "wait 1");
             Assert.Equal("1 / 1", Print("AvatarShowcase.pageNo.text"));
             Assert.Equal("Overseer", Button(0));
         }
@@ -74,6 +74,8 @@ namespace Game.Tests
             Host("wait 1", "press AvatarShowcase.ShowcaseMe 1", "set AdminCommentary.comment ab", "press AdminCommentary.SendComment");
             Assert.Contains("too short", Notification);
 
+            Host("set AdminCommentary.comment " + new string('x', 600));
+            Assert.Equal("500/500", Print("AdminCommentary.characterCount.text"));
             Host("set AdminCommentary.comment Looks sharp", "press AdminCommentary.SendComment", "wait 1");
             Assert.Equal("Looks sharp", Server.Read(s => s.ByName("Warden").Commentary).Split('&')[1]);
             Assert.StartsWith("Written by Overseer on ", Server.Read(s => s.ByName("Warden").Commentary));

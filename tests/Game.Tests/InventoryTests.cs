@@ -95,6 +95,8 @@ namespace Game.Tests
             Me.TeleportTo(new Vector3(-20f, 0f, -20f), Quaternion.identity);
             Engine.Step();
             host.Run("press UIStuffSetter.ShowItemInfo \"Almond Water\"");
+            host.Run("set UIStuffSetter.dropAmount 3");
+            Assert.Equal(LangStrings.NoItemAlert, Notification);
             host.Run("set UIStuffSetter.dropAmount 2");
             host.Run("press UIStuffSetter.DropItem");
             Engine.Run(2f);
