@@ -43,6 +43,7 @@ namespace Host
                     case "leave": Peers.Leave(rest); break;
                     case "session": Peers.Session(rest); break;
                     case "fail": Peers.Fail(rest); break;
+                    case "rpc": Peers.Rpc(rest); break;
                     default: output.WriteLine("unknown command: " + parts[0]); break;
                 }
             }
@@ -65,31 +66,35 @@ namespace Host
             Game.GetType(name) ?? typeof(Engine).Assembly.GetTypes().FirstOrDefault(t => t.Name == name)
             ?? throw new ArgumentException("no class " + name);
 
-        static Component Find(Type type) =>
+        public static Component Find(Type type) =>
             (Component)Object.FindObjectsOfType<Component>(false).FirstOrDefault(c => type.IsInstanceOfType(c) && (!(c is Behaviour b) || b.enabled))
             ?? (Component)Object.FindObjectsOfType<Component>(true).FirstOrDefault(type.IsInstanceOfType)
             ?? throw new ArgumentException("no " + type.Name + " in the scene");
 
-        /// <summary>Puts an object with that component in the scene, as a scene file would hold it.</summary>
+        /// <summary>Puts an object with those components in the scene, as a scene file would hold it (`add Animator AnimatorDebug`); one
+        /// with a NetworkBehaviour gets a NetworkObject that the running session registers, as it registers a scene's network objects.</summary>
         public static Component Add(string spec)
         {
             var words = spec.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-            var type = GameType(words[0]);
-            Component component = null;
+            var types = words.Where(w => !w.Contains('=')).Select(GameType).ToArray();
+            Component[] components = null;
             Engine.Build(() =>
             {
-                var go = new GameObject(type.Name);
-                component = go.AddComponent(type);
-                foreach (var pair in words.Skip(1))
+                var go = new GameObject(types[0].Name);
+                components = types.Select(go.AddComponent).ToArray();
+                if (components.Any(c => c is Fusion.NetworkBehaviour)) go.AddComponent<Fusion.NetworkObject>();
+                foreach (var pair in words.Where(w => w.Contains('=')))
                 {
                     var eq = pair.IndexOf('=');
-                    var field = Serialized.Field(type, pair.Substring(0, eq)) ?? throw new ArgumentException("no field " + pair.Substring(0, eq));
+                    var (component, field) = components.Select(c => (c, Serialized.Field(c.GetType(), pair.Substring(0, eq)))).FirstOrDefault(x => x.Item2 != null);
+                    if (field == null) throw new ArgumentException("no field " + pair.Substring(0, eq));
                     field.SetValue(component, Convert(pair.Substring(eq + 1), field.FieldType, go.transform));
                 }
-                FillPlaceholders(component);
+                foreach (var c in components) FillPlaceholders(c);
             });
+            if (components.Any(c => c is Fusion.NetworkBehaviour) && CommonVars.netRunner != null) CommonVars.netRunner.Attach(components[0].GetComponent<Fusion.NetworkObject>());
             Engine.Step();
-            return component;
+            return components[0];
         }
 
         static bool IsSerialized(FieldInfo f) =>
@@ -171,6 +176,7 @@ namespace Host
                     type = target?.GetType() ?? type;
                     continue;
                 }
+                if (target is IDictionary map && map.Contains(names[i])) { target = map[names[i]]; continue; }
                 var (m, mt) = Member(target?.GetType() ?? type, names[i]);
                 target = m is FieldInfo f ? f.GetValue(target) : ((PropertyInfo)m).GetValue(target);
                 type = target?.GetType() ?? mt;
@@ -191,7 +197,11 @@ namespace Host
         static object Get(object target, MemberInfo m) => m is FieldInfo f ? f.GetValue(target) : ((PropertyInfo)m).GetValue(target);
 
         /// <summary>A button's click: the public method on the first active component of the class.</summary>
-        static void Press(string spec)
+        static void Press(string spec) => Call(spec, Find, null);
+
+        /// <summary>Runs Class.Method with the line's arguments on find(class); optional parameters left out take their defaults.
+        /// With an RpcInfo (an RPC from another peer) only [Rpc] methods, private ones too, and their RpcInfo is that one.</summary>
+        public static void Call(string spec, Func<Type, Component> find, Fusion.RpcInfo? info)
         {
             var words = spec.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
             var dot = words[0].LastIndexOf('.');
@@ -200,14 +210,17 @@ namespace Host
             // Arguments are split on spaces; one in double quotes may hold spaces ("Almond Water").
             var args = words.Length > 1 ? System.Text.RegularExpressions.Regex.Matches(words[1], "\"([^\"]*)\"|\\S+")
                 .Select(m => m.Groups[1].Success ? m.Groups[1].Value : m.Value).ToArray() : new string[0];
-            var methods = type.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static).Where(m => m.Name == name).ToList();
+            var methods = type.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static | (info == null ? 0 : BindingFlags.NonPublic))
+                .Where(m => m.Name == name && (info == null || m.IsDefined(typeof(Fusion.RpcAttribute)))).ToList();
             var method = methods.FirstOrDefault(m => m.GetParameters().Length == args.Length);
             // A method taking one text gets the whole rest of the line (e.g. a link's name with spaces).
             if (method == null && args.Length > 1 && (method = methods.FirstOrDefault(m => m.GetParameters().Length == 1 && m.GetParameters()[0].ParameterType == typeof(string))) != null)
                 args = new[] { words[1] };
-            if (method == null) throw new ArgumentException("no public method " + name + " with " + args.Length + " arguments");
-            var target = method.IsStatic ? null : Find(type);
-            var values = method.GetParameters().Select((p, i) => Convert(args[i], p.ParameterType, null)).ToArray();
+            method ??= methods.FirstOrDefault(m => m.GetParameters().Count(p => !p.IsOptional) <= args.Length && args.Length <= m.GetParameters().Length);
+            if (method == null) throw new ArgumentException("no " + (info == null ? "public method " : "RPC ") + name + " with " + args.Length + " arguments");
+            var target = method.IsStatic ? null : find(type);
+            var values = method.GetParameters().Select((p, i) => i < args.Length ? Convert(args[i], p.ParameterType, null)
+                : p.ParameterType == typeof(Fusion.RpcInfo) && info != null ? info.Value : p.DefaultValue).ToArray();
             var result = method.Invoke(target, values);
             if (result is IEnumerator routine && target is MonoBehaviour mb) mb.StartCoroutine(routine);
             Engine.Step();
@@ -238,7 +251,7 @@ namespace Host
         {
             var words = spec.Split(' ');
             int frames = words.Length > 1 ? int.Parse(words[^1]) : 1;
-            var name = words.Length > 1 ? string.Join(" ", words.Take(words.Length - 1)) : words[0];
+            var name = (words.Length > 1 ? string.Join(" ", words.Take(words.Length - 1)) : words[0]).Trim('"');
             var keys = name.Split('+').Select(n => n.Trim()).ToArray();
             for (int i = 0; i < frames; i++)
             {

@@ -1,6 +1,7 @@
 // The other players: `join <username>` lets another peer into the running session with a seeded account, its Player
 // spawned as its own game spawns it; `leave <username>` lets it go; `session <name> <players> [max]` opens a session
-// other peers play in, for the lobby list; `fail <reason>` fails the cloud's next start or connection.
+// other peers play in, for the lobby list; `fail <reason>` fails the cloud's next start or connection; `rpc <username>
+// <Class>.<Method> [args]` is an RPC that peer's game sends to this one.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -36,11 +37,24 @@ namespace Host
 
         public static void Leave(string username)
         {
-            var player = Object.FindObjectsOfType<Player>().FirstOrDefault(p => p.username == username && !p.HasInputAuthority)
-                ?? throw new ArgumentException("no other player " + username);
-            CommonVars.netRunner.LeaveRemotePlayer(player.Object.InputAuthority);
+            CommonVars.netRunner.LeaveRemotePlayer(Other(username));
             Engine.Step();
         }
+
+        /// <summary>`rpc Overseer Player.RPC_Kick`: that peer's game sends the RPC, which runs here on our own Player (or the
+        /// component of that class on it, else the first in the scene) with that peer as RpcInfo.Source.</summary>
+        public static void Rpc(string spec)
+        {
+            var words = spec.Split(' ', 2);
+            var from = Other(words[0]);
+            var ours = Object.FindObjectsOfType<Player>().FirstOrDefault(p => p.HasInputAuthority);
+            Commands.Call(words[1], type => ours?.GetComponentsInChildren<Component>(true).FirstOrDefault(type.IsInstanceOfType) ?? Commands.Find(type),
+                new RpcInfo { Source = from });
+        }
+
+        static PlayerRef Other(string username) =>
+            Object.FindObjectsOfType<Player>().FirstOrDefault(p => p.username == username && !p.HasInputAuthority)?.Object.InputAuthority
+                ?? throw new ArgumentException("no other player " + username);
 
         public static void Session(string spec)
         {

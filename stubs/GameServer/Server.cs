@@ -123,7 +123,12 @@ namespace GameServer
                 string path = request.Url.AbsolutePath;
                 byte[] body;
                 string type = "text/html; charset=utf-8";
-                if (path.EndsWith(".png"))
+                bool missing;
+                lock (gate) missing = Missing.Contains(path);
+                // A missing image or avatar file is not found; a missing page answers the site's not-found text.
+                if (missing && (path.EndsWith(".png") || path.EndsWith(".glb"))) context.Response.StatusCode = 404;
+                if (missing) body = Encoding.UTF8.GetBytes(NotFound);
+                else if (path.EndsWith(".png"))
                 {
                     body = Images.Png(path, int.TryParse(form["size"], out int size) ? Math.Clamp(size, 1, 1024) : 64);
                     type = "image/png";
@@ -136,7 +141,7 @@ namespace GameServer
                 else
                 {
                     string reply;
-                    lock (gate) reply = Missing.Contains(path) ? NotFound : Answer(path, form);
+                    lock (gate) reply = Answer(path, form);
                     body = Encoding.UTF8.GetBytes(reply);
                 }
                 context.Response.ContentType = type;

@@ -22,14 +22,7 @@ namespace Game.Tests
         [Fact]
         public void TheMouseWheelStepsAnAnimatorForwardAndBack()
         {
-            Animator animator = null;
-            Engine.Build(() =>
-            {
-                var go = new GameObject("Debug");
-                animator = go.AddComponent<Animator>();
-                go.AddComponent<AnimatorDebug>();
-            });
-            Machine(animator);
+            var animator = Machine(Add<Animator>("AnimatorDebug"));
             var host = new Commands(System.IO.TextWriter.Null);
             host.Run("key Mouse ScrollWheel=1 1");
             Assert.True(In(animator, "B"));
@@ -42,10 +35,9 @@ namespace Game.Tests
         {
             var syncer = Add<AnimationSyncer>();
             syncer.animator = Machine(syncer.gameObject.AddComponent<Animator>());
-            syncer.RPC_SetTrigger("Go");
-            Engine.Step();
+            Host("press AnimationSyncer.RPC_SetTrigger Go");
             Assert.True(In(syncer.animator, "B"));
-            syncer.RPC_SetBool("sitting", true);
+            Host("press AnimationSyncer.RPC_SetBool sitting true");
             Assert.True(syncer.animator.GetBool("sitting"));
         }
     }

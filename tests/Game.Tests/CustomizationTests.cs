@@ -68,6 +68,10 @@ namespace Game.Tests
             Host("wait 0.5");
             Assert.True(System.IO.File.Exists(cached));
             Assert.Equal(link, GameServer.Server.Read(s => s.ById("7341001").EquippedSkins[0]));
+
+            GameServer.Server.Missing.Add("/64b1f0c2e8a1d2a3c4b5a698.glb");
+            Assert.Contains("error: " + LangStrings.errorUnknownTitle, Host("set MenuSkin.characterURL " + link.Replace("699", "698"), "press MenuSkin.CheckCharacterURL x", "show"));
+            Assert.Equal(link, GameServer.Server.Read(s => s.ById("7341001").EquippedSkins[0]));
         }
     }
 }

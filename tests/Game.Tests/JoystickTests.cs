@@ -6,18 +6,18 @@ namespace Game.Tests
     public class JoystickTests : GameTest
     {
         [Fact]
-        public void ControllerMovesAlongItsOwnAxesByTheStickAtItsSpeed()
+        public void ControllerMovesAlongItsOwnAxesByThePointerHeldOnTheStick()
         {
             var controller = Add<bl_ControllerExample>("Speed=2");
-            var stick = (bl_Joystick)Serialized.Get(controller, "Joystick");
             controller.transform.rotation = Quaternion.Euler(0, 90, 0);
-            stick.Horizontal = 1;
-            stick.Vertical = 0.5f;
-            Engine.Run(1f);
+            Host("set Input.mousePosition 80,40,0", "key Mouse0 60");
             var p = controller.transform.position;
-            Assert.Equal(1f, p.x, 2);
-            Assert.Equal(-2f, p.z, 2);
+            Assert.Equal(0.8f, p.x, 1);
+            Assert.Equal(-1.6f, p.z, 1);
             Assert.Equal(0f, p.y, 4);
+
+            Host("set Input.mousePosition 300,0,0", "key Mouse0 60");
+            Assert.Equal(p, controller.transform.position);
         }
 
         [Fact]

@@ -59,5 +59,15 @@ namespace Game.Tests
             Host("press Moderation.KickPlayer");
             Assert.Equal("Admin <color=red>Overseer</color> kicked <color=yellow>Wanderer</color> out.", Notification);
         }
+
+        [Fact]
+        public void AKickFromAnAdminsGameSendsUsToTheMenuWithTheKickedError()
+        {
+            Host("press UICaller.PlayPublicGame", "wait 10", "join Overseer", "rpc Overseer Player.RPC_Kick");
+            Assert.Equal(1, PlayerPrefs.GetInt("KickedByAdmin"));
+            Host("wait 5");
+            Assert.Equal("Menu", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            Assert.Equal(LangStrings.kickedByAdminTitle, Error);
+        }
     }
 }

@@ -49,11 +49,10 @@ namespace Game.Tests
         public void ANetworkedRotatorTurnsAtItsSpeedEachTick()
         {
             EnterLevel();
-            var rotator = new GameObject("Fan");
-            Serialized.Set(rotator.AddComponent<NetworkedRotate>(), "speed", 90f);
-            CommonVars.netRunner.Attach(rotator.AddComponent<NetworkObject>());
+            var rotator = Add<NetworkedRotate>("speed=90");
+            float before = rotator.transform.eulerAngles.y;
             Engine.Run(1f);
-            Assert.Equal(90f, rotator.transform.eulerAngles.y, 0);
+            Assert.Equal(90f, rotator.transform.eulerAngles.y - before, 0);
         }
     }
 }

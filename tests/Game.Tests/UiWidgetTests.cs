@@ -62,11 +62,8 @@ namespace Game.Tests
         [Fact]
         public void PasteFillsTheInputFieldOnItsObjectFromTheClipboard()
         {
-            var field = Add<TMP_InputField>();
-            var paste = field.gameObject.AddComponent<PasteIntoMe>();
-            Engine.Step();
-            GUIUtility.systemCopyBuffer = "AB12CD";
-            paste.Paste();
+            var field = Add<TMP_InputField>("PasteIntoMe");
+            Host("set GUIUtility.systemCopyBuffer AB12CD", "press PasteIntoMe.Paste");
             Assert.Equal("AB12CD", field.text);
         }
     }
