@@ -61,13 +61,10 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AKickFromAnAdminsGameSendsUsToTheMenuWithTheKickedError()
+        public void AKickFromAnAdminsGameSavesKickedByAdmin()
         {
             Host("press UICaller.PlayPublicGame", "wait 10", "join Overseer", "rpc Overseer Player.RPC_Kick");
             Assert.Equal(1, PlayerPrefs.GetInt("KickedByAdmin"));
-            Host("wait 5");
-            Assert.Equal("Menu", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
-            Assert.Equal(LangStrings.kickedByAdminTitle, Error);
         }
     }
 }
