@@ -76,6 +76,15 @@ namespace Host
             Commands.FillPlaceholders(handler);
 
             shop.AddComponent<SkinLoader>();
+            // The avatar's idle now and then plays a random one, after which the loader straightens the avatar up.
+            foreach (var avatar in new[] { male, female })
+            {
+                avatar.AddState("Idle", 5f, true);
+                avatar.AddState("Random Idle", 3f);
+                avatar.AddStateBehaviour("Random Idle", Serialized.Set(ScriptableObject.CreateInstance<RandomRandomness>(), "parentIsSkinLoader", true));
+                avatar.AddTransition("Idle", "Random Idle", exitTime: 1f);
+                avatar.AddTransition("Random Idle", "Idle", exitTime: 1f);
+            }
             var menuSkin = shop.AddComponent<MenuSkin>();
             var skins = new[]
             {

@@ -23,6 +23,8 @@ namespace Host
 
         static readonly string[] CarLevels = { "The Hub", "Level 3", "Level 69" };
         public const string CarName = "Free Ehsan Motors Citista";
+        // Every car an account can equip: the default, the shop's and the seeded accounts'.
+        static readonly string[] CarNames = { CarName, "Jolt Runner", "Livethink Coupe" };
 
         static LocalizedString Text(string key) =>
             new LocalizedString { TableReference = "Gameplay", TableEntryReference = new TableEntryReference { Key = key } };
@@ -78,21 +80,32 @@ namespace Host
             var skin = Trigger<ApplySkin>("Skin Changer", At(-4f, 22f)).gameObject.AddComponent<MeshRenderer>();
             skin.sharedMaterial = new Material(Shader.Find("Standard")) { name = "Golden Suit" };
 
-            // The wander points lie 40 units ahead and 20 to 40 to the right, off the lanes, so a fresh player is not hunted at once.
+            // The wander points lie 40 units ahead and 20 to 40 to the left, off the lanes, so a fresh player is not hunted at once,
+            // nor by an entity walking there from the spawn point by the Dark Area.
             var wander = (GameObject.FindWithTag("WanderPoints") ?? Object("Wander Points", null, "WanderPoints")).transform;
             for (int i = wander.childCount; i < 3; i++) Object("Wander Point " + i, wander);
-            for (int i = 0; i < wander.childCount; i++) wander.GetChild(i).position = At(20f + 20f * i / (wander.childCount - 1), 40f);
+            for (int i = 0; i < wander.childCount; i++) wander.GetChild(i).position = At(-20f - 20f * i / (wander.childCount - 1), 40f);
             var smiler = EntityPrefab("Smiler", EntityType.Smiler);
             // EntityType names only the Smiler; any other value is an ordinary entity.
             var other = EntityPrefab("Entity", (EntityType)1);
-            var entityPoint = Object("Entity Spawn Point").transform;
-            entityPoint.position = At(30f, 45f);
+            // Entity spawn points hold an entity's pivot, 1 up: far ahead on the right, and beside the Dark Area, where a Smiler
+            // stands within 5 units of a player in the dark.
+            var entityPoints = new[] { Point("Entity Spawn Point", At(30f, 45f) + Vector3.up), Point("Dark Area Entity Spawn Point", At(-8f, 8f) + Vector3.up) };
+
+            // The spawner's own items (the exit first, on a wall, then the pick-ups), its floor points and its wall points 1.5 up, at x = 16.
+            var wallExit = Prefab(exit);
+            wallExit.onWall = true;
+            var chipsPrefab = Prefab(chips);
+            var spawnerItems = new System.Collections.Generic.List<Item> { wallExit, Prefab(almondWater), Prefab(flashlight), Prefab(healthKit), Prefab(marshmallows), chipsPrefab };
+            var floorPoints = Enumerable.Range(0, 12).Select(i => Point("Item Spawn Point " + i, At(16f, 1.5f + 2.5f * i))).ToArray();
+            var wallPoints = Enumerable.Range(0, 2).Select(i => Point("Item Wall Spawn Point " + i, At(16f, 32f + 2.5f * i) + Vector3.up * 1.5f)).ToArray();
 
             var spawner = UnityEngine.Object.FindObjectOfType<ObjectSpawner>(true);
             if (spawner != null)
             {
-                Set(spawner, ("maximumNumberOfEntities", 2), ("entities", new[] { smiler, other }), ("entitySpawnPoints", new[] { entityPoint }),
-                    ("entityChips", Prefab(chips)), ("knifeHitEffect", knifeHit));
+                Set(spawner, ("maximumNumberOfEntities", 2), ("entities", new[] { smiler, other }), ("entitySpawnPoints", entityPoints),
+                    ("entityChips", chipsPrefab), ("knifeHitEffect", knifeHit), ("maximumNumberOfItems", 11), ("items", spawnerItems),
+                    ("itemSpawnPoints", floorPoints), ("itemWallSpawnPoints", wallPoints));
                 PlayerParts(spawner, almondWater, flashlight, healthKit, marshmallows);
             }
             if (CarLevels.Contains(name)) Cars(spawner, At(8f, 3f), At(12f, 3f));
@@ -102,6 +115,13 @@ namespace Host
         {
             var all = new[] { "Level 0", "The Manila Room" }.Concat(Levels).ToList();
             return "Scenes/Levels/" + all[(all.IndexOf(name) + 1) % all.Count];
+        }
+
+        static Transform Point(string name, Vector3 at)
+        {
+            var point = Object(name).transform;
+            point.position = at;
+            return point;
         }
 
         static T Prefab<T>(T component) where T : Component
@@ -150,8 +170,9 @@ namespace Host
             var go = Engine.Prefab(Object(name));
             go.layer = HostileLayer;
             go.AddComponent<NetworkObject>();
-            go.AddComponent<CapsuleCollider>().center = new Vector3(0f, 1f, 0f);
-            go.AddComponent<NavMeshAgent>();
+            // The pivot is the body's middle, 1 above the feet (the agent's base offset), so a dead entity's chips drop onto the floor.
+            go.AddComponent<CapsuleCollider>();
+            go.AddComponent<NavMeshAgent>().baseOffset = 1f;
             go.AddComponent<AudioSource>();
             var animator = go.AddComponent<Animator>();
             animator.AddState("Walking", loop: true);
@@ -202,16 +223,27 @@ namespace Host
                 shake.AddState("Sway", 1f, true);
                 shake.AddStateBehaviour("Sway", ScriptableObject.CreateInstance<DisableAnimatorOnEnd>());
             }
-            // The first-person rig holds the knife while its "knife" flag is up.
-            var firstPerson = (Animator)Serialized.Get(player.GetComponent<CharacterCustomizationHandler>(), "myAnimatorFirstPerson");
-            if (firstPerson != null)
+            // Each rig plays an emote once when "Emote" is set and dies on "dead"; the first-person rig holds the knife while its
+            // "knife" flag is up, the flag cleared as the hold ends (a stab raises it again).
+            var skin = player.GetComponent<CharacterCustomizationHandler>();
+            foreach (var rig in new[] { "myAnimatorFirstPerson", "myAnimatorM", "myAnimatorF" }.Select(r => (Animator)Serialized.Get(skin, r)))
             {
-                firstPerson.AddState("Idle", 1f, true);
-                firstPerson.AddState("Knife Hold", 1f, true);
-                firstPerson.AddStateBehaviour("Knife Hold", Serialized.Set(ScriptableObject.CreateInstance<ShowItemInHand>(), "whichItem", Items.Knife));
-                firstPerson.AddTransition("Idle", "Knife Hold", "knife", true);
-                firstPerson.AddTransition("Knife Hold", "Idle", "knife", false);
+                rig.AddState("Idle", 1f, true);
+                rig.AddState("Emote", 3f);
+                rig.AddState("Death", 2f);
+                rig.AddStateBehaviour("Emote", ScriptableObject.CreateInstance<ResetEmote>());
+                rig.AddStateBehaviour("Death", ScriptableObject.CreateInstance<DisableDeathBoolWhenEntered>());
+                rig.AddTransition(null, "Death", "dead", true);
+                rig.AddTransition("Idle", "Emote", "Emote", 0f);
+                rig.AddTransition("Emote", "Idle", exitTime: 1f);
+                rig.AddTransition("Death", "Idle", exitTime: 1f);
             }
+            var firstPerson = (Animator)Serialized.Get(skin, "myAnimatorFirstPerson");
+            firstPerson.AddState("Knife Hold", 1f, true);
+            firstPerson.AddStateBehaviour("Knife Hold", Serialized.Set(ScriptableObject.CreateInstance<ShowItemInHand>(), "whichItem", Items.Knife));
+            firstPerson.AddStateBehaviour("Knife Hold", Serialized.Set(ScriptableObject.CreateInstance<DisableBoolOnEnd>(), "boolName", "knife"));
+            firstPerson.AddTransition("Idle", "Knife Hold", "knife", true);
+            firstPerson.AddTransition("Knife Hold", "Idle", "knife", false);
             foreach (var hints in player.GetComponentsInChildren<InfoShower>(true))
                 Set(hints, ("interactables", (LayerMask)(1 << PlayerLayer | 1 << 12 | 1 << HostileLayer)), ("blockables", (LayerMask)Walls));
             var flashlightVisual = Engine.Prefab(Object("Flashlight Visual"));
@@ -235,7 +267,7 @@ namespace Host
             _ => char.ToUpper(field[0]) + field.Substring(1),
         };
 
-        /// <summary>The car the spawner hands out, its spawn points, the camera that follows it, and the key's animation.</summary>
+        /// <summary>The cars the spawner hands out, their spawn points and the camera that follows them.</summary>
         static void Cars(ObjectSpawner spawner, params Vector3[] points)
         {
             if (GameObject.FindWithTag("VehiclesParent") == null) Object("Vehicles", null, "VehiclesParent");
@@ -243,9 +275,27 @@ namespace Host
             camera.AddComponent<Camera>().enabled = false;
             camera.AddComponent<AudioListener>().enabled = false;
             camera.AddComponent<VehicleCamera>().enabled = false;
+            var cars = CarNames.Select(Car).ToArray();
+            // The car key shows the logo of the company (a car's name but its last word) the equipped car's name holds.
+            var companies = Serialized.Field(typeof(UIStuffSetter), "cars");
+            var logos = System.Array.CreateInstance(companies.FieldType.GetElementType(), CarNames.Length);
+            for (int i = 0; i < CarNames.Length; i++)
+            {
+                var company = CarNames[i].Substring(0, CarNames[i].LastIndexOf(' '));
+                logos.SetValue(Serialized.Set(Serialized.Set(System.Activator.CreateInstance(logos.GetType().GetElementType()), "carCompany", company),
+                    "companyLogo", new Sprite { name = company }), i);
+            }
+            if (SceneUi() is UIStuffSetter ui) companies.SetValue(ui, logos);
+            if (spawner == null) return;
+            Set(spawner, ("vehicles", cars), ("vehicleSpawnPoints", points.Select((p, i) => Point("Vehicle Spawn Point " + i, p)).ToArray()));
+        }
 
-            var car = Engine.Prefab(Object(CarName));
+        /// <summary>One car, by its name: seats, doors, lights, the key's animation; removed when the player holding its state leaves.</summary>
+        static NetworkObject Car(string name)
+        {
+            var car = Engine.Prefab(Object(name));
             car.AddComponent<NetworkObject>();
+            car.AddComponent<DummyNetBehaviour>();
             car.AddComponent<Rigidbody>().isKinematic = true;
             var idle = Object<AudioSource>("Idle Engine", car.transform);
             var buggy = car.AddComponent<BuggyControl>();
@@ -279,34 +329,33 @@ namespace Host
             Set(car.AddComponent<CarStuffSyncer>(), ("carBody", shell.gameObject), ("lightMat", lights),
                 ("redlights", Lights("Brake Light")), ("redlightFlares", Flares("Brake Flare")), ("revlights", Lights("Reverse Light")), ("revlightFlares", Flares("Reverse Flare")),
                 ("driverlights", Lights("Head Light")), ("driverlightFlares", Flares("Head Flare")), ("engineSounds", new[] { idle }));
-
-            if (spawner == null) return;
-            var spawnPoints = points.Select((p, i) =>
-            {
-                var t = Object("Vehicle Spawn Point " + i).transform;
-                t.position = p;
-                return t;
-            }).ToArray();
-            Set(spawner, ("vehicles", new[] { car.GetComponent<NetworkObject>() }), ("vehicleSpawnPoints", spawnPoints));
+            return car.GetComponent<NetworkObject>();
         }
 
-        // A seat holds the two sitting avatars (male, female) a passenger shows as.
+        // A seat holds the two sitting avatars (male, female) a passenger shows as, suited like the player's rigs for its colours.
         static Transform Seat(string name, Transform car)
         {
             var seat = Object(name, car).transform;
-            foreach (var avatar in new[] { "Sitting M", "Sitting F" })
+            foreach (var suffix in new[] { "", "F" })
             {
-                var sitting = Object<CharacterCustomizationHandler>(avatar, seat);
-                Commands.FillPlaceholders(sitting);
+                var sitting = Object<CharacterCustomizationHandler>(suffix == "" ? "Sitting M" : "Sitting F", seat);
+                Suit(sitting, sitting.transform, suffix);
+                var hitEffect = Object<ParticleSystem>("Hit Effect", sitting.transform).gameObject;
+                hitEffect.AddComponent<AudioSource>();
+                Set(sitting, ("logos", new[] { new Material(Shader.Find("Standard")) { name = "livethink" } }),
+                    ("hitEffect", Set(hitEffect.AddComponent<RandomSoundPlayer2000>(), ("sounds", new[] { new AudioClip() }), ("playOnAwake", false))));
                 sitting.gameObject.SetActive(false);
             }
             return seat;
         }
 
+        static UIStuffSetter SceneUi() =>
+            UnityEngine.Object.FindObjectsOfType<UIStuffSetter>(true).LastOrDefault(s => s.gameObject.scene.Equals(UnityEngine.SceneManagement.SceneManager.GetActiveScene()));
+
         /// <summary>The pause, emote and car-key panels UICaller drives, and the payout on the win panel.</summary>
         static void Panels()
         {
-            var setter = UnityEngine.Object.FindObjectsOfType<UIStuffSetter>(true).LastOrDefault(s => s.gameObject.scene.Equals(UnityEngine.SceneManagement.SceneManager.GetActiveScene()));
+            var setter = SceneUi();
             var canvas = setter != null ? setter.transform : Object("Canvas").transform;
             if (setter != null && Serialized.Get(setter, "winPanel") is GameObject win && win != null && win.GetComponent<AddGemsAndRank>() == null)
             {

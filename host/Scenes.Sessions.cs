@@ -209,12 +209,18 @@ namespace Host
             }
             if (suffix == "")
                 Set(inventory, ("knifeVisual", knife), ("flashlightVisual", flashlight), ("almondWaterVisual", almondWater), ("greasyMarshmallowsVisual", marshmallows));
-            var visor = Object<MeshRenderer>("Visor", rig.transform);
-            visor.sharedMaterials = new[] { new Material(Shader.Find("Standard")), new Material(Shader.Find("Standard")) };
-            Set(skin, ("visor" + suffix, visor), ("head" + suffix, Object("Head", rig.transform)), ("logo" + suffix, Object<DecalProjector>("Logo", rig.transform)));
-            foreach (var part in new[] { "suit", "suitHead", "gloves", "belt", "shoes" })
-                Set(skin, (part + suffix, Object<SkinnedMeshRenderer>(part, rig.transform)));
+            Suit(skin, rig.transform, suffix);
             return rig;
+        }
+
+        /// <summary>A rig's visor (its colour in material slot 1), head, logo and the suit renderers ApplyCustomization colours.</summary>
+        static void Suit(CharacterCustomizationHandler skin, Transform rig, string suffix)
+        {
+            var visor = Object<MeshRenderer>("Visor", rig);
+            visor.sharedMaterials = new[] { new Material(Shader.Find("Standard")), new Material(Shader.Find("Standard")) };
+            Set(skin, ("visor" + suffix, visor), ("head" + suffix, Object("Head", rig)), ("logo" + suffix, Object<DecalProjector>("Logo", rig)));
+            foreach (var part in new[] { "suit", "suitHead", "gloves", "belt", "shoes" })
+                Set(skin, (part + suffix, Object<SkinnedMeshRenderer>(part, rig)));
         }
 
         static Transform Path(Transform parent, string path)

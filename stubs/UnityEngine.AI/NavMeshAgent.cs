@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.AI NavMeshAgent: walks straight toward its destination at `speed` units a second each frame (no obstacles), stopping at stoppingDistance; remainingDistance, velocity, isStopped and ResetPath.
+// Stand-in for UnityEngine.AI NavMeshAgent: walks straight toward its destination at `speed` units a second each frame (no obstacles), stopping at stoppingDistance, its transform baseOffset above the destination's height; remainingDistance, velocity, isStopped and ResetPath.
 namespace UnityEngine.AI
 {
     public class NavMeshAgent : Behaviour
@@ -8,6 +8,7 @@ namespace UnityEngine.AI
 
         public float speed = 3.5f;
         public float stoppingDistance;
+        public float baseOffset;
         public bool updatePosition = true;
         public bool updateRotation = true;
         public Vector3 velocity { get; set; }
@@ -22,7 +23,9 @@ namespace UnityEngine.AI
             }
         }
 
-        public float remainingDistance => hasTarget ? Vector3.Distance(transform.position, target) : 0f;
+        Vector3 Goal => target + Vector3.up * baseOffset;
+
+        public float remainingDistance => hasTarget ? Vector3.Distance(transform.position, Goal) : 0f;
 
         public bool SetDestination(Vector3 target)
         {
@@ -44,7 +47,7 @@ namespace UnityEngine.AI
         {
             if (!hasTarget || stopped) return;
             var pos = transform.position;
-            var to = target - pos;
+            var to = Goal - pos;
             float dist = to.magnitude;
             float step = speed * Time.deltaTime;
             if (dist <= stoppingDistance || dist < 1e-4f)

@@ -13,10 +13,10 @@ namespace Game.Tests
 
         static float Hp(Entity e) => (float)Serialized.Get(e, "<hp>k__BackingField");
 
-        // Puts the entity at a spot, facing a way, and holds its agent still there.
+        // Puts the entity on the floor at a spot (its pivot, the body's middle, 1 up), facing a way, and holds its agent still there.
         static void Place(Entity e, Vector3 at, Vector3 facing)
         {
-            e.transform.position = at;
+            e.transform.position = at + Vector3.up;
             e.transform.rotation = Quaternion.LookRotation(facing);
             e.GetComponent<NavMeshAgent>().isStopped = true;
         }
@@ -111,6 +111,7 @@ namespace Game.Tests
             Assert.True(entity == null);
             var chips = Object.FindObjectsOfType<Item>().Single(i => i.itemName == Items.Chips && i.transform.position.z < -15f);
             Assert.InRange(chips.charge, 20f, 99f);
+            Assert.Equal(0f, chips.transform.position.y);
         }
 
         [Fact]

@@ -73,6 +73,18 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheSpawnerPlacesItemsOfItsListOnItsPointsWithRandomCharges()
+        {
+            EnterLevel();
+            var spawner = Object.FindObjectOfType<ObjectSpawner>();
+            var points = ((Transform[])Serialized.Get(spawner, "itemSpawnPoints")).Concat((Transform[])Serialized.Get(spawner, "itemWallSpawnPoints")).Select(p => p.position).ToList();
+            var spawned = Object.FindObjectsOfType<Item>().Where(i => points.Contains(i.transform.position)).ToList();
+            Assert.Equal(11, spawned.Count);
+            Assert.All(spawned.Where(i => i.itemName == Items.Flashlight), i => Assert.InRange(i.charge, 20f, 69f));
+            Assert.All(spawned.Where(i => i.itemName == Items.Chips), i => Assert.InRange(i.charge, 2f, 9f));
+        }
+
+        [Fact]
         public void Level12sDoorsUnlockAfterAMinute()
         {
             EnterLevel("Level 12");

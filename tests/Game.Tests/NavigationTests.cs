@@ -74,7 +74,9 @@ namespace Game.Tests
             Assert.True(Widget<GameObject>(Caller, "emotePanel").activeSelf);
             Host("press UICaller.DoEmote 3", "wait 0.1");
             Assert.False(Widget<GameObject>(Caller, "emotePanel").activeSelf);
-            Assert.Equal(3, CommonVars.ourPlayer.myAnimator.GetInteger("Emote"));
+            // The emote state plays it once: entering it puts "Emote" back to 0.
+            Assert.True(CommonVars.ourPlayer.myAnimator.GetCurrentAnimatorStateInfo(0).IsName("Emote"));
+            Assert.Equal(0, CommonVars.ourPlayer.myAnimator.GetInteger("Emote"));
 
             Environment.SetEnvironmentVariable("UNITY_PLATFORM", "WindowsPlayer");
             try { Assert.Contains("opened: https://web.archive.org/web/20221022031007/https://backrooms-wiki.wikidot.com/level-0", Host("press UICaller.AskIfOpenThisLink This Level's wiki page", "yes", "show")); }

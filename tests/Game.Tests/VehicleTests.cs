@@ -9,13 +9,13 @@ namespace Game.Tests
     {
         static Item Car => CommonVars.ourCar.GetComponentInChildren<Item>();
 
-        // The car keys spawn the car the account has equipped (slot 3 of the equipped skins).
-        void SpawnCar(string level)
+        // The car the account has equipped (slot 3 of the equipped skins) waits at the start; the car keys spawn it again.
+        void SpawnCar(string level, string car = Scenes.CarName)
         {
+            GameServer.Server.Read(s => s.ByName("Wanderer")).EquippedSkins[3] = car;
             EnterLevel(level);
-            AccountInfo.equipped_skins[3] = Scenes.CarName;
             host.Run("press UICaller.CarSpawn");
-            Engine.Run(2.5f);
+            Engine.Run(3.5f);
         }
 
         // The player stands 3 units behind the car, facing its body.
@@ -28,7 +28,9 @@ namespace Game.Tests
         [Fact]
         public void TheCarKeysSpawnLockAndRemoveTheCarAndUseGetsInAndOut()
         {
-            SpawnCar("The Hub");
+            SpawnCar("The Hub", "Jolt Runner");
+            Assert.Equal("Jolt Runner(Clone)", CommonVars.ourCar.name);
+            Assert.Equal("Jolt", Find("Car Logo").GetComponent<UnityEngine.UI.Image>().sprite.name);
             Assert.Equal(GameObject.FindWithTag("VehiclesParent").transform, CommonVars.ourCar.transform.parent);
             Assert.Equal("Wanderer", Car.ownerName);
             Assert.Equal("Wanderer", Car.access);
@@ -39,6 +41,8 @@ namespace Game.Tests
             Engine.Run(1.5f);
             Assert.Equal("Driver Seat", Me.inAVehicle);
             Assert.Equal(Car.seats[0], Me.transform.parent);
+            // The seated avatar wears the driver's suit colour.
+            Assert.Equal(Color.yellow, ((Renderer)Serialized.Get(Car.seats[0].Find("Sitting M").GetComponent<CharacterCustomizationHandler>(), "suit")).material.color);
             Assert.True(Car.hasADriver);
             Assert.True(Find("Head Light").GetComponent<Light>().enabled);
             Assert.True(Object.FindObjectOfType<VehicleCamera>().enabled);

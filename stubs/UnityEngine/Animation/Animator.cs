@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine Animator: keeps bool/float/int/trigger parameters and a current state per layer; Play and a small transition table change states, advance normalizedTime in game time and call the StateMachineBehaviours attached to the states (OnStateEnter/Update/Exit).
+// Stand-in for UnityEngine Animator: keeps bool/float/int/trigger parameters and a current state per layer; Play and a small transition table change states, advance normalizedTime in game time and call the StateMachineBehaviours attached to the states (OnStateEnter/Update/Exit); a parameter prints as its value and a layer as its current state.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -31,7 +31,7 @@ namespace UnityEngine
         enum Kind { Bool, Float, Int, Trigger }
 
         [Serializable]
-        class Param { public Kind kind; public float value; }
+        class Param { public Kind kind; public float value; public override string ToString() => value.ToString(System.Globalization.CultureInfo.InvariantCulture); }
 
         [Serializable]
         class StateDef { public string name; public float length = 1f; public bool loop; public List<StateMachineBehaviour> behaviours = new List<StateMachineBehaviour>(); }
@@ -40,7 +40,7 @@ namespace UnityEngine
         class Transition { public string from, to, parameter; public object equals; public float exitTime = -1f; }
 
         [Serializable]
-        class Layer { public string current, pending, defaultState; public float time, pendingTime; }
+        class Layer { public string current, pending, defaultState; public float time, pendingTime; public override string ToString() => current; }
 
         Dictionary<string, Param> parameters = new Dictionary<string, Param>();
         Dictionary<(int, string), StateDef> states = new Dictionary<(int, string), StateDef>();

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine Physics: Raycast/Linecast against enabled colliders as axis-aligned boxes with layer masks, and trigger enter/stay/exit messages between overlapping colliders each frame.
+// Stand-in for UnityEngine Physics: Raycast/Linecast against enabled colliders as axis-aligned boxes with layer masks (a line touching one only at its end misses it), and trigger enter/stay/exit messages between overlapping colliders each frame.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -29,7 +29,7 @@ namespace UnityEngine
             Cast(origin, direction, maxDistance, layerMask, queryTriggerInteraction, out hitInfo);
 
         public static bool Linecast(Vector3 start, Vector3 end, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
-            Cast(start, end - start, (end - start).magnitude, layerMask, queryTriggerInteraction, out _);
+            Cast(start, end - start, (end - start).magnitude - 1e-4f, layerMask, queryTriggerInteraction, out _);
 
         static IEnumerable<Collider> Live() =>
             Object.FindObjectsOfType<Collider>().Where(c => c.enabled);
