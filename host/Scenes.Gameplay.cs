@@ -151,7 +151,8 @@ namespace Host
                 Set(item, ("chipsVisual", visuals), ("chipsVisualBG", visuals.Select(v => Object("Back", v.transform)).ToArray()));
             }
             item.charge = charge;
-            item.volumeInInventory = 1;
+            // Chips go to the score, not the backpack.
+            item.volumeInInventory = kind == Items.Chips ? 0 : 1;
             Commands.FillPlaceholders(item);
             return item;
         }

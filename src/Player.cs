@@ -843,7 +843,7 @@ public class Player : NetworkBehaviour, IPlayerLeft, IDespawned
         {
             PlayerPrefs.SetInt("KickedByAdmin", 1);
             UIStuff.ShowError(LangStrings.kickedByAdminTitle, LangStrings.kickedByAdminMessage);
-            FindObjectOfType<NetManager>().LoadLevel(1);
+            FindObjectOfType<NetManager>().LoadLevel(1, new StartGameArgs(), false, true);
             UIStuff.ShowError(LangStrings.kickedByAdminTitle, LangStrings.kickedByAdminMessage);
         }
     }

@@ -48,18 +48,19 @@ namespace Game.Tests
         {
             EnterLevel();
             Me.score = 1999;
-            Face("Chips");
-            host.Run("key use");
-            Engine.Run(2f);
-            Assert.Equal(2004, Me.score);
-            Assert.Equal("2,004", UIStuff.totalChipsText.text);
-
             Object.FindObjectOfType<ObjectSpawner>().SpawnEntityChips(new Vector3(30f, 0f, 30f));
             Engine.Run(1.5f);
+            var pile = (int)Object.FindObjectsOfType<Item>().Single(i => i.itemName == Items.Chips && i.transform.position.x == 30f).charge;
             Face(new Vector3(30f, 0f, 30f));
             host.Run("key use");
+            Engine.Run(2f);
+            Assert.Equal(1999 + pile, Me.score);
+            Assert.Equal((1999 + pile).ToString("N0"), UIStuff.totalChipsText.text);
+
+            Face("Chips");
+            host.Run("key use");
             Assert.Equal(LangStrings.errorTooManyChipsCollected, Notification);
-            Assert.Equal(2004, Me.score);
+            Assert.Equal(1999 + pile, Me.score);
         }
 
         [Fact]

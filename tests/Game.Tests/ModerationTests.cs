@@ -61,10 +61,12 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AKickFromAnAdminsGameSavesKickedByAdmin()
+        public void AKickFromAnAdminsGameEndsInTheMenuWithTheKickedError()
         {
-            Host("press UICaller.PlayPublicGame", "wait 10", "join Overseer", "rpc Overseer Player.RPC_Kick");
-            Assert.Equal(1, PlayerPrefs.GetInt("KickedByAdmin"));
+            Host("press UICaller.PlayPublicGame", "wait 10", "join Overseer", "rpc Overseer Player.RPC_Kick", "wait 10");
+            Assert.Equal("Menu", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            Assert.Equal(LangStrings.kickedByAdminTitle, Error);
+            Assert.Equal(0, PlayerPrefs.GetInt("KickedByAdmin"));
         }
     }
 }
