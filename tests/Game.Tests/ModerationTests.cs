@@ -1,5 +1,6 @@
 using System.Linq;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -64,7 +65,7 @@ namespace Game.Tests
         public void AKickFromAnAdminsGameEndsInTheMenuWithTheKickedError()
         {
             Host("press UICaller.PlayPublicGame", "wait 10", "join Overseer", "rpc Overseer Player.RPC_Kick", "wait 10");
-            Assert.Equal("Menu", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            Assert.Equal("Menu", SceneManager.GetActiveScene().name);
             Assert.Equal(LangStrings.kickedByAdminTitle, Error);
             Assert.Equal(0, PlayerPrefs.GetInt("KickedByAdmin"));
         }
