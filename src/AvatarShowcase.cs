@@ -93,9 +93,10 @@ public class AvatarShowcase : MonoBehaviour
         areAvatarsRefreshed = new WaitUntil(() => { return avatarsRefreshed; });
         StartCoroutine(GetAvatars());
         oneSecWait = new WaitForSeconds(1);
-        // Only slots 0 to 4 are checked. GetAvatars waits on this before starting the second five
-        // downloads, so no more than five image requests run at once.
-        halfDone = new WaitUntil(() => { return downloadingTextureWebRequest[0].isDone && downloadingTextureWebRequest[1].isDone && downloadingTextureWebRequest[2].isDone && downloadingTextureWebRequest[3].isDone && downloadingTextureWebRequest[4].isDone; });
+        // Only slots 0 to 4 are checked, and a slot with no request counts as done. GetAvatars waits
+        // on this before starting the second five downloads, so no more than five image requests run
+        // at once.
+        halfDone = new WaitUntil(() => { return (downloadingTextureWebRequest[0] == null || downloadingTextureWebRequest[0].isDone) && (downloadingTextureWebRequest[1] == null || downloadingTextureWebRequest[1].isDone) && (downloadingTextureWebRequest[2] == null || downloadingTextureWebRequest[2].isDone) && (downloadingTextureWebRequest[3] == null || downloadingTextureWebRequest[3].isDone) && (downloadingTextureWebRequest[4] == null || downloadingTextureWebRequest[4].isDone); });
         carsInitialPos = new Vector3(0, -0.04f, 0);
         carsShowcasePos = new Vector3(0, -0.04f, 5);
         carsInitialRot = new Vector3(0, -180, 0);
@@ -161,7 +162,7 @@ public class AvatarShowcase : MonoBehaviour
     {
         // Accepts 1 to totalPages inclusive. Anything else only shows a notification and keeps the
         // current page.
-        if (int.Parse(jumpTo.text) > totalPages || int.Parse(jumpTo.text) <= 0)
+        if (!int.TryParse(jumpTo.text, out int jumpPage) || jumpPage > totalPages || jumpPage <= 0)
         {
             UIStuff.ShowNotification(LangStrings.pageNumberOutOfBounds);
         }
@@ -209,6 +210,15 @@ public class AvatarShowcase : MonoBehaviour
         prevPage.interactable = true;
         nextPage.interactable = true;
         avatarsRefreshed = false;
+        // The previous page's image requests and downloaded previews are released before the slots
+        // are used again.
+        for (int i = 0; i < 10; i++)
+        {
+            downloadingTextureWebRequest[i]?.Dispose();
+            downloadingTextureWebRequest[i] = null;
+            gettingTextures[i] = false;
+            if (avatarButtons[i].avatarPreview.texture && avatarButtons[i].avatarPreview.texture != loadingAvatar) Destroy(avatarButtons[i].avatarPreview.texture);
+        }
         // Every button is reset before the request, so a row the server does not fill never shows
         // data from the previous page.
         foreach (AvatarButton avatarButton in avatarButtons)
@@ -253,7 +263,7 @@ public class AvatarShowcase : MonoBehaviour
                     // splits on '|' into: 0 username, 1 profile picture index, 2 id, 3 avatar data
                     // ('&' separated), 4 likes, 5 commentary, 6 rank.
                     string[] data = currentWebRequest.downloadHandler.text.Split('~');
-                    myLikes = data[0];
+                    myLikes = "," + data[0].Replace("Success!", "") + ",";
                     // A count of "0" means an empty result. It shows the placeholder, forces "1 /
                     // 1" and hides all ten buttons.
                     if (data[1] == "0")
@@ -283,6 +293,10 @@ public class AvatarShowcase : MonoBehaviour
                         if (page == 1)
                         {
                             prevPage.interactable = false;
+                        }
+                        if (page == totalPages)
+                        {
+                            nextPage.interactable = false;
                         }
 
                         for (int i = 0; i < 10; i++)
@@ -317,9 +331,9 @@ public class AvatarShowcase : MonoBehaviour
                                 }
                                 avatarButtons[i].rankImage.color = AccountInfo.RankColor(cacheData[6]);
                                 avatarButtons[i].id = cacheData[2];
-                                // This is a string search for the id inside the raw likes field
+                                // The id is matched whole inside the comma list of liked ids
                                 // from data[0].
-                                if (myLikes.Contains(avatarButtons[i].id))
+                                if (myLikes.Contains("," + avatarButtons[i].id + ","))
                                 {
                                     avatarButtons[i].likesCountText.transform.parent.GetComponent<Image>().color = Color.yellow;
                                 }
@@ -503,7 +517,7 @@ public class AvatarShowcase : MonoBehaviour
         skinLoader.CheckCharacterURLAvatarShowcase(avatarButtons[who].avatarURL);
         usernameShowcase.text = avatarButtons[who].usernameText.text;
         likeCountShowcase.text = avatarButtons[who].likesCountText.text;
-        if (myLikes.Contains(avatarButtons[who].id))
+        if (myLikes.Contains("," + avatarButtons[who].id + ","))
         {
             likeOrDislikeTextShowcase.text = "Dislike";
         }

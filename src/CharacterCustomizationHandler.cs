@@ -123,9 +123,8 @@ public class CharacterCustomizationHandler : MonoBehaviour
         switch (item)
         {
             case "Knife":
-                // The rig is chosen from the local account's skin, not from this player's
-                // customization, so on other players' objects this can follow the wrong sex.
-                if (AccountInfo.equipped_skins[0].Split(',')[0] == "F")
+                // The models of this player's own rig, the one ApplyCustomization picked, are swapped.
+                if (myAnimator == myAnimatorF)
                 {
                     knifePocketF.SetActive(false);
                     knifeVisualF.SetActive(true);
@@ -137,7 +136,7 @@ public class CharacterCustomizationHandler : MonoBehaviour
                 }
                 break;
             case "Flashlight":
-                if (AccountInfo.equipped_skins[0].Split(',')[0] == "F")
+                if (myAnimator == myAnimatorF)
                 {
                     flashlightPocketF.SetActive(false);
                     flashlightVisualF.SetActive(true);
@@ -158,7 +157,7 @@ public class CharacterCustomizationHandler : MonoBehaviour
         switch (item)
         {
             case "Knife":
-                if (AccountInfo.equipped_skins[0].Split(',')[0] == "F")
+                if (myAnimator == myAnimatorF)
                 {
                     knifePocketF.SetActive(true);
                     knifeVisualF.SetActive(false);
@@ -171,7 +170,7 @@ public class CharacterCustomizationHandler : MonoBehaviour
                 break;
             case "Flashlight":
 
-                if (AccountInfo.equipped_skins[0].Split(',')[0] == "F")
+                if (myAnimator == myAnimatorF)
                 {
                     flashlightPocketF.SetActive(true);
                     flashlightVisualF.SetActive(false);
@@ -197,7 +196,7 @@ public class CharacterCustomizationHandler : MonoBehaviour
         {
             case Items.Knife:
                 knifeVisualFirstPerson.SetActive(true);
-                if (AccountInfo.equipped_skins[0].Split(',')[0] == "F")
+                if (myAnimator == myAnimatorF)
                 {
                     knifePocketF.SetActive(false);
                     knifeVisualF.SetActive(true);
@@ -210,7 +209,7 @@ public class CharacterCustomizationHandler : MonoBehaviour
                 break;
             case Items.Flashlight:
                 flashlightVisualFirstPerson.SetActive(true);
-                if (AccountInfo.equipped_skins[0].Split(',')[0] == "F")
+                if (myAnimator == myAnimatorF)
                 {
                     flashlightPocketF.SetActive(false);
                     flashlightVisualF.SetActive(true);
@@ -223,7 +222,7 @@ public class CharacterCustomizationHandler : MonoBehaviour
                 break;
             case Items.AlmondWater:
                 almondWaterVisualFirstPerson.SetActive(true);
-                if (AccountInfo.equipped_skins[0].Split(',')[0] == "F")
+                if (myAnimator == myAnimatorF)
                 {
                     almondWaterPocketF.SetActive(false);
                     almondWaterVisualF.SetActive(true);
@@ -236,7 +235,7 @@ public class CharacterCustomizationHandler : MonoBehaviour
                 break;
             case Items.GreasyMarshmallows:
                 greasyMarshmallowsVisualFirstPerson.SetActive(true);
-                if (AccountInfo.equipped_skins[0].Split(',')[0] == "F")
+                if (myAnimator == myAnimatorF)
                     greasyMarshmallowsVisualF.SetActive(true);
                 else
                     greasyMarshmallowsVisual.SetActive(true);
@@ -256,7 +255,7 @@ public class CharacterCustomizationHandler : MonoBehaviour
                 if (knifeVisualFirstPerson != null)
                 {
                     knifeVisualFirstPerson.SetActive(false);
-                    if (AccountInfo.equipped_skins[0].Split(',')[0] == "F")
+                    if (myAnimator == myAnimatorF)
                     {
                         knifePocketF.SetActive(true);
                         knifeVisualF.SetActive(false);
@@ -272,7 +271,7 @@ public class CharacterCustomizationHandler : MonoBehaviour
                 if (flashlightVisualFirstPerson != null)
                 {
                     flashlightVisualFirstPerson.SetActive(false);
-                    if (AccountInfo.equipped_skins[0].Split(',')[0] == "F")
+                    if (myAnimator == myAnimatorF)
                     {
                         flashlightPocketF.SetActive(true);
                         flashlightVisualF.SetActive(false);
@@ -289,7 +288,7 @@ public class CharacterCustomizationHandler : MonoBehaviour
                 if (almondWaterVisualFirstPerson != null)
                 {
                     almondWaterVisualFirstPerson.SetActive(false);
-                    if (AccountInfo.equipped_skins[0].Split(',')[0] == "F")
+                    if (myAnimator == myAnimatorF)
                     {
                         almondWaterPocketF.SetActive(true);
                         almondWaterVisualF.SetActive(false);
@@ -306,7 +305,7 @@ public class CharacterCustomizationHandler : MonoBehaviour
                 if (greasyMarshmallowsVisualFirstPerson != null)
                 {
                     greasyMarshmallowsVisualFirstPerson.SetActive(false);
-                    if (AccountInfo.equipped_skins[0].Split(',')[0] == "F")
+                    if (myAnimator == myAnimatorF)
                         greasyMarshmallowsVisualF.SetActive(false);
                     else
                         greasyMarshmallowsVisual.SetActive(false);

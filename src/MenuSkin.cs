@@ -41,7 +41,7 @@ public class MenuSkin : MonoBehaviour
     {
         oneSecWait = new WaitForSeconds(1);
         customizationHandler = GetComponent<CharacterCustomizationHandler>();
-        currentWebRequest = UnityWebRequest.Get(discountedSkinsLink);
+        using var discountsRequest = currentWebRequest = UnityWebRequest.Get(discountedSkinsLink);
 
         yield return currentWebRequest.SendWebRequest();
 
@@ -235,13 +235,13 @@ public class MenuSkin : MonoBehaviour
                         default:
                             if (currentWebRequest.downloadHandler.text.Contains("Success!"))
                             {
-                                //drops empty entries from the equipped skins array
+                                //drops the empty entry the trailing '&' leaves; empty slots before it keep their place
                                 AccountInfo.equipped_skins = currentWebRequest.downloadHandler.text.Split('|')[1].Split('&');
                                 List<string> list = new List<string>();
 
                                 for (int i = 0; i < AccountInfo.equipped_skins.Length; i++)
                                 {
-                                    if (!string.IsNullOrEmpty(AccountInfo.equipped_skins[i]))
+                                    if (!string.IsNullOrEmpty(AccountInfo.equipped_skins[i]) || i < AccountInfo.equipped_skins.Length - 1)
                                         list.Add(AccountInfo.equipped_skins[i]);
                                 }
 

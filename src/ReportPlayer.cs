@@ -106,6 +106,7 @@ public class ReportPlayer : MonoBehaviour
                 if (retries > 10)
                 {
                     UIStuff.loadingPanel.SetActive(false);
+                    retries = 0;
 
                     UIStuff.ShowNotification(LangStrings.errorFailedNetworkOperationAfterTenTries);
                     UIStuff.ReportUWRError(currentWebRequest);

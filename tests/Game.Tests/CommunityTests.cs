@@ -37,6 +37,47 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AFirstPageOfFewerThanFiveAvatarsFinishesLoading()
+        {
+            // Only Warden, Overseer and Patron keep a showcased avatar.
+            Server.Read(s => s.Accounts.RemoveAll(a => string.CompareOrdinal(a.Id, "7341006") > 0));
+            StartAs("Wanderer");
+            Host("wait 1");
+            Assert.Equal("1 / 1", Print("AvatarShowcase.pageNo.text"));
+            Assert.Equal("True", Print("AvatarShowcase.avatarsRefreshed"));
+        }
+
+        [Fact]
+        public void TheLastPageKeepsNextOffWhenReopenedAndAJumpToNoNumberIsRefused()
+        {
+            Host("wait 1", "press AvatarShowcase.NextPage", "wait 1", "close Avatar Showcase", "open Avatar Showcase", "wait 1");
+            Assert.Equal("2 / 2", Print("AvatarShowcase.pageNo.text"));
+            Assert.Equal("False", Print("AvatarShowcase.nextPage.interactable"));
+
+            Host("set AvatarShowcase.jumpTo abc", "press AvatarShowcase.JumpToPage");
+            Assert.Equal(LangStrings.pageNumberOutOfBounds, Notification);
+        }
+
+        [Fact]
+        public void APageChangeDestroysThePreviousPagesPreviews()
+        {
+            Host("wait 1");
+            var preview = GameObject.Find("Avatar 0").transform.Find("Preview").GetComponent<RawImage>().texture;
+            Host("press AvatarShowcase.NextPage", "wait 1");
+            Assert.True(preview == null);
+        }
+
+        [Fact]
+        public void ALikedIdHoldingAnotherAvatarsIdDoesNotMarkThatOneLiked()
+        {
+            Server.Read(s => s.ByName("Humming").Id = "73410030");
+            Server.Read(s => s.ById("7341001").Likes = new System.Collections.Generic.List<string> { "73410030" });
+            Host("close Avatar Showcase", "open Avatar Showcase", "wait 1", "press AvatarShowcase.ShowcaseMe 0");
+            Assert.Equal("Overseer", Print("AvatarShowcase.usernameShowcase.text"));
+            Assert.Equal("Like", Print("AvatarShowcase.likeOrDislikeTextShowcase.text"));
+        }
+
+        [Fact]
         public void ALikeOnAShowcasedAvatarTogglesOnTheServer()
         {
             Host("press AvatarShowcase.ShowcaseMe 1", "wait 1");
@@ -62,6 +103,20 @@ namespace Game.Tests
             Assert.Equal(LangStrings.notifReportSent, Notification);
             var report = Assert.Single(Server.Read(s => s.Reports));
             Assert.Equal(("Wanderer", "Patron", "Offensive"), (report.By, report.About, report.What));
+        }
+
+        [Fact]
+        public void AReportAfterOneThatGaveUpIsRetriedAgain()
+        {
+            System.Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://127.0.0.1:9");
+            Host("press AvatarShowcase.ShowcaseMe 2", "press ReportPlayer.ForWhat Offensive", "press ReportPlayer.SendPlayerReport", "wait 14");
+            Assert.Equal(LangStrings.errorFailedNetworkOperationAfterTenTries, Notification);
+
+            Host("close Error Panel", "open Report Panel", "press ReportPlayer.SendPlayerReport", "wait 0.5");
+            System.Environment.SetEnvironmentVariable("GAME_SERVER_URL", Server.Url);
+            Host("wait 2");
+            Assert.Equal(LangStrings.notifReportSent, Notification);
+            Assert.Single(Server.Read(s => s.Reports));
         }
 
         [Fact]

@@ -46,6 +46,25 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AnotherPlayersKnifeAndFlashlightSwapOnItsOwnRig()
+        {
+            GameServer.Server.Read(s => s.ByName("Overseer")).EquippedSkins[0] = "F,red,yellow,black,black,black,livethink";
+            EnterLevel();
+            host.Run("join Overseer");
+            Engine.Run(0.5f);
+            var rig = System.Linq.Enumerable.Single(Object.FindObjectsOfType<Player>(), p => p.username == "Overseer").GetComponent<CharacterCustomizationHandler>();
+            rig.ShowItem("Knife");
+            rig.ShowItemTypeShit(Items.Flashlight);
+            Assert.False(rig.knifePocketF.activeSelf);
+            Assert.True(rig.knifeVisualF.activeInHierarchy);
+            Assert.False(rig.flashlightPocketF.activeSelf);
+
+            rig.HideItem("Knife");
+            Assert.True(rig.knifePocketF.activeSelf);
+            Assert.False(rig.knifeVisualF.activeSelf);
+        }
+
+        [Fact]
         public void ANetworkedRotatorTurnsAtItsSpeedEachTick()
         {
             EnterLevel();

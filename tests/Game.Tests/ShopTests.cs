@@ -58,6 +58,16 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ApplyingASkinKeepsTheEmptySlotsInPlace()
+        {
+            GameServer.Server.SignIn("Warden");
+            AccountInfo.id = "";
+            Host("press UIStuffSetter.InitializationRepeat", "wait 3", "press MenuSkin.PreviewSkin Default Flashlight", "press MenuSkin.CheckSkin", "wait 1");
+            Assert.Equal(new[] { "", "Default Flashlight", "Jolt Runner" }, AccountInfo.equipped_skins.Skip(1));
+            Assert.Contains("notification: This is already equipped", Host("press MenuSkin.PreviewSkin Jolt Runner", "press MenuSkin.CheckSkin", "show"));
+        }
+
+        [Fact]
         public void AnEmoteIsBoughtOnceThenOnlyApplied()
         {
             Host("press MenuSkin.PreviewEmote 12");
