@@ -1,3 +1,4 @@
+using System.Linq;
 using Fusion;
 using SteamAudio;
 using UnityEngine;
@@ -52,7 +53,7 @@ namespace Game.Tests
             EnterLevel();
             host.Run("join Overseer");
             Engine.Run(0.5f);
-            var rig = System.Linq.Enumerable.Single(Object.FindObjectsOfType<Player>(), p => p.username == "Overseer").GetComponent<CharacterCustomizationHandler>();
+            var rig = Object.FindObjectsOfType<Player>().Single(p => p.username == "Overseer").GetComponent<CharacterCustomizationHandler>();
             rig.ShowItem("Knife");
             rig.ShowItemTypeShit(Items.Flashlight);
             Assert.False(rig.knifePocketF.activeSelf);
