@@ -177,6 +177,7 @@ public class Appeal : MonoBehaviour
                 // test, the player sees the error on the twelfth failed attempt in a row.
                 if (retries > 10)
                 {
+                    retries = 0;
                     UIStuff.loadingPanel.SetActive(false);
                     UIStuff.ShowNotification(LangStrings.errorFailedNetworkOperationAfterTenTries);
                     UIStuff.ReportUWRError(currentWebRequest);

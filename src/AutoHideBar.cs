@@ -11,7 +11,7 @@ public class AutoHideBar : MonoBehaviour
     private readonly float hideAfter = 10f; // seconds
     private readonly float height = 20f; // height
     private readonly float slideTime = 0.25f;  // Lerp duration
-    private Coroutine slide;
+    private Coroutine slide, hide;
 
     /// <summary>
     /// Records the starting fill so the first redraw is not treated as a change.
@@ -32,7 +32,7 @@ public class AutoHideBar : MonoBehaviour
     void OnDisable()
     {
         bar.UnregisterDirtyVerticesCallback(OnDirty);
-        CancelInvoke(nameof(Hide));
+        if (hide != null) StopCoroutine(hide);
         if (slide != null) StopCoroutine(slide);
     }
 
@@ -49,9 +49,20 @@ public class AutoHideBar : MonoBehaviour
     void RestartHideTimer()
     {
         // Cancelling first keeps a single pending Hide. Each change pushes hiding back by 10
-        // seconds.
-        CancelInvoke(nameof(Hide));
-        Invoke(nameof(Hide), hideAfter);
+        // seconds of unscaled time, so the bar also hides during a pause.
+        if (hide != null) StopCoroutine(hide);
+        hide = StartCoroutine(HideAfter());
+    }
+
+    System.Collections.IEnumerator HideAfter()
+    {
+        float t = 0f;
+        while (t < hideAfter)
+        {
+            t += Time.unscaledDeltaTime;
+            yield return null;
+        }
+        Hide();
     }
 
     void Show() => SlideTo(height);

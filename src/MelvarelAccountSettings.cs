@@ -165,6 +165,7 @@ public class MelvarelAccountSettings : MonoBehaviour
             yield return currentRequest.SendWebRequest();
             if (currentRequest.error == null)
             {
+                retries = 0;
                 if (currentRequest.downloadHandler.text.Contains("{\"download_key\":{"))
                 {
                     if (AccountInfo.rank != "$")
@@ -202,11 +203,13 @@ public class MelvarelAccountSettings : MonoBehaviour
             {
                 if (retries > 10)
                 {
+                    retries = 0;
                     UIStuff.loadingPanel.SetActive(false);
                     UIStuff.ShowNotification(LangStrings.errorFailedNetworkOperationAfterTenTries);
                 }
                 else
                 {
+                    yield return oneSecWait;
                     StartCoroutine(CheckVIPValidity(link, bundle));
                     retries++;
                 }
@@ -359,6 +362,7 @@ public class MelvarelAccountSettings : MonoBehaviour
             {
                 if (retries > 10)
                 {
+                    retries = 0;
                     UIStuff.loadingPanel.SetActive(false);
                     UIStuff.ShowNotification(LangStrings.errorFailedNetworkOperationAfterTenTries);
                     UIStuff.ReportUWRError(currentRequest);
@@ -464,6 +468,7 @@ public class MelvarelAccountSettings : MonoBehaviour
             {
                 if (retries > 10)
                 {
+                    retries = 0;
                     UIStuff.loadingPanel.SetActive(false);
                     UIStuff.ShowNotification(LangStrings.errorFailedNetworkOperationAfterTenTries);
                     UIStuff.ReportUWRError(currentRequest);
@@ -542,7 +547,7 @@ public class MelvarelAccountSettings : MonoBehaviour
                             UIStuff.loadingPanel.SetActive(false);
                             return;
                         }
-                        if (newPassword.text != "" && newPassword.text.Length <= 8)
+                        if (newPassword.text != "" && newPassword.text.Length < 8)
                         {
                             UIStuff.ShowNotification(LangStrings.errorPasswordTooShort);
                             UIStuff.loadingPanel.SetActive(false);
@@ -706,6 +711,7 @@ public class MelvarelAccountSettings : MonoBehaviour
             {
                 if (retries > 10)
                 {
+                    retries = 0;
                     UIStuff.loadingPanel.SetActive(false);
                     UIStuff.ShowNotification(LangStrings.errorFailedNetworkOperationAfterTenTries);
                     UIStuff.ReportUWRError(currentRequest);
@@ -827,6 +833,7 @@ public class MelvarelAccountSettings : MonoBehaviour
             {
                 if (retries > 10)
                 {
+                    retries = 0;
                     UIStuff.loadingPanel.SetActive(false);
                     UIStuff.ShowNotification(LangStrings.errorFailedNetworkOperationAfterTenTries);
                     UIStuff.ReportUWRError(currentRequest);
@@ -949,6 +956,7 @@ public class MelvarelAccountSettings : MonoBehaviour
             {
                 if (retries > 10)
                 {
+                    retries = 0;
                     UIStuff.loadingPanel.SetActive(false);
                     UIStuff.ShowNotification(LangStrings.errorFailedNetworkOperationAfterTenTries);
                     UIStuff.ReportUWRError(currentRequest);
@@ -1070,6 +1078,7 @@ public class MelvarelAccountSettings : MonoBehaviour
             {
                 if (retries > 10)
                 {
+                    retries = 0;
                     UIStuff.loadingPanel.SetActive(false);
                     UIStuff.ShowNotification(LangStrings.errorFailedNetworkOperationAfterTenTries);
                     UIStuff.ReportUWRError(currentRequest);
@@ -1220,6 +1229,7 @@ public class MelvarelAccountSettings : MonoBehaviour
             {
                 if (retries > 10)
                 {
+                    retries = 0;
                     UIStuff.loadingPanel.SetActive(false);
                     UIStuff.ShowNotification(LangStrings.errorFailedNetworkOperationAfterTenTries);
                     UIStuff.ReportUWRError(currentRequest);
@@ -1307,13 +1317,13 @@ public class MelvarelAccountSettings : MonoBehaviour
                     default:
                         if (currentRequest.downloadHandler.text.Contains("Success!"))
                         {
+                            AccountInfo.email = newEmail.text;
                             if (FindObjectOfType<DisplayAccountInfo>())
                             {
-                                AccountInfo.email = newEmail.text;
                                 FindObjectOfType<DisplayAccountInfo>().UpdateInfo();
-                                displayEmail.text = AccountInfo.email;
-                                emailAlert.SetActive(false);
                             }
+                            displayEmail.text = AccountInfo.email;
+                            emailAlert.SetActive(false);
                             resetCodePanel.SetActive(false);
                         }
                         else
@@ -1328,6 +1338,7 @@ public class MelvarelAccountSettings : MonoBehaviour
             {
                 if (retries > 10)
                 {
+                    retries = 0;
                     UIStuff.loadingPanel.SetActive(false);
                     UIStuff.ShowNotification(LangStrings.errorFailedNetworkOperationAfterTenTries);
                     UIStuff.ReportUWRError(currentRequest);

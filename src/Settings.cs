@@ -87,12 +87,11 @@ public class Settings : MonoBehaviour
             }
         }
 
-        // If the slider is missing, the saved value is overwritten with 1 even when one exists.
         if (PlayerPrefs.HasKey("ViewSensitivity") && viewSensitivity)
         {
             viewSensitivity.value = PlayerPrefs.GetFloat("ViewSensitivity");
         }
-        else
+        else if (!PlayerPrefs.HasKey("ViewSensitivity"))
         {
             // Writes a default sensitivity so code that reads this key later always finds a value.
             PlayerPrefs.SetFloat("ViewSensitivity", 1f);
@@ -222,7 +221,7 @@ public class Settings : MonoBehaviour
                 }
             }
         }
-        else
+        else if (onScreenInput)
         {
             // With no saved value, on-screen input defaults to on only for Android.
             onScreenInput.isOn = (Application.platform == RuntimePlatform.Android);
@@ -347,7 +346,8 @@ public class Settings : MonoBehaviour
 
         initialized = true;
         // Forces the panel to lay out again after the values and language have been applied.
-        LayoutRebuilder.ForceRebuildLayoutImmediate(masterVolume.transform.parent.GetComponent<RectTransform>());
+        if (masterVolume)
+            LayoutRebuilder.ForceRebuildLayoutImmediate(masterVolume.transform.parent.GetComponent<RectTransform>());
     }
 
     public void VolumeChanged()
@@ -416,14 +416,14 @@ public class Settings : MonoBehaviour
     }
 
     /// <summary>
-    /// Reflections are updated before the quality level changes. When no reflections preference is
-    /// saved, they follow the previous quality level, not the new one.
+    /// Reflections are updated after the quality level changes. When no reflections preference is
+    /// saved, they follow the new quality level.
     /// </summary>
     public void SetQualityLevel(int index)
     {
-        UpdateRealtimeReflections();
         UIStuff.loadingPanel.SetActive(true);
         QualitySettings.SetQualityLevel(index);
+        UpdateRealtimeReflections();
         UIStuff.loadingPanel.SetActive(false);
     }
 
@@ -586,13 +586,16 @@ public class Settings : MonoBehaviour
     }
 
     /// <summary>
-    /// Any text that is not a number throws. The screensaver restarts by calling its Start again so
+    /// Text that is not a number is ignored. The screensaver restarts by calling its Start again so
     /// the new time is read.
     /// </summary>
     public void SetCustomScreensaverTime()
     {
-        PlayerPrefs.SetInt("ScreensaverTime", int.Parse(customScreensaver.text));
-        FindObjectOfType<Screensaver>().Start();
+        if (int.TryParse(customScreensaver.text, out int time))
+        {
+            PlayerPrefs.SetInt("ScreensaverTime", time);
+            FindObjectOfType<Screensaver>().Start();
+        }
     }
 
     public void ResetResolution()

@@ -198,7 +198,7 @@ public static class UIStuff
         // network message, and only unmatched errors are logged.
         switch (currentWebRequest.error)
         {
-            case "500 Internal Server Error":
+            case "HTTP/1.1 500 Internal Server Error":
                 ShowError(LangStrings.error500Title, LangStrings.error500Message);
                 break;
             case "Cannot connect to destination host":

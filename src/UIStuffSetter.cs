@@ -104,8 +104,7 @@ public class UIStuffSetter : MonoBehaviour
             else carKeyLock.SetActive(true);
         }
         #endregion
-        // The handler is added on every enable and never removed in this class. Each extra enable
-        // adds another LanguageUpdated call per table change.
+        // The handler is added on every enable and removed again in OnDisable.
         langStringsTable.TableChanged += LanguageUpdated;
         if (FindObjectOfType<Volume>())
         {
@@ -142,7 +141,7 @@ public class UIStuffSetter : MonoBehaviour
             UIStuff.gameReadyText = gameReadyText;
         if (pingText)
             UIStuff.pingText = pingText;
-        if (pingText)
+        if (playersListText)
             UIStuff.playersListText = playersListText;
         if (autoKickText)
             UIStuff.autoKickText = autoKickText;
@@ -219,6 +218,10 @@ public class UIStuffSetter : MonoBehaviour
             UIStuff.speedometer = speedometer;
         if (leaderboard)
             UIStuff.leaderboard = leaderboard;
+    }
+    private void OnDisable()
+    {
+        langStringsTable.TableChanged -= LanguageUpdated;
     }
     IEnumerator Start()
     {

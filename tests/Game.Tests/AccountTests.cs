@@ -1,3 +1,7 @@
+using Environment = System.Environment;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
 using GameServer;
 using UnityEngine;
 using UnityEngine.UI;
@@ -116,6 +120,68 @@ namespace Game.Tests
             Host("set MelvarelAccountSettings.newPassword CorrectHorse42", "press MelvarelAccountSettings.Edit", "wait 2");
             Assert.Equal(CryptSharp.Crypter.Blowfish.Crypt("CorrectHorse42", "$2a$10$REPLACEWITHACCOUNTSALT"), OnServer("Wanderer").PasswordHash);
             Assert.True(Object.FindObjectOfType<MelvarelAccountSettings>().GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Next Page"));
+        }
+
+        [Fact]
+        public void AnEightCharacterPasswordIsTakenAndACheckedCodeSetsTheEmailWithTheAccountPanelClosed()
+        {
+            Host("set MelvarelAccountSettings.newPassword Abcdefg8", "press MelvarelAccountSettings.Edit", "wait 2");
+            Assert.Equal(CryptSharp.Crypter.Blowfish.Crypt("Abcdefg8", "$2a$10$REPLACEWITHACCOUNTSALT"), OnServer("Wanderer").PasswordHash);
+
+            Host("set MelvarelAccountSettings.newPassword", "set MelvarelAccountSettings.newEmail night@example.com", "press MelvarelAccountSettings.Edit", "wait 2");
+            Host("close Account Panel", "set MelvarelAccountSettings.resetCode " + OnServer("Wanderer").ResetCode, "press MelvarelAccountSettings.ResetCodeCheck", "wait 2");
+            Assert.Equal("night@example.com", AccountInfo.email);
+            Assert.Equal("night@example.com", Host("print MelvarelAccountSettings.displayEmail.text").Split(" = ")[1].Trim());
+        }
+
+        [Fact]
+        public void TheDonorCheckWaitsBetweenTriesAndItsSuccessGivesTheNextRequestAllItsTries()
+        {
+            Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://127.0.0.1:9");
+            Host("press MelvarelAccountSettings.CheckForVIPValidity", "wait 3");
+            Assert.NotEqual(LangStrings.errorFailedNetworkOperationAfterTenTries, Notification);
+            Environment.SetEnvironmentVariable("GAME_SERVER_URL", Server.Url);
+            Host("wait 2");
+            Assert.Equal("No Donation Found", Error);
+
+            UIStuff.errorPanel.SetActive(false);
+            Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://127.0.0.1:9");
+            Host("press MelvarelAccountSettings.SetPFPIndexTo 3", "wait 9");
+            Assert.Null(Error);
+        }
+
+        [Fact]
+        public void AServerErrorShowsItsMessageAndTheNextRequestRetriesAgain()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
+            probe.Stop();
+            using var failing = new HttpListener { Prefixes = { url } };
+            failing.Start();
+            Task.Run(async () => { while (true) { var c = await failing.GetContextAsync(); c.Response.StatusCode = 500; c.Response.Close(); } });
+            Environment.SetEnvironmentVariable("GAME_SERVER_URL", url);
+            Host("press MelvarelAccountSettings.SetPFPIndexTo 3", "wait 13");
+            Assert.Equal(LangStrings.error500Title, Error);
+
+            UIStuff.errorPanel.SetActive(false);
+            Host("press MelvarelAccountSettings.SetPFPIndexTo 2", "wait 2");
+            Assert.Null(Error);
+        }
+
+        [Fact]
+        public void AnAppealAfterOneThatFailedRetriesBeforeShowingTheError()
+        {
+            OnServer("Wanderer").Banned = "Bad Username";
+            Host("press UICaller.PlayPublicGame", "wait 2");
+            Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://127.0.0.1:9");
+            Host("set Appeal.appeal Wanderling", "press Appeal.DoAppeal", "yes", "wait 13");
+            Assert.Equal(LangStrings.errorNetworkTitle, Error);
+
+            UIStuff.errorPanel.SetActive(false);
+            Host("press Appeal.DoAppeal", "yes", "wait 2");
+            Assert.Null(Error);
+            Assert.Equal("Sending Appeal...", UIStuff.loadingState.text);
         }
 
         [Fact]

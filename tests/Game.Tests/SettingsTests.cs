@@ -125,5 +125,43 @@ namespace Game.Tests
             Widget<Slider>(Settings, "masterVolume").value = 0.6f;
             Assert.Equal(0.6f, PlayerPrefs.GetFloat("MasterVolume"));
         }
+
+        [Fact]
+        public void WithoutTheOnScreenToggleTheVolumeOrTheSensitivitySliderStartEndsAndKeepsTheSavedSensitivity()
+        {
+            PlayerPrefs.SetFloat("ViewSensitivity", 2f);
+            string thrown = null;
+            Application.LogCallback log = (message, stack, type) => thrown ??= type == LogType.Exception ? message : null;
+            Application.logMessageReceived += log;
+            var missing = new[] { "onScreenInput", "masterVolume", "viewSensitivity" };
+            for (int i = 0; i < missing.Length; i++)
+            {
+                SceneManager.LoadScene("Menu");
+                Serialized.Set(Settings, missing[i], null);
+                Host("wait 0.5", "set Settings.musicVolume 0." + (i + 2));
+                Assert.Equal((i + 2) / 10f, PlayerPrefs.GetFloat("MusicVolume"));
+                Assert.Equal(2f, PlayerPrefs.GetFloat("ViewSensitivity"));
+            }
+            Application.logMessageReceived -= log;
+            Assert.Null(thrown);
+        }
+
+        [Fact]
+        public void WithoutAReflectionsChoiceTheRealtimeProbesFollowTheNewQualityLevel()
+        {
+            var probe = Object.FindObjectOfType<ReflectionProbe>();
+            Host("press Settings.SetQualityLevel 1");
+            Assert.False(probe.enabled);
+            Host("press Settings.SetQualityLevel 3");
+            Assert.True(probe.enabled);
+            QualitySettings.SetQualityLevel(5);
+        }
+
+        [Fact]
+        public void AnEmptyOrWordScreensaverTimeIsIgnored()
+        {
+            Assert.Equal("", Host("set Settings.customScreensaver 30", "set Settings.customScreensaver", "set Settings.customScreensaver soon"));
+            Assert.Equal(30, PlayerPrefs.GetInt("ScreensaverTime"));
+        }
     }
 }

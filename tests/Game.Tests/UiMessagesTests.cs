@@ -74,6 +74,18 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ASetterWithoutAPlayersListKeepsTheSharedOneAndEnablingAgainAddsNoSecondLanguageHandler()
+        {
+            var players = UIStuff.playersListText;
+            Serialized.Set(Setter, "playersListText", null);
+            Setter.enabled = false;
+            Setter.enabled = true;
+            Assert.True(players == UIStuff.playersListText);
+            var table = Serialized.Get(Setter, "langStringsTable");
+            Assert.Single((System.Collections.IList)Serialized.Get(table, "handlers"));
+        }
+
+        [Fact]
         public void RageQuitQuitsBehindTheLoadingPanelAndInitializationRepeatStartsOver()
         {
             int quits = Application.quitCount;

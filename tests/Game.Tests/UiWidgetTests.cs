@@ -42,6 +42,16 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void BarHidesAfterTenSecondsAlsoWhileTheGameIsPaused()
+        {
+            var rect = (RectTransform)Add<AutoHideBar>().transform;
+            Time.timeScale = 0;
+            Engine.Run(10.5f);
+            Time.timeScale = 1;
+            Assert.Equal(0f, rect.rect.height);
+        }
+
+        [Fact]
         public void ImageTakesItsTextsSizePlusPaddingAndWrapsALongText()
         {
             var resizer = Add<ResizeImageBasedOnText>();
