@@ -40,7 +40,7 @@ namespace Host
             // UICaller pauses on Cancel unless a terminal is in use, so it updates before the terminal turns that off.
             Panels();
 
-            // Every item answers Cancel while a terminal is in use, and the first to update turns it off: the terminal comes first.
+            // The office terminal: Cancel turns it off while it is in use.
             var terminal = Item("Office Terminal", Items.OfficeTerminal, At(-4f, 1.5f), 1f, false);
             Set(terminal, ("cinematicCamera", Object<Camera>("Terminal Camera").gameObject));
             terminal.cinematicCamera.SetActive(false);

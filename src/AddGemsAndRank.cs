@@ -201,6 +201,7 @@ if (health < 75)
             {
                 if (retries > 4)
                 {
+                    retries = 0;
                     UIStuff.loadingPanel.SetActive(false);
                     UIStuff.ShowNotification(LangStrings.errorFailedNetworkOperationAfterTenTries);
                     UIStuff.ReportUWRError(currentWebRequest);

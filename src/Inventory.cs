@@ -322,7 +322,7 @@ public class Inventory : NetworkBehaviour
 					excess = amount - fitting;
 				}
 				if (excess > 0f) {
-					DropItem(int.Parse(Mathf.Floor(excess).ToString()), "CURRENT ITEM", false);
+					DropItem(int.Parse(Mathf.Floor(excess).ToString()), itemInView.itemName == Items.AlmondWater ? "Almond Water" : itemInView.itemName == Items.GreasyMarshmallows ? "Greasy Marshmallows" : itemInView.itemName == Items.HealthKit ? "Health Kit" : itemInView.itemName.ToString(), false);
 				}
 
 				if (itemInView.itemName == Items.Flashlight && ThingsInInventory.flashlightBattery == 100f) {
@@ -881,6 +881,7 @@ public class Inventory : NetworkBehaviour
 
 		switch (currentWeapon) {
 			case Items.Fists:
+			case Items.SquirtGun:
 				playerSkin.SetBool("knife", false);
 				playerSkin.SetBool("flashlight", false);
 				knifeVisual.SetActive(false);

@@ -6,7 +6,6 @@ using Fusion;
 
 public partial class InventoryUtil : NetworkBehaviour
 {
-    private UnityWebRequest currentWebRequest;
     private WWWForm currentForm;
     private int retries = 0;
 
@@ -85,7 +84,7 @@ public partial class InventoryUtil : NetworkBehaviour
         currentForm.AddField("inventory", inventoryToSync);
         currentForm.AddField("token", "YOUR_API_TOKEN");
 
-        using (currentWebRequest = UnityWebRequest.Post("https://progress-server.example/lore/progress.php", currentForm))
+        using (UnityWebRequest currentWebRequest = UnityWebRequest.Post("https://progress-server.example/lore/progress.php", currentForm))
         {
             yield return currentWebRequest.SendWebRequest();
 
@@ -122,6 +121,7 @@ public partial class InventoryUtil : NetworkBehaviour
             }
             else if(retries > 4)
             {
+                retries = 0;
                 UIStuff.ShowNotification(LangStrings.errorFailedNetworkOperationAfterTenTries);
                 FindFirstObjectByType<UICaller>(FindObjectsInactive.Include).PauseOrUnpause(true);
                 UIStuff.ShowError(LangStrings.errorUnknownTitle, LangStrings.errorUnknownMessage);

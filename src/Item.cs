@@ -94,7 +94,7 @@ public partial class Item : NetworkBehaviour, IDespawned
         }
         else if (randomPos)
         {
-            transform.GetChild(0).Translate(new Vector3(UnityEngine.Random.Range(0, 1), 0, UnityEngine.Random.Range(0, 1)));
+            transform.GetChild(0).Translate(new Vector3(UnityEngine.Random.Range(0f, 1f), 0, UnityEngine.Random.Range(0f, 1f)));
             transform.GetChild(0).Rotate(new Vector3(0, UnityEngine.Random.Range(0, 90), 0));
         }
 
@@ -535,7 +535,7 @@ public partial class Item : NetworkBehaviour, IDespawned
 
     private void Update()
     {
-        if (CommonVars.usingTerminal && Input.GetButtonDown("Cancel"))
+        if (CommonVars.usingTerminal && itemName == Items.OfficeTerminal && cinematicCamera.activeSelf && Input.GetButtonDown("Cancel"))
         {
             ToggleTerminal();
         }

@@ -80,6 +80,8 @@ public class PlanarMirrorURP : MonoBehaviour
 
     private void OnDisable()
     {
+        StopAllCoroutines();
+        _queuedEndOfFrame = false;
         Cleanup();
     }
 

@@ -44,6 +44,36 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void WhatDoesNotFitOfAPickUpIsLeftAsThatItemWhateverTheBackpackShows()
+        {
+            EnterLevel();
+            host.Run("press UIStuffSetter.ShowItemInfo Flashlight");
+            Find("Almond Water").GetComponent<Item>().charge = 9;
+            Face("Almond Water");
+            host.Run("key use");
+            Engine.Run(2f);
+            var left = Object.FindObjectsOfType<Item>().Where(i => Vector3.Distance(i.transform.position, Me.transform.position) < 2f).ToList();
+            Assert.Equal((Items.AlmondWater, 2f), (left.Single().itemName, left.Single().charge));
+        }
+
+        [Fact]
+        public void ASyncThatGaveUpLeavesTheNextOneItsRetries()
+        {
+            EnterLevel();
+            string server = System.Environment.GetEnvironmentVariable("GAME_SERVER_URL");
+            System.Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://127.0.0.1:9");
+            Bag.RemoveItem(Items.AlmondWater, 1);
+            Engine.Run(8f);
+            Assert.Equal(LangStrings.errorFailedNetworkOperationAfterTenTries, Notification);
+
+            Bag.RemoveItem(Items.AlmondWater, 1);
+            Engine.Step();
+            System.Environment.SetEnvironmentVariable("GAME_SERVER_URL", server);
+            Engine.Run(2f);
+            Assert.Equal("80&1&0&0&1&100", Server.Read(s => s.ById("7341001").Inventory));
+        }
+
+        [Fact]
         public void ChipsAddToTheScoreOnlyBelow2000()
         {
             EnterLevel();
@@ -164,6 +194,23 @@ namespace Game.Tests
             Engine.Run(10f);
             Assert.Equal(75f, Bag.flashlightBattery, 0);
             Assert.Equal("75%", UIStuff.batteryPercentage.text);
+        }
+
+        [Fact]
+        public void SwitchingFromTheFlashlightToTheSquirtGunPutsTheFlashlightAway()
+        {
+            EnterLevel();
+            Me.TeleportTo(new Vector3(-20f, 0f, -20f), Quaternion.identity);
+            host.Run("press UIStuffSetter.ShowItemInfo Flashlight");
+            host.Run("press UIStuffSetter.UseItem");
+            host.Run("key use");
+            host.Run("key switchWeapons");
+            var inventory = Me.GetComponent<Inventory>();
+            Assert.Equal(Items.SquirtGun, inventory.equippedWeapon);
+            Assert.False(inventory.flashlightLight.activeInHierarchy);
+
+            Engine.Run(10f);
+            Assert.Equal(80f, Bag.flashlightBattery, 0);
         }
     }
 }

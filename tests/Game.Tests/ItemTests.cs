@@ -58,6 +58,33 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void CancelTurnsOffTheTerminalInUseWhicheverItemUpdatesFirst()
+        {
+            EnterLevel();
+            // A copy of the terminal updates after the other items.
+            var terminal = Object.Instantiate(Find("Office Terminal"));
+            Object.Destroy(Find("Office Terminal"));
+            Face(terminal.transform.position);
+            host.Run("key use");
+            Assert.True(CommonVars.usingTerminal);
+
+            host.Run("key Escape");
+            Assert.False(CommonVars.usingTerminal);
+            Assert.Null(Find("Terminal Camera"));
+            Assert.True(terminal.GetComponent<BoxCollider>().enabled);
+        }
+
+        [Fact]
+        public void AnItemWithARandomPlaceIsMovedOffItsPoint()
+        {
+            EnterLevel();
+            var prefab = (Item)Serialized.Get(Me.GetComponent<Inventory>(), "almondWaterItemPrefab");
+            prefab.randomPos = true;
+            var item = CommonVars.netRunner.Spawn(prefab);
+            Assert.NotEqual(Vector3.zero, item.transform.GetChild(0).localPosition);
+        }
+
+        [Fact]
         public void ChipsShowOneVisualForEachChipAndItemsFallToTheFloor()
         {
             EnterLevel();

@@ -42,6 +42,31 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AMirrorSwitchedOffAfterItQueuedItsRenderLeavesNoCameraAndRendersWhenBack()
+        {
+            var mirror = Mirror;
+            Camera Own() => (Camera)Serialized.Get(mirror, "_reflectionCam");
+            Host("wait 0.1");
+            var after = new GameObject("After LateUpdate").AddComponent<AfterLateUpdate>();
+            after.act = () => mirror.enabled = false;
+            Engine.Step();
+            Assert.True(Own() == null);
+
+            mirror.enabled = true;
+            after.act = () => mirror.gameObject.SetActive(false);
+            Engine.Step();
+            mirror.gameObject.SetActive(true);
+            Host("wait 0.1");
+            Assert.True(Own().renderCount > 0);
+        }
+
+        class AfterLateUpdate : MonoBehaviour
+        {
+            public System.Action act;
+            void LateUpdate() { act?.Invoke(); act = null; }
+        }
+
+        [Fact]
         public void AMirrorOutOfViewKeepsItsLastReflection()
         {
             Host("wait 0.1");

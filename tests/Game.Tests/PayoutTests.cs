@@ -27,6 +27,25 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AnUploadThatGaveUpLeavesTheNextOneItsRetries()
+        {
+            EnterLevel();
+            UIStuff.winPanel.SetActive(true);
+            Me.score = 10;
+            string server = System.Environment.GetEnvironmentVariable("GAME_SERVER_URL");
+            System.Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://127.0.0.1:9");
+            Payout.UploadProgress(false);
+            Engine.Run(8f);
+            Assert.Equal(LangStrings.errorFailedNetworkOperationAfterTenTries, Notification);
+
+            Payout.UploadProgress(false);
+            Engine.Step();
+            System.Environment.SetEnvironmentVariable("GAME_SERVER_URL", server);
+            Engine.Run(2f);
+            Assert.Equal(LangStrings.notifProgressUploadedSuccessfully, Notification);
+        }
+
+        [Fact]
         public void ThePayoutGrowsWithHealthAndStopsAt2000Chips()
         {
             EnterLevel();
