@@ -5,16 +5,16 @@ using UnityEngine;
 /// Calls the RPC on every peer so each one copies this object's material onto the touching player,
 /// which needs a MeshRenderer.
 /// </summary>
-public class ApplySkin : MonoBehaviour
+public class ApplySkin : NetworkBehaviour
 {
     private void OnTriggerEnter(Collider other)
     {
         if (other.gameObject.tag == "Player")
-            RPC_LoadSkinFor(other.gameObject.GetComponent<MeshRenderer>());
+            RPC_LoadSkinFor(other.gameObject.GetComponent<NetworkObject>());
     }
     [Rpc(sources: RpcSources.All, targets: RpcTargets.All)]
-    public void RPC_LoadSkinFor(MeshRenderer who)
+    public void RPC_LoadSkinFor(NetworkObject who)
     {
-        who.material = GetComponent<MeshRenderer>().material;
+        who.GetComponent<MeshRenderer>().material = GetComponent<MeshRenderer>().material;
     }
 }

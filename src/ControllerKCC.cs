@@ -171,7 +171,7 @@ public class ControllerKCC : NetworkBehaviour
     {
         // Direction flags come from the networked MovementInput, so remote players animate the
         // same way. Run only shows while energy is above 0.01.
-        if (!CommonVars.died && (CommonVars.inputManager.onScreenInput || !CommonVars.chatOpen))
+        if (!Object.HasInputAuthority || !CommonVars.died && (CommonVars.inputManager.onScreenInput || !CommonVars.chatOpen))
         {
             skinLoader.myAnimator.SetBool("forward", MovementInput.x > 0);
             skinLoader.myAnimator.SetBool("backward", MovementInput.x < 0);
@@ -195,7 +195,7 @@ public class ControllerKCC : NetworkBehaviour
     public override void FixedUpdateNetwork()
     {
         // While in a vehicle the vehicle handles movement, so this tick is skipped completely.
-        if (Runner && CommonVars.ourPlayer && !string.IsNullOrEmpty(CommonVars.ourPlayer.inAVehicle))
+        if (Runner && myPlayer && !string.IsNullOrEmpty(myPlayer.inAVehicle))
             return;
 
         // Only forward (non-resimulated) ticks with input consume input; otherwise the networked
@@ -211,7 +211,7 @@ public class ControllerKCC : NetworkBehaviour
             {
                 if (CommonVars.inputManager.onScreenInput || !CommonVars.chatOpen)
                 {
-                    if (!UIStuff.backpackPanel.activeInHierarchy && !UIStuff.emotePanel.activeInHierarchy && _ncc.enabled)
+                    if (Object.HasInputAuthority && !UIStuff.backpackPanel.activeInHierarchy && !UIStuff.emotePanel.activeInHierarchy && _ncc.enabled)
                     {
                         if (CommonVars.inputManager.onScreenInput)
                         {
@@ -226,9 +226,9 @@ public class ControllerKCC : NetworkBehaviour
                 }
             }
 
-            if (!CommonVars.died)
+            if (!Object.HasInputAuthority || !CommonVars.died)
             {
-                if (CommonVars.inputManager.onScreenInput || !CommonVars.chatOpen)
+                if (!Object.HasInputAuthority || CommonVars.inputManager.onScreenInput || !CommonVars.chatOpen)
                 {
                     // MovementInput.x is forward/back and y is right/left; each key block writes
                     // the combined diagonal, so the result does not depend on which block runs
@@ -305,15 +305,20 @@ public class ControllerKCC : NetworkBehaviour
                         {
                             camShake.SetFloat("Shake", 2);
                             energy -= CommonVars.netRunner.DeltaTime * energyConsumptionSpeed;
-                            UIStuff.energyBar.fillAmount = energy;
-                            UIStuff.energyPercentage.text = (energy * 100).ToString("N0") + "%";
+                            if (Object.HasInputAuthority)
+                            {
+                                UIStuff.energyBar.fillAmount = energy;
+                                UIStuff.energyPercentage.text = (energy * 100).ToString("N0") + "%";
+                            }
                             characterSpeed = walkSpeed * 2.5f;
                         }
-                        else if (!energyBarAnimation.isPlaying)
+                        else if (Object.HasInputAuthority && !energyBarAnimation.isPlaying)
                         {
                             energyBarAnimation.Play();
                             characterSpeed = walkSpeed;
                         }
+                        else
+                            characterSpeed = walkSpeed;
                     }
                     else
                     {
@@ -328,19 +333,20 @@ public class ControllerKCC : NetworkBehaviour
                             else if (camShake.GetFloat("Shake") != 0)
                             {
                                 camShake.SetFloat("Shake", 0);
-                                lerp = false;
                             }
 
 
                             // Energy regenerates while not sprinting and is then clamped to 1. The
                             // bar is filled before the clamp, but the UI clamps fill to 1 anyway.
                             energy += CommonVars.netRunner.DeltaTime * energyRegenSpeed;
-                            UIStuff.energyBar.fillAmount = energy;
+                            if (Object.HasInputAuthority)
+                                UIStuff.energyBar.fillAmount = energy;
                             if (energy > 1)
                             {
                                 energy = 1;
                             }
-                            UIStuff.energyPercentage.text = (energy * 100).ToString("N0") + "%";
+                            if (Object.HasInputAuthority)
+                                UIStuff.energyPercentage.text = (energy * 100).ToString("N0") + "%";
                         }
                         characterSpeed = walkSpeed;
                     }
@@ -365,7 +371,7 @@ public class ControllerKCC : NetworkBehaviour
                                 jumpImpulse = 4;
                                 StartCoroutine(JumpCooldown());
                             }
-                            else
+                            else if (Object.HasInputAuthority)
                             {
                                 energyBarAnimation.Play();
                             }

@@ -95,7 +95,7 @@ public class MouseLook : MonoBehaviour {
 
 		if (rotateX)
 		{
-			pitchOffset += xSensitivity * mouseD.y;
+			pitchOffset -= xSensitivity * mouseD.y;
 		}
 
 		if (yLimit > 0f)

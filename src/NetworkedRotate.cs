@@ -10,6 +10,6 @@ public class NetworkedRotate : NetworkBehaviour
     /// </summary>
     public override void FixedUpdateNetwork()
     {
-        transform.Rotate(speed * Runner.DeltaTime * transform.up);
+        transform.Rotate(speed * Runner.DeltaTime * Vector3.up);
     }
 }

@@ -8,15 +8,19 @@ public static class bl_JoystickUtils
     public static Vector3 TouchPosition(this Canvas _Canvas, int touchID)
     {
         Vector3 Position = Vector3.zero;
+        Vector3 Pointer = Input.mousePosition;
+        foreach (Touch touch in Input.touches)
+            if (touch.fingerId == touchID)
+                Pointer = touch.position;
 
         if (_Canvas.renderMode == RenderMode.ScreenSpaceOverlay)
         {
-            Position = Input.mousePosition;
+            Position = Pointer;
         }
         else if (_Canvas.renderMode == RenderMode.ScreenSpaceCamera)
         {
             Vector2 localPoint = Vector2.zero;
-            Vector3 InputPosition = Input.mousePosition;
+            Vector3 InputPosition = Pointer;
 
             RectTransformUtility.ScreenPointToLocalPointInRectangle(_Canvas.transform as RectTransform, InputPosition,
                 _Canvas.worldCamera, out localPoint);

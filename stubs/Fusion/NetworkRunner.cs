@@ -47,6 +47,8 @@ namespace Fusion
         public bool IsConnectedToServer => phase == Phase.Running && (GameMode == GameMode.Shared || GameMode == GameMode.Client);
         public bool IsForward => IsRunning;
         public SessionInfo SessionInfo => session ?? noSession;
+        // The input other peers' games send each tick for their players, which a host simulates.
+        public readonly Dictionary<PlayerRef, NetworkInput> PeerInput = new Dictionary<PlayerRef, NetworkInput>();
 
         internal static PlayerRef CurrentLocalPlayer => running.Count > 0 ? running[running.Count - 1].LocalPlayer : PlayerRef.None;
 
@@ -359,6 +361,7 @@ namespace Fusion
         internal bool TryGetInput<T>(PlayerRef player, out T input) where T : struct, INetworkInput
         {
             if (inTick && tickInput != null && player.IsRealPlayer && player == LocalPlayer) return tickInput.TryGet(out input);
+            if (inTick && player != LocalPlayer && PeerInput.TryGetValue(player, out var peer)) return peer.TryGet(out input);
             input = default;
             return false;
         }

@@ -32,5 +32,15 @@ namespace Game.Tests
             canvas.renderMode = RenderMode.WorldSpace;
             Assert.Equal(Vector3.zero, canvas.TouchPosition(0));
         }
+
+        [Fact]
+        public void TouchPositionFollowsTheStickOwnFingerAmongSeveral()
+        {
+            var canvas = Add<Canvas>();
+            Input.mousePosition = new Vector3(300, 200, 0);
+            Input.touches = new[] { new Touch { fingerId = 0, position = new Vector2(300, 200) }, new Touch { fingerId = 1, position = new Vector2(40, 60) } };
+            Assert.Equal(new Vector3(40, 60, 0), canvas.TouchPosition(1));
+            Assert.Equal(new Vector3(300, 200, 0), canvas.TouchPosition(0));
+        }
     }
 }

@@ -20,7 +20,9 @@ namespace Game.Tests
             Input.SetAxis("Mouse Y", 0);
             Engine.Step();
             Assert.Equal(20f, yaw.localEulerAngles.y, 2);
-            Assert.Equal(80f, pitch.localEulerAngles.x, 2);
+            // Moving the mouse forward looks up: -80 degrees about x.
+            Assert.Equal(280f, pitch.localEulerAngles.x, 2);
+            Assert.True(pitch.forward.y > 0.9f);
         }
     }
 }

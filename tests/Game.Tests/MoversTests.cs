@@ -27,6 +27,18 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ATiltedNetworkedRotatorTurnsAboutItsOwnUpAxis()
+        {
+            Host("press UICaller.PlayPublicGame", "wait 15");
+            var rotator = Add<NetworkedRotate>("speed=90");
+            rotator.transform.rotation = Quaternion.Euler(0, 0, 90);
+            var up = rotator.transform.up;
+            Engine.Run(1f);
+            Assert.True(Vector3.Distance(up, rotator.transform.up) < 0.01f);
+            Assert.True(Quaternion.Angle(Quaternion.Euler(0, 0, 90) * Quaternion.Euler(0, 90, 0), rotator.transform.rotation) < 1f);
+        }
+
+        [Fact]
         public void MoveToJumpsToTheChosenPose()
         {
             var mover = Add<MoveTo>("poses=0,0,0;1,2,3");

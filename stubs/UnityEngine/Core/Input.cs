@@ -12,6 +12,12 @@ namespace UnityEngine
         A, D, E, H, P, Q, S, W
     }
 
+    public struct Touch
+    {
+        public int fingerId { get; set; }
+        public Vector2 position { get; set; }
+    }
+
     public static class Input
     {
         static readonly HashSet<string> held = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
@@ -25,6 +31,8 @@ namespace UnityEngine
         };
 
         public static Vector3 mousePosition { get; set; }
+        // The fingers on a touch screen: none here unless a test puts them there.
+        public static Touch[] touches { get; set; } = new Touch[0];
         public static bool anyKeyDown => down.Count > 0;
 
         public static void SetKey(string name, bool pressed)
@@ -42,6 +50,7 @@ namespace UnityEngine
             up.Clear();
             axes.Clear();
             mousePosition = Vector3.zero;
+            touches = new Touch[0];
         }
 
         internal static void BeginFrame()
