@@ -333,6 +333,7 @@ public class ControllerKCC : NetworkBehaviour
                             else if (camShake.GetFloat("Shake") != 0)
                             {
                                 camShake.SetFloat("Shake", 0);
+                                lerp = false;
                             }
 
 

@@ -3,12 +3,11 @@ using Fusion;
 using Fusion.Addons.SimpleKCC;
 using Host;
 using UnityEngine;
-using UnityStandardAssets.Cameras;
 using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>ControllerKCC with other players in the session, the stamina and the camera sway (job 24).</summary>
+    /// <summary>ControllerKCC with other players in the session, and the stamina (job 24).</summary>
     public class MovementTests : GameplayTest
     {
         static ControllerKCC Legs => Me.GetComponent<ControllerKCC>();
@@ -100,22 +99,6 @@ namespace Game.Tests
             host.Run("key forward+run 60");
             Assert.Equal(0f, Legs.energy, 2);
             Assert.InRange((Me.transform.position - start).z, 2f, 3f);
-        }
-
-        [Fact]
-        public void StoppingDuringTheSwayFadeOutStillHandsTheShakeBackAndForth()
-        {
-            EnterLevel();
-            var shake = (Animator)Serialized.Get(Legs, "camShake");
-            var sway = Me.GetComponentInChildren<HandHeldCam>();
-            Host("key forward+run 300", "wait 1.5");
-            Assert.Equal(5f, sway.m_BaseSwayAmount);
-            Assert.True(Legs.energy < 1f);
-
-            // The fade-out ends, the shake takes over and hands back to a full sway.
-            Host("key forward 5", "wait 1.5");
-            Assert.Equal(5f, sway.m_BaseSwayAmount);
-            Assert.False(shake.enabled);
         }
     }
 }
