@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Input: keys, buttons, axes and the mouse are set by the host (or a test)
+// Stand-in for UnityEngine.Input: keys, buttons, axes, the mouse and touches are set by the host (or a test)
 // by name; a key pressed since the last frame counts as down for that one frame.
 using System;
 using System.Collections.Generic;
