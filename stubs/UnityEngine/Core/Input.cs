@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Input: keys, buttons, axes and the mouse are set by the host (or a test)
+// Stand-in for UnityEngine.Input: keys, buttons, axes, the mouse and touches are set by the host (or a test)
 // by name; a key pressed since the last frame counts as down for that one frame.
 using System;
 using System.Collections.Generic;
@@ -10,6 +10,12 @@ namespace UnityEngine
     {
         None, Tab, Space, LeftShift,
         A, D, E, H, P, Q, S, W
+    }
+
+    public struct Touch
+    {
+        public int fingerId { get; set; }
+        public Vector2 position { get; set; }
     }
 
     public static class Input
@@ -25,6 +31,8 @@ namespace UnityEngine
         };
 
         public static Vector3 mousePosition { get; set; }
+        // The fingers on a touch screen: none here unless a test puts them there.
+        public static Touch[] touches { get; set; } = new Touch[0];
         public static bool anyKeyDown => down.Count > 0;
 
         public static void SetKey(string name, bool pressed)
@@ -42,6 +50,7 @@ namespace UnityEngine
             up.Clear();
             axes.Clear();
             mousePosition = Vector3.zero;
+            touches = new Touch[0];
         }
 
         internal static void BeginFrame()
