@@ -324,11 +324,10 @@ public class ControllerKCC : NetworkBehaviour
                     {
                         if (energy < 1)
                         {
-                            // Because && binds tighter than ||, the Shake check only applies to
-                            // LEFT.
-                            if (data.GetState(InputState.FORWARD) || data.GetState(InputState.BACKWARD) || data.GetState(InputState.RIGHT) || data.GetState(InputState.LEFT) && camShake.GetFloat("Shake") != 1)
+                            // Any direction held keeps the shake on; it is set only when it is not on yet.
+                            if (data.GetState(InputState.FORWARD) || data.GetState(InputState.BACKWARD) || data.GetState(InputState.RIGHT) || data.GetState(InputState.LEFT))
                             {
-                                camShake.SetFloat("Shake", 1);
+                                if (camShake.GetFloat("Shake") != 1) camShake.SetFloat("Shake", 1);
                             }
                             else if (camShake.GetFloat("Shake") != 0)
                             {

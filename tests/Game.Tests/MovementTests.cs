@@ -100,5 +100,17 @@ namespace Game.Tests
             Assert.Equal(0f, Legs.energy, 2);
             Assert.InRange((Me.transform.position - start).z, 2f, 3f);
         }
+
+        [Fact]
+        public void WalkingLeftBelowFullEnergyKeepsTheShakeOn()
+        {
+            EnterLevel();
+            var shake = (Animator)Serialized.Get(Legs, "camShake");
+            Legs.energy = 0.5f;
+            host.Run("key left 5");
+            Assert.Equal(1f, shake.GetFloat("Shake"));
+            host.Run("key left 6");
+            Assert.Equal(1f, shake.GetFloat("Shake"));
+        }
     }
 }
