@@ -28,6 +28,7 @@ public class CarStuffSyncer : NetworkBehaviour
     [Rpc(RpcSources.All, RpcTargets.All)]
     public void RPC_DriverEntered(bool entered, RpcInfo info = default)
     {
+        StopAllCoroutines();
         StartCoroutine(DisableCarBodyInteractableForOneSecond());
 
         if (lightMat)
@@ -57,8 +58,7 @@ public class CarStuffSyncer : NetworkBehaviour
     private IEnumerator DisableCarBodyInteractableForOneSecond()
     {
         carBody.layer = 0;
-        // A new driver event during this wait starts a second coroutine; the first one to finish
-        // restores the layer early.
+        // A new driver event during this wait stops this coroutine and starts the wait again.
         yield return CommonVars.oneSec;
         carBody.layer = 9;
     }

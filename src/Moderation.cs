@@ -216,7 +216,7 @@ public class Moderation : MonoBehaviour
                     default:
                         if (currentWebRequest.downloadHandler.text.Contains("Success!"))
                         {
-                            CommonVars.ourPlayer.RPC_ShowNotification("Admin <color=red>" + CommonVars.ourPlayer.username + "</color> promoted <color=yellow>" + concerningUsername + "</color> to a <color=orange>VIP</color> member!", false, false);
+                            CommonVars.ourPlayer.RPC_ShowNotification("Admin <color=red>" + CommonVars.ourPlayer.username + "</color> promoted <color=yellow>" + concerningUsername + "</color> to a <color=orange>" + toWhat + "</color> member!", false, false);
                             
                             UIStuff.loadingPanel.SetActive(false);
                         }
@@ -245,6 +245,7 @@ public class Moderation : MonoBehaviour
                     UIStuff.loadingState.text = "Failed to connect. Retrying...";
                     yield return oneSecWait;
                     StartCoroutine(StartPromotionTo(toWhat));
+                    yield break;
                 }
             }
         }
@@ -268,11 +269,11 @@ public class Moderation : MonoBehaviour
                         Vector3 telepoTo;
                         if (Physics.Raycast(teleportTo.transform.position, teleportTo.transform.forward, 1f, onlyDefaultLayer))
                         {
-                            telepoTo = new Vector3(teleportTo.transform.position.x, teleportTo.transform.position.y, teleportTo.transform.position.z - 1f);
+                            telepoTo = teleportTo.transform.position - teleportTo.transform.forward;
                         }
                         else
                         {
-                            telepoTo = new Vector3(teleportTo.transform.position.x, teleportTo.transform.position.y, teleportTo.transform.position.z + 1f);
+                            telepoTo = teleportTo.transform.position + teleportTo.transform.forward;
                         }
 
                         CommonVars.ourPlayer.TeleportTo(telepoTo, Quaternion.identity);

@@ -166,10 +166,10 @@ public class NetCallbacks : MonoBehaviour, INetworkRunnerCallbacks
 
     public void OnSessionListUpdated(NetworkRunner runner, List<SessionInfo> sessionList)
     {
-        // Not awaited; the method runs synchronously as written, since it contains no await.
+        // Not awaited; an exception in it is raised on the main loop and logged.
         LoadTheBestRoom(runner, sessionList);
     }
-    async Task LoadTheBestRoom(NetworkRunner runner, List<SessionInfo> sessionList)
+    async void LoadTheBestRoom(NetworkRunner runner, List<SessionInfo> sessionList)
     {
         // Reset each update so a room chosen from an older list is not reused.
         haveBestRoom = false;
@@ -191,19 +191,18 @@ public class NetCallbacks : MonoBehaviour, INetworkRunnerCallbacks
             // Only rooms that have at least one player and a free slot are considered, and a
             // strictly larger count is needed to replace the current pick, so on a tie the first
             // room in the list wins.
-            if (roomary.PlayerCount > mostPopulatedNumber && roomary.PlayerCount > 0 && roomary.PlayerCount < roomary.MaxPlayers && roomary.IsValid == true)
+            if (roomary.PlayerCount > 0 && roomary.PlayerCount < roomary.MaxPlayers && roomary.IsValid == true)
             {
                 // Room names are "<level>#<n>"; the part before '#' must equal the wanted level. A
                 // name without '#' compares as a whole.
-                if (roomary.Name.Split('#')[0] == CommonVars.nextLevel)
+                if (roomary.PlayerCount > mostPopulatedNumber && roomary.Name.Split('#')[0] == CommonVars.nextLevel)
                 {
                     mostPopulatedNumber = roomary.PlayerCount;
                     haveBestRoom = true;
                     bestRoom = roomary;
                 }
                 // The moderator list is filled from every room passing the count check, whatever
-                // its level, but only from rooms with a larger count than the best-so-far at that
-                // point.
+                // its level.
                 if (AccountInfo.isMod || AccountInfo.rank == "A")
                 {
                     Scene currentScene = SceneManager.GetActiveScene();
@@ -253,7 +252,7 @@ public class NetCallbacks : MonoBehaviour, INetworkRunnerCallbacks
             }
             string mapName = bestRoom.Name.Split('#')[0];
             int sceneIndex = GetLegacySceneIndex(mapName);
-            FindObjectOfType<NetManager>().LoadLevel(sceneIndex, new StartGameArgs()
+            await FindObjectOfType<NetManager>().LoadLevel(sceneIndex, new StartGameArgs()
             {
                 GameMode = GameMode.Shared,
                 SessionName = bestRoom.Name,
@@ -282,10 +281,12 @@ public class NetCallbacks : MonoBehaviour, INetworkRunnerCallbacks
                 }
             }
             int sceneIndex = GetLegacySceneIndex(CommonVars.nextLevel);
+            int sessionNumber = sessionList.Count;
+            while (sessionList.Exists(room => room.Name == CommonVars.nextLevel + "#" + sessionNumber)) sessionNumber++;
             newArgs = new StartGameArgs()
             {
                 GameMode = GameMode.Shared,
-                SessionName = CommonVars.nextLevel + "#" + sessionList.Count,
+                SessionName = CommonVars.nextLevel + "#" + sessionNumber,
                 SceneManager = GameObject.FindWithTag("NetManager").GetComponent<NetworkSceneManagerDefault>(),
                 Scene = GetFusionSceneRef(CommonVars.nextLevel),
 

@@ -405,6 +405,7 @@ public class Player : NetworkBehaviour, IPlayerLeft, IDespawned
                     else
                     {
                         UIStuff.ShowNotification(LangStrings.NoDropSpaceAlert);
+                        if (!forced) RPC_UpdateVisualForBeingInAVehicle();
                         return;
                     }
                     if (SceneManager.GetActiveScene().name != "Level 3")
@@ -711,7 +712,7 @@ public class Player : NetworkBehaviour, IPlayerLeft, IDespawned
         {
             if(theCarImIn == null)
             {
-                theCarImIn = GameObject.Find(inAVehicle).transform.GetComponentInParent<Item>();
+                theCarImIn = GameObject.Find(inAVehicle)?.transform.GetComponentInParent<Item>();
                 Transform vehiclesParent = GameObject.FindWithTag("VehiclesParent").transform;
                 for (int i = 0; i < vehiclesParent.childCount; i++)
                 {
@@ -734,7 +735,7 @@ public class Player : NetworkBehaviour, IPlayerLeft, IDespawned
                     }
                 }
             }
-            if(Object.HasInputAuthority)
+            if(Object.HasInputAuthority && theCarImIn)
             {
                 if(!UIStuff.speedometer.gameObject.activeInHierarchy)
                 {
@@ -839,7 +840,7 @@ public class Player : NetworkBehaviour, IPlayerLeft, IDespawned
     [Rpc(RpcSources.All, RpcTargets.All)]
     public void RPC_Kick(RpcInfo info = default)
     {
-        if (HasInputAuthority)
+        if (HasInputAuthority && FindObjectsOfType<Player>().Any(sender => sender.Object.InputAuthority == info.Source && sender.rank == "A"))
         {
             PlayerPrefs.SetInt("KickedByAdmin", 1);
             UIStuff.ShowError(LangStrings.kickedByAdminTitle, LangStrings.kickedByAdminMessage);

@@ -157,7 +157,7 @@ public class UICaller : MonoBehaviour
                         PauseOrUnpause(!CommonVars.paused);
                     }
 
-                    if (CommonVars.inputManager.horn && string.IsNullOrEmpty(CommonVars.ourPlayer.inAVehicle) && !CommonVars.usingTerminal && !CommonVars.chatOpen)
+                    if (CommonVars.inputManager.horn && CommonVars.ourPlayer && string.IsNullOrEmpty(CommonVars.ourPlayer.inAVehicle) && !CommonVars.usingTerminal && !CommonVars.chatOpen)
                     {
                         emotePanel.SetActive(!emotePanel.activeInHierarchy);
                         UIStuff.backpackPanel.SetActive(false);

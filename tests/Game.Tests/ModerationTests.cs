@@ -62,6 +62,35 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AFailedPromotionIsRetriedAndSaysItsRankAndTheTeleportFollowsThePlayersFacing()
+        {
+            StartAs("Overseer");
+            Host("press UICaller.LoadANewSession 3", "wait 10", "join Wanderer");
+            var other = Object.FindObjectsOfType<Player>().Single(p => p.username == "Wanderer");
+
+            var server = System.Environment.GetEnvironmentVariable("GAME_SERVER_URL");
+            System.Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://127.0.0.1:9");
+            Host("open Moderation 1", "press Moderation.PromotePlayerTo PRO", "wait 0.5");
+            System.Environment.SetEnvironmentVariable("GAME_SERVER_URL", server);
+            Host("wait 2");
+            Assert.Equal("PRO", Account("Wanderer").Rank);
+            Assert.Contains("to a <color=orange>PRO</color> member!", Notification);
+
+            other.transform.rotation = Quaternion.Euler(0f, 90f, 0f);
+            Host("open Moderation 1", "press Moderation.TeleportToPlayer", "wait 0.1");
+            Assert.Equal(other.transform.position + Vector3.right, CommonVars.ourPlayer.transform.position, new VectorClose(0.01f));
+        }
+
+        [Fact]
+        public void AKickFromAPlayerWhoIsNoAdminIsIgnored()
+        {
+            Host("press UICaller.PlayPublicGame", "wait 10", "join Patron", "rpc Patron Player.RPC_Kick", "wait 10");
+            Assert.Equal("Level 0", SceneManager.GetActiveScene().name);
+            Assert.Null(Error);
+            Assert.Equal(0, PlayerPrefs.GetInt("KickedByAdmin"));
+        }
+
+        [Fact]
         public void AKickFromAnAdminsGameEndsInTheMenuWithTheKickedError()
         {
             Host("press UICaller.PlayPublicGame", "wait 10", "join Overseer", "rpc Overseer Player.RPC_Kick", "wait 10");

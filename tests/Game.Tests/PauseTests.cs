@@ -22,6 +22,20 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheHornBeforeOurPlayerIsThereThrowsNothing()
+        {
+            CommonVars.ourPlayer = null;
+            host.Run("scene Level 0");
+            int exceptions = 0;
+            Application.LogCallback count = (message, stack, type) => { if (type == LogType.Exception) exceptions++; };
+            Application.logMessageReceived += count;
+            host.Run("key horn");
+            Application.logMessageReceived -= count;
+            Assert.Equal(0, exceptions);
+            Assert.False(Shown(UIStuff.emotePanel));
+        }
+
+        [Fact]
         public void APrivateGameStartsAtOnceAndTheCameraGoesToTheNextAndPreviousPlayer()
         {
             CommonVars.nextLevel = "Scenes/Levels/Level 0";

@@ -109,6 +109,29 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ModeratorsSeeEveryOpenSessionThoughAFullerOneCameFirst()
+        {
+            StartAs("Warden");
+            LocalCloud.Open(CommonVars.nextLevel + "#1", "TheLobby", "eu", 5);
+            LocalCloud.Open(CommonVars.nextLevel + "#2", "TheLobby", "eu", 3);
+            LocalCloud.Open("Scenes/Levels/Level 2#1", "TheLobby", "eu", 2);
+
+            Host("press UICaller.PlayPublicGame", "wait 5");
+
+            Assert.Equal(new[] { CommonVars.nextLevel + "#1", CommonVars.nextLevel + "#2", "Scenes/Levels/Level 2#1" },
+                UIStuff.sessionsListForModerators.Cast<Transform>().Select(b => b.name).ToArray());
+        }
+
+        [Fact]
+        public void ANewPublicSessionTakesNoNameAFullSessionHas()
+        {
+            LocalCloud.Open(CommonVars.nextLevel + "#1", "TheLobby", "eu", 10, 10);
+            Host("press UICaller.PlayPublicGame", "wait 15");
+            Assert.Equal("Level 0", SceneManager.GetActiveScene().name);
+            Assert.Equal(CommonVars.nextLevel + "#2", CommonVars.netRunner.SessionInfo.Name);
+        }
+
+        [Fact]
         public void APrivateGameNeedsANameWithoutHashAndStartsThatSession()
         {
             Host("set PrivateGame.roomName", "press PrivateGame.JoinOrCreatePrivateGame");

@@ -105,6 +105,46 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void WithEveryDoorBlockedThePlayerStaysInTheSeatAndARemovedCarThrowsNothing()
+        {
+            SpawnCar("The Hub");
+            FaceCar();
+            host.Run("key use");
+            Engine.Run(1.5f);
+            var x = Car.transform.position.x;
+            var z = Car.transform.position.z;
+            host.Run(System.FormattableString.Invariant($"add BoxCollider center={x - 1.25f},1,{z} size=0.2,4,10"));
+            host.Run(System.FormattableString.Invariant($"add BoxCollider center={x + 1.25f},1,{z} size=0.2,4,10"));
+            host.Run("key use");
+            Assert.Equal(LangStrings.NoDropSpaceAlert, Notification);
+            Assert.Equal("Driver Seat", Me.inAVehicle);
+            Assert.Equal(Car.seats[0], Me.transform.parent);
+            Assert.True(Car.seats[0].Find("Sitting M").gameObject.activeSelf);
+
+            int exceptions = 0;
+            Application.LogCallback count = (message, stack, type) => { if (type == LogType.Exception) exceptions++; };
+            Application.logMessageReceived += count;
+            host.Run("press UICaller.CarRemove");
+            Engine.Run(1f);
+            Application.logMessageReceived -= count;
+            Assert.Equal(0, exceptions);
+        }
+
+        [Fact]
+        public void TheCarBodyStaysUninteractableForASecondAfterTheLatestDriverChange()
+        {
+            SpawnCar("The Hub");
+            var body = (GameObject)Serialized.Get(CommonVars.ourCar.GetComponent<CarStuffSyncer>(), "carBody");
+            host.Run("press CarStuffSyncer.RPC_DriverEntered true");
+            Engine.Run(0.6f);
+            host.Run("press CarStuffSyncer.RPC_DriverEntered false");
+            Engine.Run(0.6f);
+            Assert.Equal(0, body.layer);
+            Engine.Run(0.5f);
+            Assert.Equal(9, body.layer);
+        }
+
+        [Fact]
         public void SleepingInACarOnLevel3WakesThePlayerInItOnLevel69()
         {
             SpawnCar("Level 3");
