@@ -70,7 +70,7 @@ namespace Game.Tests
 
             var server = System.Environment.GetEnvironmentVariable("GAME_SERVER_URL");
             System.Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://127.0.0.1:9");
-            Host("open Moderation 1", "press Moderation.PromotePlayerTo PRO", "wait 0.5");
+            Host("open Moderation 1", "press Moderation.PromotePlayerTo PRO", "wait 1.5");
             System.Environment.SetEnvironmentVariable("GAME_SERVER_URL", server);
             Host("wait 2");
             Assert.Equal("PRO", Account("Wanderer").Rank);
