@@ -68,7 +68,7 @@ public class Entity : NetworkBehaviour
 	NetworkObject smilerTarget;
 	WaitForSeconds smilerWait;
 	bool smilerAttackCooldown;
-	float toCooldownTimer = -2f;
+	float toCooldownTimer = -1f;
 	bool firstTimeHPChange = true;
 	bool stateAuthSwitchCooldown;
 
@@ -185,7 +185,7 @@ public class Entity : NetworkBehaviour
 						    !UIStuff.eyeAnimator.GetCurrentAnimatorStateInfo(0).IsName("Scared"))
 						{ inViewPlayer.gameObject.GetComponent<Eye>().Be(EyeState.Pursuit); }
 					}
-					target = inViewPlayer.transform.position;
+					if (inViewPlayer) { target = inViewPlayer.transform.position; }
 					myAgent.SetDestination(target);
 					myAgent.isStopped = false;
 					myAnimator.SetBool("Walking", false);
@@ -370,7 +370,7 @@ public class Entity : NetworkBehaviour
 			switch (change)
 			{
 				case nameof(hp):
-					RPC_hpChanged();
+					if (hp != -2f) { RPC_hpChanged(); }
 					break;
 				case nameof(myState):
 					RPC_SetEntitySound(myState);
@@ -382,7 +382,7 @@ public class Entity : NetworkBehaviour
 	[Rpc(RpcSources.All, RpcTargets.All)]
 	void RPC_SetEntitySound(EntityState what)
 	{
-		switch (myState)
+		switch (what)
 		{
 			case EntityState.Patrolling:
 				mySource.clip = patrolClip;
@@ -419,7 +419,7 @@ public class Entity : NetworkBehaviour
 	{
 		if (entityName != EntityType.Smiler)
 		{
-			if (hp == -1f) { RPC_Die(); return; }
+			if (hp == -1f) { if (Object.HasStateAuthority) { RPC_Die(); } return; }
 			if (hp <= 0f) { return; }
 			
 			if (ClosestPlayer().StateAuthority == Object.StateAuthority)
@@ -480,6 +480,7 @@ public class Entity : NetworkBehaviour
 								toCooldownTimer = -1;
 							}
 						}
+						else { toCooldownTimer = -1f; }
 
 						if (Vector3.Distance(transform.position, target) < 2.05f)
 						{ SetEntityState(EntityState.Attacking); }

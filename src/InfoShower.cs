@@ -32,7 +32,7 @@ public class InfoShower : MonoBehaviour
                 if (hitInfo.collider.gameObject.layer == safeNpcLayer && !UIStuff.actionText.text.Contains(hitInfo.collider.gameObject.name)) {
                     UIStuff.actionText.text = LangStrings.hintSafeEntity + '\n' + hitInfo.collider.gameObject.name;
                 }
-                if (hitInfo.collider.gameObject.layer == hostileNpcLayer && !UIStuff.actionText.text.Contains(LangStrings.hintHostileEntity)) {
+                if (hitInfo.collider.gameObject.layer == hostileNpcLayer && !UIStuff.actionText.text.Contains(LangStrings.hintHostileEntity + '\n' + hitInfo.collider.gameObject.GetComponent<Entity>().displayName.GetLocalizedString())) {
                     UIStuff.actionText.text = LangStrings.hintHostileEntity + '\n' + hitInfo.collider.gameObject.GetComponent<Entity>().displayName.GetLocalizedString();
                 }
             }

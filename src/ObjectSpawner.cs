@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using Fusion;
 using UnityEngine.AI;
@@ -51,11 +52,11 @@ public class ObjectSpawner : NetworkBehaviour
     public void SpawnAPlayer(PlayerRef player)
     {
         Transform playerSpawnPoints = GameObject.FindWithTag("Respawn").transform;
-        // Keeps picking start points until one has no player within 2 units.
+        // Keeps picking start points until one has no player within 2 units, or takes any when every one has.
         do
         {
             randomPosIndex = Random.Range(0, playerSpawnPoints.childCount);
-        } while (TheresAnotherPlayerNearby(playerSpawnPoints.GetChild(randomPosIndex).position));
+        } while (TheresAnotherPlayerNearby(playerSpawnPoints.GetChild(randomPosIndex).position) && playerSpawnPoints.Cast<Transform>().Any(p => !TheresAnotherPlayerNearby(p.position)));
         Player temp = CommonVars.netRunner.Spawn(_playerPrefab, playerSpawnPoints.GetChild(randomPosIndex).position, playerSpawnPoints.GetChild(randomPosIndex).rotation, player);
         temp.myRef = player;
         // The chosen start point is kept on the player as posToSpawnTo.
@@ -130,6 +131,7 @@ public class ObjectSpawner : NetworkBehaviour
         // After the wait, the passenger gets a default car and enters it in seat 0.
         SpawnThePlayerCar(CommonVars.ourPlayer.myRef, "Free Ehsan Motors Citista", CommonVars.ourPlayer);
         CommonVars.ourPlayer.RPC_EnterOrExitVehicle(true, CommonVars.ourCar.GetComponentInChildren<Item>(), 0, true, true, false);
+        CommonVars.carSeatISleptIn = 0;
         StartCoroutine(Level69StartProcess());
     }
 
@@ -162,8 +164,9 @@ public class ObjectSpawner : NetworkBehaviour
         }
         if (FindObjectsOfType<Entity>().Length < maximumNumberOfEntities)
         {
-            for (int i = 0; i < maximumNumberOfEntities; i++)
+            for (int i = FindObjectsOfType<Entity>().Length; i < maximumNumberOfEntities; i++)
             {
+                if (entities.All(MaximumNumberOfEntityReached)) { break; }
                 randomIndex = Random.Range(0, entities.Length);
                 // Picks again until the chosen entity type is below its maximumNumber. The count
                 // compares with ==, so it must reach the cap exactly.
@@ -204,6 +207,7 @@ public class ObjectSpawner : NetworkBehaviour
                     if (spawnedWallItems > itemWallSpawnPoints.Length - 1)
                     {
                         // Means we can't spawn more wall items so spawn normals from there.
+                        if (items.All(x => x.onWall)) { break; }
                         randomIndex = Random.Range(0, items.Count);
                         while (items[randomIndex].onWall)
                         {
@@ -214,6 +218,7 @@ public class ObjectSpawner : NetworkBehaviour
                     {
                         randomIndex = Random.Range(0, items.Count);
                     }
+                    if (!(items[randomIndex].onWall ? itemWallSpawnPoints : itemSpawnPoints).Any(p => !TheresAnotherItemNearby(p.position))) { break; }
                     tempItem = CommonVars.netRunner.Spawn(items[randomIndex]);
                     tempItem.GetComponent<NetworkObject>().ReleaseStateAuthority();
                     if (tempItem.onWall)
@@ -268,7 +273,7 @@ public class ObjectSpawner : NetworkBehaviour
                     do
                     {
                         randomPosIndex = Random.Range(0, itemWallSpawnPoints.Length);
-                    } while (TheresAnotherItemNearby(itemWallSpawnPoints[randomPosIndex].position));
+                    } while (TheresAnotherItemNearby(itemWallSpawnPoints[randomPosIndex].position) && itemWallSpawnPoints.Any(p => !TheresAnotherItemNearby(p.position)));
                     tempItem.transform.SetPositionAndRotation(itemWallSpawnPoints[randomPosIndex].position, itemWallSpawnPoints[randomPosIndex].rotation);
                     // A wall exit is placed and the method returns here, so the floor placement
                     // below only runs for exits that are not wall items.
@@ -277,7 +282,7 @@ public class ObjectSpawner : NetworkBehaviour
                 do
                 {
                     randomPosIndex = Random.Range(0, itemSpawnPoints.Length);
-                } while (TheresAnotherItemNearby(itemSpawnPoints[randomPosIndex].position));
+                } while (TheresAnotherItemNearby(itemSpawnPoints[randomPosIndex].position) && itemSpawnPoints.Any(p => !TheresAnotherItemNearby(p.position)));
                 tempItem.transform.SetPositionAndRotation(itemSpawnPoints[randomPosIndex].position, itemSpawnPoints[randomPosIndex].rotation);
             }
         }

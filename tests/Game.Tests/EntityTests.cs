@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.AI;
@@ -78,6 +79,9 @@ namespace Game.Tests
 
             Me.TeleportTo(new Vector3(-80f, 0f, -80f), Quaternion.identity);
             Engine.Run(1.5f);
+            // It keeps up the pursuit for toCooldownTime (3 s) after losing the player.
+            Assert.Equal("Pursuiting", State(entity));
+            Engine.Run(2.5f);
             Assert.Equal("Cooldown", State(entity));
             Assert.Equal(EyeState.Cooldown, Me.GetComponent<Eye>().currentState);
             Engine.Run(6f);
@@ -106,12 +110,76 @@ namespace Game.Tests
             }
             Assert.Equal("Died", State(entity));
             Assert.True(entity.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Die"));
+            // It dies once: no second death sets the Die trigger again while it lies dead.
+            Engine.Run(1f);
+            Assert.False(entity.GetComponent<Animator>().GetBool("Die"));
 
             Engine.Run(6f);
             Assert.True(entity == null);
             var chips = Object.FindObjectsOfType<Item>().Single(i => i.itemName == Items.Chips && i.transform.position.z < -15f);
             Assert.InRange(chips.charge, 20f, 99f);
             Assert.Equal(0f, chips.transform.position.y);
+        }
+
+        [Fact]
+        public void APlayerSeenAgainDuringTheCountdownIsPursuedForAWholeCountdownOnceLostAgain()
+        {
+            EnterLevel();
+            var entity = The(false);
+            Serialized.Set(entity, "damage", 0f);
+            Me.TeleportTo(new Vector3(-20f, 0f, -20f), Quaternion.identity);
+            Engine.Step();
+            Place(entity, new Vector3(-20f, 0f, -18.5f), -Vector3.forward);
+            Engine.Run(0.5f);
+            Me.TeleportTo(new Vector3(-80f, 0f, -80f), Quaternion.identity);
+            Engine.Run(2f);
+            Assert.Equal("Pursuiting", State(entity));
+
+            Me.TeleportTo(entity.transform.position + entity.transform.forward * 3f - Vector3.up, Quaternion.identity);
+            Engine.Run(0.3f);
+            Me.TeleportTo(new Vector3(-80f, 0f, -80f), Quaternion.identity);
+            Engine.Run(2.5f);
+            Assert.Equal("Pursuiting", State(entity));
+            Engine.Run(1f);
+            Assert.Equal("Cooldown", State(entity));
+        }
+
+        [Fact]
+        public void AnEntityHitFromBehindByAPlayerItHasNotSeenPursuesWithoutAnError()
+        {
+            EnterLevel();
+            var entity = The(false);
+            Assert.True(entity.inViewPlayer == null);
+            Me.TeleportTo(new Vector3(-20f, 0f, -20f), Quaternion.identity);
+            host.Run("press UIStuffSetter.ShowItemInfo Knife");
+            host.Run("press UIStuffSetter.UseItem");
+            Place(entity, new Vector3(-20f, 0f, -18f), Vector3.forward);
+            var errors = new List<string>();
+            Application.LogCallback log = (message, stack, type) => { if (type == LogType.Exception) errors.Add(message + stack); };
+            Application.logMessageReceived += log;
+            // The first change of its health is taken as its start value: the second hit is the one it answers.
+            host.Run("key use");
+            Engine.Run(2.1f);
+            host.Run("key use");
+            Engine.Run(1.5f);
+            Application.logMessageReceived -= log;
+            Assert.Equal(40f, Hp(entity));
+            Assert.Empty(errors);
+        }
+
+        [Fact]
+        public void LookingFromOneEntityToAnotherShowsTheOthersName()
+        {
+            EnterLevel();
+            Place(The(true), new Vector3(-20f, 0f, -10f), Vector3.forward);
+            Place(The(false), new Vector3(-10f, 0f, -20f), Vector3.right);
+            Me.TeleportTo(new Vector3(-20f, 0f, -20f), Quaternion.identity);
+            Engine.Run(0.2f);
+            Assert.Equal(LangStrings.hintHostileEntity + "\nSmiler", UIStuff.actionText.text);
+
+            Me.TeleportTo(new Vector3(-20f, 0f, -20f), Quaternion.LookRotation(Vector3.right));
+            Engine.Run(0.2f);
+            Assert.Equal(LangStrings.hintHostileEntity + "\nEntity", UIStuff.actionText.text);
         }
 
         [Fact]
