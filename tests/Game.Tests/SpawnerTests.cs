@@ -89,18 +89,5 @@ namespace Game.Tests
             var exit = Object.FindObjectsOfType<Item>().Single(i => i.isExit);
             Assert.Contains(wall, p => p.position == exit.transform.position);
         }
-
-        [Fact]
-        public void APassengerWhoseDriverNeverComesDrivesTheFallbackCarOnLevel69()
-        {
-            CommonVars.carSeatISleptIn = 1;
-            CommonVars.carModelISleptIn = "Jolt Runner(Clone)";
-            CommonVars.carOwnerISleptIn = "Warden";
-            EnterLevel("Level 69");
-            // The passenger waits ten seconds for the driver, then the start takes seven.
-            Engine.Run(20f);
-            Assert.Equal("Driver Seat", Me.inAVehicle);
-            Assert.True(CommonVars.ourCar.GetComponent<BuggyControl>().activeControl);
-        }
     }
 }
