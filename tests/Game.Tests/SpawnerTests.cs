@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>The level's ObjectSpawner: start points, entities, items and the Level 69 car (jobs 23, 29).</summary>
+    /// <summary>The level's ObjectSpawner: start points, entities and items (job 23).</summary>
     public class SpawnerTests : GameplayTest
     {
         static ObjectSpawner Spawner => Object.FindObjectOfType<ObjectSpawner>();
