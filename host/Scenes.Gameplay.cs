@@ -104,7 +104,7 @@ namespace Host
             if (spawner != null)
             {
                 Set(spawner, ("maximumNumberOfEntities", 2), ("entities", new[] { smiler, other }), ("entitySpawnPoints", entityPoints),
-                    ("entityChips", chipsPrefab), ("knifeHitEffect", knifeHit), ("maximumNumberOfItems", 11), ("items", spawnerItems),
+                    ("entityChips", chipsPrefab), ("knifeHitEffect", knifeHit), ("maximumNumberOfItems", 21), ("items", spawnerItems),
                     ("itemSpawnPoints", floorPoints), ("itemWallSpawnPoints", wallPoints));
                 PlayerParts(spawner, almondWater, flashlight, healthKit, marshmallows);
             }

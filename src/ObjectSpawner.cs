@@ -187,6 +187,7 @@ public class ObjectSpawner : NetworkBehaviour
             }
         }
 
+        spawnedItems = 0;
         foreach (var x in FindObjectsOfType<Item>())
         {
             // Only root-level Items are counted, so items parented to something else do not count
@@ -198,7 +199,7 @@ public class ObjectSpawner : NetworkBehaviour
         }
         if (spawnedItems < maximumNumberOfItems)
         {
-            for (int i = 0; i < maximumNumberOfItems; i++)
+            for (int i = spawnedItems; i < maximumNumberOfItems; i++)
             {
                 if (items.Count > 0)
                 {

@@ -49,6 +49,18 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ASecondSpawnAddsOnlyTheItemsMissingToItsMaximum()
+        {
+            EnterLevel();
+            int items = Object.FindObjectsOfType<Item>().Count(i => !i.transform.parent);
+            Object.Destroy(Object.FindObjectsOfType<Item>().First(i => Points("itemSpawnPoints").Any(p => p.position == i.transform.position)).gameObject);
+            Engine.Step();
+            host.Run("press UICaller.PrivateGameStart");
+            Engine.Run(1f);
+            Assert.Equal(items, Object.FindObjectsOfType<Item>().Count(i => !i.transform.parent));
+        }
+
+        [Fact]
         public void TheSpawnerStopsWhenItsPointsAreFull()
         {
             EnterLevel();
