@@ -22,6 +22,19 @@ namespace Game.Tests
             e.GetComponent<NavMeshAgent>().isStopped = true;
         }
 
+        // The ordinary entity, doing no damage, set before the player in a level, so it attacks.
+        Entity AttackingMeHarmlessly()
+        {
+            EnterLevel();
+            var entity = The(false);
+            Serialized.Set(entity, "damage", 0f);
+            Me.TeleportTo(new Vector3(-20f, 0f, -20f), Quaternion.identity);
+            Engine.Step();
+            Place(entity, new Vector3(-20f, 0f, -18.5f), -Vector3.forward);
+            Engine.Run(0.5f);
+            return entity;
+        }
+
         [Fact]
         public void AnEntityThatHearsThePlayerPursuesAndHurtsItUntilThePlayerLoses()
         {
@@ -68,13 +81,7 @@ namespace Game.Tests
         [Fact]
         public void AnEntityThatLosesThePlayerCoolsDownThenPatrolsAgain()
         {
-            EnterLevel();
-            var entity = The(false);
-            Serialized.Set(entity, "damage", 0f);
-            Me.TeleportTo(new Vector3(-20f, 0f, -20f), Quaternion.identity);
-            Engine.Step();
-            Place(entity, new Vector3(-20f, 0f, -18.5f), -Vector3.forward);
-            Engine.Run(0.5f);
+            var entity = AttackingMeHarmlessly();
             Assert.Equal("Attacking", State(entity));
 
             Me.TeleportTo(new Vector3(-80f, 0f, -80f), Quaternion.identity);
@@ -124,13 +131,7 @@ namespace Game.Tests
         [Fact]
         public void APlayerSeenAgainDuringTheCountdownIsPursuedForAWholeCountdownOnceLostAgain()
         {
-            EnterLevel();
-            var entity = The(false);
-            Serialized.Set(entity, "damage", 0f);
-            Me.TeleportTo(new Vector3(-20f, 0f, -20f), Quaternion.identity);
-            Engine.Step();
-            Place(entity, new Vector3(-20f, 0f, -18.5f), -Vector3.forward);
-            Engine.Run(0.5f);
+            var entity = AttackingMeHarmlessly();
             Me.TeleportTo(new Vector3(-80f, 0f, -80f), Quaternion.identity);
             Engine.Run(2f);
             Assert.Equal("Pursuiting", State(entity));
