@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>The Menu's account screens and the Startup scene's account page against the game-server stand-in (jobs 8-11).</summary>
+    /// <summary>The Menu's account screens and the Startup scene's account page against the game-server stand-in.</summary>
     public class AccountTests : SessionTest
     {
         static Account OnServer(string name) => Server.Read(s => s.ByName(name));

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>The animator helpers outside a level: the debug wheel and the synced trigger and bool (job 32).</summary>
+    /// <summary>The animator helpers outside a level: the debug wheel and the synced trigger and bool.</summary>
     public class AnimationSyncTests : GameTest
     {
         static Animator Machine(Animator animator)

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>The avatar showcase, its likes, reports and admin commentary, and the donors ticker (jobs 12, 14, 15, 18).</summary>
+    /// <summary>The avatar showcase, its likes, reports and admin commentary, and the donors ticker.</summary>
     public class CommunityTests : SessionTest
     {
         static string Print(string path) => Host("print " + path).Split(" = ", 2)[1].Trim();

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>In a level: the player's spawn and start, other players, and movement (jobs 23, 24).</summary>
+    /// <summary>In a level: the player's spawn and start, other players, and movement.</summary>
     public class LevelTests : SessionTest
     {
         static ControllerKCC Controller => CommonVars.ourPlayer.GetComponent<ControllerKCC>();

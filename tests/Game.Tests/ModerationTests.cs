@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Reports and moderation from another player's leaderboard row (jobs 12, 13).</summary>
+    /// <summary>Reports and moderation from another player's leaderboard row.</summary>
     public class ModerationTests : SessionTest
     {
         static GameServer.Account Account(string name) => GameServer.Server.Read(store => store.ByName(name));

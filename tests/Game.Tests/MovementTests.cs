@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>ControllerKCC with other players in the session, and the stamina (job 24).</summary>
+    /// <summary>ControllerKCC with other players in the session, and the stamina.</summary>
     public class MovementTests : GameplayTest
     {
         static ControllerKCC Legs => Me.GetComponent<ControllerKCC>();

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>The player's animation-state scripts and movers in a level (jobs 32, 33).</summary>
+    /// <summary>The player's animation-state scripts and movers in a level.</summary>
     public class PlayerRigTests : GameplayTest
     {
         [Fact]

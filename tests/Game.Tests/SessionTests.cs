@@ -33,7 +33,7 @@ namespace Game.Tests
         protected static string[] Rows => UIStuff.leaderboard.Cast<Transform>().Select(row => row.Find("Username").GetComponent<Text>().text).ToArray();
     }
 
-    /// <summary>The start and the session starts from the Menu (jobs 1-7).</summary>
+    /// <summary>The start and the session starts from the Menu.</summary>
     public class SessionTests : SessionTest
     {
         [Fact]

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>The level's ObjectSpawner: start points, entities and items (job 23).</summary>
+    /// <summary>The level's ObjectSpawner: start points, entities and items.</summary>
     public class SpawnerTests : GameplayTest
     {
         static ObjectSpawner Spawner => Object.FindObjectOfType<ObjectSpawner>();
