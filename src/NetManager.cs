@@ -208,7 +208,7 @@ public class NetManager : MonoBehaviour
     }
 
     // Retrieves user info before entering a game
-    public IEnumerator CheckUserInfoThenLoadLevel(int sceneName, StartGameArgs game = default, bool lobby = false, bool menu = false)
+    public IEnumerator CheckUserInfoThenLoadLevel(int sceneIndex, StartGameArgs game = default, bool lobby = false, bool menu = false)
     {
         UIStuff.loadingPanel.SetActive(true);
         UIStuff.loadingState.text = "Syncing User info...";
@@ -287,7 +287,7 @@ public class NetManager : MonoBehaviour
                         // Lets the loading panel hide for a frame before LoadLevel shows it again.
                         yield return new WaitForEndOfFrame();
 
-                        LoadLevel(sceneName, game, lobby, menu);
+                        LoadLevel(sceneIndex, game, lobby, menu);
                     }
                 } else {
                     UIStuff.ShowError(LangStrings.errorUnknownTitle, LangStrings.errorUnknownMessage);
@@ -313,7 +313,7 @@ public class NetManager : MonoBehaviour
 
                     // A new coroutine replaces this one; the using block disposes the failed
                     // request once this one ends.
-                    StartCoroutine(CheckUserInfoThenLoadLevel(sceneName, game, lobby, menu));
+                    StartCoroutine(CheckUserInfoThenLoadLevel(sceneIndex, game, lobby, menu));
                 }
             }
         }
@@ -335,34 +335,34 @@ public class NetManager : MonoBehaviour
     /// Build indices 4 to 15 are the downloadable levels; keep them in step with
     /// GetLegacySceneIndex and GetAddressableScenePath.
     /// </summary>
-    private bool IsDlcScene(int sceneName)
+    private bool IsDlcScene(int sceneIndex)
     {
-        return sceneName == 4
-            || sceneName == 5
-            || sceneName == 6
-            || sceneName == 7
-            || sceneName == 8
-            || sceneName == 9
-            || sceneName == 10
-            || sceneName == 11
-            || sceneName == 12
-            || sceneName == 13
-            || sceneName == 14
-            || sceneName == 15;
+        return sceneIndex == 4
+            || sceneIndex == 5
+            || sceneIndex == 6
+            || sceneIndex == 7
+            || sceneIndex == 8
+            || sceneIndex == 9
+            || sceneIndex == 10
+            || sceneIndex == 11
+            || sceneIndex == 12
+            || sceneIndex == 13
+            || sceneIndex == 14
+            || sceneIndex == 15;
     }
 
     /// <summary>
     /// Only the Play Store build gates downloadable levels, and only until the downloader reports
     /// the content is ready.
     /// </summary>
-    private bool CanProceedWithDlcLevel(int sceneName)
+    private bool CanProceedWithDlcLevel(int sceneIndex)
     {
         if (!CommonVars.playStoreVersion)
         {
             return true;
         }
 
-        if (!IsDlcScene(sceneName))
+        if (!IsDlcScene(sceneIndex))
         {
             return true;
         }
@@ -382,7 +382,7 @@ public class NetManager : MonoBehaviour
         return false;
     }
 
-    public async Task LoadLevel(int sceneName, StartGameArgs game = default, bool lobby = false, bool menu = false, bool init = true)
+    public async Task LoadLevel(int sceneIndex, StartGameArgs game = default, bool lobby = false, bool menu = false, bool init = true)
     {
         if (menu)
         {
@@ -393,7 +393,7 @@ public class NetManager : MonoBehaviour
         UIStuff.loadingPanel.SetActive(true);
 
         // The lobby and the menu never pass through the download gate.
-        if (!lobby && !menu && sceneName != -1 && !CanProceedWithDlcLevel(sceneName))
+        if (!lobby && !menu && sceneIndex != -1 && !CanProceedWithDlcLevel(sceneIndex))
         {
             updateLoadingState = false;
             return;
@@ -420,7 +420,7 @@ public class NetManager : MonoBehaviour
         }
         else
         { // Loads levels
-            if (sceneName == -1)
+            if (sceneIndex == -1)
             {
                 Debug.LogError("Didn't find a suitable game scene!");
                 await CommonVars.netRunner.Shutdown(default, ShutdownReason.GameNotFound, false);
@@ -438,7 +438,7 @@ public class NetManager : MonoBehaviour
             { Cursor.visible = true; }
 
             // Downloadable levels are referenced by path, the others by build index.
-            game.Scene = GetFusionSceneRef(sceneName);
+            game.Scene = GetFusionSceneRef(sceneIndex);
             result = await CommonVars.netRunner.StartGame(game);
         }
 
@@ -502,20 +502,20 @@ public class NetManager : MonoBehaviour
     }
 
     // Call this every time we want to load a level
-    public SceneRef GetFusionSceneRef(int sceneName)
+    public SceneRef GetFusionSceneRef(int sceneIndex)
     {
-        string addressableScenePath = GetAddressableScenePath(sceneName);
+        string addressableScenePath = GetAddressableScenePath(sceneIndex);
         if (!string.IsNullOrEmpty(addressableScenePath))
         {
             return SceneRef.FromPath(addressableScenePath);
         }
 
-        return SceneRef.FromIndex(sceneName);
+        return SceneRef.FromIndex(sceneIndex);
     }
 
-    private string GetAddressableScenePath(int sceneName)
+    private string GetAddressableScenePath(int sceneIndex)
     {
-        switch (sceneName)
+        switch (sceneIndex)
         {
             case 4:
                 return "Assets/Scenes/Levels/Level -0.unity";
