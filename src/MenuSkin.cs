@@ -347,57 +347,57 @@ public class MenuSkin : MonoBehaviour
     {
         customizationHandler.myAnimator.SetInteger("Emote", what);
 
-        var index = "";
+        var emoteName = "";
 
         switch (what)
         {
             case 1:
-                index = "Wave";
+                emoteName = "Wave";
                 break;
             case 2:
-                index = "Yes";
+                emoteName = "Yes";
                 break;
             case 3:
-                index = "Point";
+                emoteName = "Point";
                 break;
             case 4:
-                index = "Disappointed";
+                emoteName = "Disappointed";
                 break;
             case 5:
-                index = "IDK";
+                emoteName = "IDK";
                 break;
             case 6:
-                index = "Angry";
+                emoteName = "Angry";
                 break;
             case 7:
-                index = "Bow";
+                emoteName = "Bow";
                 break;
             case 8:
-                index = "Excited";
+                emoteName = "Excited";
                 break;
             case 9:
-                index = "No";
+                emoteName = "No";
                 break;
             case 10:
-                index = "Happy";
+                emoteName = "Happy";
                 break;
             case 11:
-                index = "Punch";
+                emoteName = "Punch";
                 break;
             case 12:
-                index = "Salute";
+                emoteName = "Salute";
                 break;
             case 13:
-                index = "Threatening";
+                emoteName = "Threatening";
                 break;
             case 14:
-                index = "Kiss";
+                emoteName = "Kiss";
                 break;
         }
 
         for (int i = 0; i < skins.Length; i++)
         {
-            if (skins[i].name == index)
+            if (skins[i].name == emoteName)
             {
                 previewingSkinIndex = i;
                 latestChosenEmote = i;
