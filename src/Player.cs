@@ -576,8 +576,8 @@ public class Player : NetworkBehaviour, IPlayerLeft, IDespawned
         {
             InventoryUtil inventoryUtil = GetComponent<InventoryUtil>();
             Inventory inventory = GetComponent<Inventory>();
-            if (inventoryUtil.items.TryGet(Items.AlmondWater, out int a)) if (a > 0) inventory.almondWaterPocket.SetActive(true);
-            if (inventoryUtil.items.TryGet(Items.Flashlight, out int b)) if (b > 0) inventory.flashlightPocket.SetActive(true);
+            if (inventoryUtil.items.TryGet(Items.AlmondWater, out int almondWaterCount)) if (almondWaterCount > 0) inventory.almondWaterPocket.SetActive(true);
+            if (inventoryUtil.items.TryGet(Items.Flashlight, out int flashlightCount)) if (flashlightCount > 0) inventory.flashlightPocket.SetActive(true);
             yield return CommonVars.oneSec;
             yield return CommonVars.oneSec;
             yield return CommonVars.oneSec;
