@@ -642,14 +642,14 @@ public class IntroCharacterCustomization : MonoBehaviour
         // These fields are sent empty on purpose. Only the equipped skins change here, with "buy"
         // set to the avatar value.
         form.AddField("skin", "");
-        string at = "";
+        string equippedSkins = "";
         // Every slot, not just slot 0, is sent in one field with "&" after each entry, including
         // the last. Two slots "a" and "b" become "a&b&".
         for (int i = 0; i < AccountInfo.equipped_skins.Length; i++)
         {
-            at += AccountInfo.equipped_skins[i] + "&";
+            equippedSkins += AccountInfo.equipped_skins[i] + "&";
         }
-        form.AddField("equipped_skins", at);
+        form.AddField("equipped_skins", equippedSkins);
         form.AddField("price", "");
         form.AddField("buy", apikey);
         form.AddField("token", "API_TOKEN_PLACEHOLDER");
