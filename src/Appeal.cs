@@ -110,9 +110,9 @@ public class Appeal : MonoBehaviour
     public void DoAppeal()
     {
         //Username verification algorithm
-        foreach (var users in appeal.text)
+        foreach (var character in appeal.text)
         {
-            if (!allowedEnglishCharacters.Contains(users))
+            if (!allowedEnglishCharacters.Contains(character))
             {
                 UIStuff.ShowNotification(LangStrings.errorIllegalUsername);
                 // Each rejection also hides the loading panel and returns before the confirmation
