@@ -28,11 +28,11 @@ public class PlayerCamera : MonoBehaviour
                 {
                     // There is no break, so if several players had input authority the last one
                     // would win.
-                    foreach (Transform x in CommonVars.playersParent)
+                    foreach (Transform player in CommonVars.playersParent)
                     {
-                        if (x.gameObject.GetComponent<NetworkObject>().HasInputAuthority)
+                        if (player.gameObject.GetComponent<NetworkObject>().HasInputAuthority)
                         {
-                            cameraTarget = x;
+                            cameraTarget = player;
                         }
                     }
                 }
