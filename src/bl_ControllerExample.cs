@@ -9,7 +9,7 @@ public class bl_ControllerExample : MonoBehaviour
     {
         float vertical = Joystick.Vertical;
         // Scaling by deltaTime makes Speed units per second. Translate moves along local axes.
-        Vector3 m = new Vector3(Joystick.Horizontal, 0, vertical) * Time.deltaTime * Speed;
-        transform.Translate(m);
+        Vector3 movement = new Vector3(Joystick.Horizontal, 0, vertical) * Time.deltaTime * Speed;
+        transform.Translate(movement);
     }
 }
