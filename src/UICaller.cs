@@ -366,12 +366,12 @@ public class UICaller : MonoBehaviour
         CommonVars.ourCar.GetComponentInChildren<Item>().AssignProperAuthority(CommonVars.ourPlayer.myRef);
         yield return CommonVars.oneSec;
 
-        foreach (var item in CommonVars.ourCar.GetComponentsInChildren<Player>())
+        foreach (var player in CommonVars.ourCar.GetComponentsInChildren<Player>())
         {
             // Every Player inside the car except ourselves is sent out through the RPC with its
             // own passenger slot.
-            if (item.username != AccountInfo.username)
-                item.RPC_EnterOrExitVehicle(false, CommonVars.ourCar.GetComponentInChildren<Item>(), (byte)item.myPassengerNum, true, false, false, default);
+            if (player.username != AccountInfo.username)
+                player.RPC_EnterOrExitVehicle(false, CommonVars.ourCar.GetComponentInChildren<Item>(), (byte)player.myPassengerNum, true, false, false, default);
         }
         // When the item sits under a BuggyControl, ourCar is moved up to the parent NetworkObject.
         // The animation is then played on that object, and later calls use it too.
