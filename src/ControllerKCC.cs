@@ -45,7 +45,7 @@ public class ControllerKCC : NetworkBehaviour
 
     public float Speed = 6.0f;
     private float walkSpeed;
-    WaitForSeconds halfSec, walkWait = null, runWait = null;
+    WaitForSeconds jumpWait, walkWait = null, runWait = null;
 
     public bool TransformLocal = false;
     float ySensitivity, xSensitivity;
@@ -125,9 +125,9 @@ public class ControllerKCC : NetworkBehaviour
         }
 
         CacheComponents();
-        // Despite the name this waits 0.1 s; it is how long jump stays true and the impulse stays
+        // This waits 0.1 s; it is how long jump stays true and the impulse stays
         // applied.
-        halfSec = new WaitForSeconds(.1f);
+        jumpWait = new WaitForSeconds(.1f);
         walkWait = new WaitForSeconds(walkingDelay);
         runWait = new WaitForSeconds(runningDelay);
 
@@ -413,7 +413,7 @@ public class ControllerKCC : NetworkBehaviour
     private IEnumerator JumpCooldown()
     {
         jumpCooldown = true;
-        yield return halfSec;
+        yield return jumpWait;
         jump = false;
         jumpImpulse = 0;
         yield return CommonVars.oneSec;
